@@ -1,0 +1,7 @@
+namespace BrireRel.Dependency
+{
+    public interface IAppVersion
+    {
+        string GetVersion();
+    }
+}

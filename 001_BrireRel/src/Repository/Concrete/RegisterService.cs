@@ -1,0 +1,608 @@
+using System;
+using BrireRel.Model;
+using Newtonsoft.Json;
+using System.Threading.Tasks;
+using BrireRel.Repository.Abstract;
+using Newtonsoft.Json.Serialization;
+using BrireRel.Network;
+using System.Net;
+using System.Net.Http;
+
+namespace BrireRel.Repository.Concrete
+{
+    /// <summary>
+    /// Every method builds its own HttpClient and CookieContainer, so no cookie survives between
+    /// calls except the session value kept in Settings.KxCookieValue. That value is copied into the
+    /// container before a request and read back after the calls that can refresh it.
+    /// </summary>
+    public class RegisterService : IRegisterService
+	{
+		#region Constants
+		private const string SERVICE_ADDRESS = "/ApiAccount/Register";
+		private const string SERVICE_ADDRESS_USERDETAIL = "/ApiAccount/SaveUserProfile";
+		private const string SERVICE_ADDRESS_LOGIN = "/ApiAccount/Login";
+		private const string SERVICE_ADDRESS_LOGOFF = "/ApiAccount/Logoff";
+		private const string SERVICE_ADDRESS_SMS = "/ApiAccount/SendSmsMessage";
+		private const string SERVICE_ADDRESS_RESET_PASSWORD = "/ApiAccount/ResetPassword";
+		private const string SERVICE_ADDRESS_VALID_COOKIE = "/ApiAccount/IsValid";
+		private const string SERVICE_ADDRESS_ISKDB = "/ApiAccount/IsKdb";
+		private const string SERVICE_ADDRESS_GET_USER = "/ApiAccount/GetUserProfile";
+		private const string SERVICE_ADDRESS_GET_VERIFY_CODE = "/ApiAccount/SendChangePhonenumberCode";
+		private const string SERVICE_ADDRESS_POST_PHONE = "/ApiAccount/VerifyPhoneNumber";
+		#endregion
+
+		#region Constructors
+		public RegisterService ()
+		{
+		}
+		#endregion
+
+		#region IRegisterService implementations
+		/// <summary>
+		/// Posts the user as JSON. On success only the session cookie is stored and Value stays
+		/// null. On failure Value is the body parsed as a User, so callers must check StatusCode
+		/// before reading Value.
+		/// </summary>
+		public async Task<ServiceResponse<User>> Register(User user)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+			HttpClient client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<User>();
+			response = await client.PostAsJsonAsync(SERVICE_ADDRESS, user);
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			if (response.IsSuccessStatusCode)
+			{
+				// GetCookies returns only cookies that match the API base address. If the response
+				// sets no cookie of this exact name, the stored value is left as it was.
+				CookieCollection cookies= cookieContainer.GetCookies(new System.Uri(client.BaseAddress.AbsoluteUri));
+				foreach (Cookie cookie in cookies) 
+				{
+					if (cookie.Name == ".AspNet.ExternalCookie") 
+					{
+						Settings.KxCookieValue = cookie.Value;
+						break;
+					}
+				}
+				client.Dispose ();
+			}
+			else
+			{
+				// if error, parse the returned details
+				serviceResponse.Value = JsonConvert.DeserializeObject<User>(responseContent);
+			}
+
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+        }
+
+		/// <summary>
+		/// Sends the stored session cookie with the profile. On success Value stays at its default
+		/// false, so success has to be read from StatusCode, not Value.
+		/// </summary>
+		public async Task<ServiceResponse<bool>> PostUserDetail(UserDetail userDetail)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+			HttpClient client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			CookieCollection cookies = new CookieCollection ();
+			var cookieValue = Settings.KxCookieValue;
+			// The name must match the session cookie name read back in Register and Login, or the
+			// stored value is not sent as that cookie.
+			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			cookies.Add (cookie);
+			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
+
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<bool>();
+			response = await client.PostAsJsonAsync(SERVICE_ADDRESS_USERDETAIL, userDetail);
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			if (response.IsSuccessStatusCode)
+			{
+				// Reads the container again after the call so a session cookie reissued by the
+				// server replaces the stored one.
+				cookies= cookieContainer.GetCookies(new System.Uri(client.BaseAddress.AbsoluteUri));
+				foreach (Cookie c in cookies) 
+				{
+					if (c.Name == ".AspNet.ExternalCookie") 
+					{
+						Settings.KxCookieValue = c.Value;
+						break;
+					}
+				}
+				client.Dispose ();
+			}
+			else
+			{
+				// if error, parse the returned details
+				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
+			}
+
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// Login sends no stored cookie, and a successful response supplies a new one. On success
+		/// both the cookie and the parsed UserDetail are saved in Settings. On failure the body is
+		/// parsed into the same type, so only StatusCode tells the two apart.
+		/// </summary>
+		public async Task<ServiceResponse<UserDetail>> Login(User user)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+			HttpClient client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<UserDetail>();
+			response = await client.PostAsJsonAsync(SERVICE_ADDRESS_LOGIN, user);
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			if (response.IsSuccessStatusCode)
+			{
+				CookieCollection cookies= cookieContainer.GetCookies(new System.Uri(client.BaseAddress.AbsoluteUri));
+				foreach (Cookie cookie in cookies) 
+				{
+					if (cookie.Name == ".AspNet.ExternalCookie") 
+					{
+						Settings.KxCookieValue = cookie.Value;
+						break;
+					}
+				}
+				// if success return value
+				serviceResponse.Value = JsonConvert.DeserializeObject<UserDetail>(responseContent);
+				// Saved before returning so the signed-in user can be read from Settings without
+				// another request.
+				Settings.UserDetail = serviceResponse.Value;
+				client.Dispose ();
+			}
+			else
+			{
+				// if error, parse the returned details
+				serviceResponse.Value = JsonConvert.DeserializeObject<UserDetail>(responseContent);
+			}
+
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// The phone number and code travel in the query string, with an empty JSON string as the
+		/// body. On a non-success status the body is not parsed and Value is false.
+		/// </summary>
+		public async Task<ServiceResponse<bool>> SendSMS(string phoneNumber, string code)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+			HttpClient client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			var c = new Cookie (".AspNet.ExternalCookie", Settings.KxCookieValue);
+			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), c);
+
+			// Both values are escaped so characters such as '&' or '+' cannot split or alter the
+			// query, e.g. "+1 555" becomes "%2B1%20555".
+			var smsServiceUrl = SERVICE_ADDRESS_SMS + "?phoneNumber=" + EscapeQueryValue(phoneNumber) + "&code=" + EscapeQueryValue(code);
+
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<bool>();
+			response = await client.PostAsJsonAsync(smsServiceUrl, "");
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			// if error return error
+			if (!response.IsSuccessStatusCode)
+			{
+				serviceResponse.Value = false;
+			}
+			else
+			{
+				// if success return value
+				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
+			}
+			client.Dispose ();
+
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// Posts to the register address with only an account name in the query. On failure it
+		/// returns early with Error filled in from the body, while StatusCode stays 0 and Content
+		/// stays null, so callers must check Error first.
+		/// </summary>
+		public async Task<ServiceResponse<User>> RetrieveCode(string accountName)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+			HttpClient client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<User>();
+			var accountNameService = SERVICE_ADDRESS + "?accountName=" + EscapeQueryValue(accountName);
+			response = await client.PostAsJsonAsync(accountNameService, "");
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			// if error return error
+			if (!response.IsSuccessStatusCode)
+			{
+				var appErr = new BrireRel.Network.ApiException();
+				appErr = JsonConvert.DeserializeObject<BrireRel.Network.ApiException>(responseContent);
+				serviceResponse.Error = appErr;
+				client.Dispose ();
+				return serviceResponse;
+			}
+
+			// if success return value
+			serviceResponse.Value = JsonConvert.DeserializeObject<User>(responseContent);
+			client.Dispose ();
+
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// The account name is sent under the phonenumber parameter, together with the new password
+		/// and the code, all escaped.
+		/// </summary>
+		public async Task<ServiceResponse<bool>> ResetPassword(string accountName, string password, string code)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+			HttpClient client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<bool>();
+			var phoneNumberService = SERVICE_ADDRESS_RESET_PASSWORD + "?phonenumber=" + EscapeQueryValue(accountName) + "&password=" + EscapeQueryValue(password) +"&code=" + EscapeQueryValue(code);
+			response = await client.PostAsJsonAsync(phoneNumberService, "");
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			// if not success return error
+			if (!response.IsSuccessStatusCode)
+			{
+				serviceResponse.Value = false;
+			}
+			else
+			{
+				// if success return value
+				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
+			}
+
+			client.Dispose ();
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// Asks the server whether the stored session cookie is still accepted. With no stored
+		/// cookie no request is made, and the result has Value false and StatusCode 0.
+		/// </summary>
+		public async Task<ServiceResponse<bool>> ValidCookie()
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+
+			var client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			CookieCollection cookies = new CookieCollection ();
+			var cookieValue = Settings.KxCookieValue;
+			// This guard, repeated in the methods below, keeps an empty value from being sent as a
+			// cookie. The early result carries no Content.
+			if (string.IsNullOrEmpty(cookieValue))
+			{
+				return new ServiceResponse<bool>();
+			}
+			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			cookies.Add (cookie);
+			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
+
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<bool>();
+			response = await client.GetAsync(SERVICE_ADDRESS_VALID_COOKIE);
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			// if not success return error
+			if (!response.IsSuccessStatusCode)
+			{
+				serviceResponse.Value = false;
+			}
+			else
+			{
+				// if success return value
+				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
+			}
+
+			client.Dispose ();
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// The stored cookie is cleared only after the server accepts the logoff. On failure it is
+		/// kept, so later calls still send it.
+		/// </summary>
+		public async Task<ServiceResponse<bool>> Logoff()
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+
+			var client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			CookieCollection cookies = new CookieCollection ();
+			var cookieValue = Settings.KxCookieValue;
+			if (string.IsNullOrEmpty(cookieValue))
+			{
+				return new ServiceResponse<bool>();
+			}
+			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			cookies.Add (cookie);
+			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
+
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<bool>();
+			response = await client.PostAsJsonAsync(SERVICE_ADDRESS_LOGOFF, "");
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			// if not ok, error... return error
+			if (!response.IsSuccessStatusCode)
+			{
+				serviceResponse.Value = false;
+			}
+			else
+			{
+				// if success, set cookie empty
+				Settings.KxCookieValue = "";
+				// if success return value
+				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
+			}
+
+			client.Dispose ();
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// Sends the escaped subjectId in the query with the stored session cookie. Without a
+		/// stored cookie it returns Value false and makes no request.
+		/// </summary>
+		public async Task<ServiceResponse<bool>> IsKDB(string subjectId)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+
+			var client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			CookieCollection cookies = new CookieCollection ();
+			var cookieValue = Settings.KxCookieValue;
+			if (string.IsNullOrEmpty(cookieValue))
+			{
+				return new ServiceResponse<bool>();
+			}
+			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			cookies.Add (cookie);
+			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
+
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<bool>();
+			response = await client.PostAsJsonAsync(SERVICE_ADDRESS_ISKDB + "?subjectId=" + EscapeQueryValue(subjectId), "");
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			// if not ok, error... return error
+			if (!response.IsSuccessStatusCode)
+			{
+				serviceResponse.Value = false;
+			}
+			else
+			{
+				// if success return value
+				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
+			}
+
+			client.Dispose ();
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// Without a stored cookie Value is null. After a failed request it is an empty UserDetail
+		/// instead, so a null check alone does not detect failure.
+		/// </summary>
+		public async Task<ServiceResponse<UserDetail>> GetUser(string userId)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+
+			var client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			CookieCollection cookies = new CookieCollection ();
+			var cookieValue = Settings.KxCookieValue;
+			if (string.IsNullOrEmpty(cookieValue))
+			{
+				return new ServiceResponse<UserDetail>();
+			}
+			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			cookies.Add (cookie);
+			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
+
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<UserDetail>();
+			response = await client.GetAsync(SERVICE_ADDRESS_GET_USER + "?userId=" + EscapeQueryValue(userId));
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			// if not ok, error... return error
+			if (!response.IsSuccessStatusCode)
+			{
+				serviceResponse.Value = new UserDetail();
+			}
+			else
+			{
+				// if success return value
+				serviceResponse.Value = JsonConvert.DeserializeObject<UserDetail>(responseContent);
+			}
+
+			client.Dispose ();
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// The number is sent escaped under the mobilephone parameter, with the stored session
+		/// cookie attached.
+		/// </summary>
+		public async Task<ServiceResponse<bool>> GetChangeCellCode(string cellNumber)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+
+			var client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			CookieCollection cookies = new CookieCollection ();
+			var cookieValue = Settings.KxCookieValue;
+			if (string.IsNullOrEmpty(cookieValue))
+			{
+				return new ServiceResponse<bool>();
+			}
+			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			cookies.Add (cookie);
+			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
+
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<bool>();
+			response = await client.PostAsJsonAsync(SERVICE_ADDRESS_GET_VERIFY_CODE + "?mobilephone="+ EscapeQueryValue(cellNumber), "");
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			// if not ok, error... return error
+			if (!response.IsSuccessStatusCode)
+			{
+				serviceResponse.Value = false;
+			}
+			else
+			{
+				// if success return value
+				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
+			}
+
+			client.Dispose ();
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		/// <summary>
+		/// The VerifyPhoneNumber object is the JSON body, and the stored session cookie is
+		/// attached.
+		/// </summary>
+		public async Task<ServiceResponse<bool>> PostPhoneNumber(VerifyPhoneNumber phoneNumber)
+		{
+			CookieContainer cookieContainer = new CookieContainer();
+			HttpClientHandler httpClientHandler = new HttpClientHandler();
+			httpClientHandler.CookieContainer = cookieContainer;
+
+			var client = new HttpClient(httpClientHandler);
+			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
+			client.DefaultRequestHeaders.Add ("Accept", "application/json");
+			CookieCollection cookies = new CookieCollection ();
+			var cookieValue = Settings.KxCookieValue;
+			if (string.IsNullOrEmpty(cookieValue))
+			{
+				return new ServiceResponse<bool>();
+			}
+			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			cookies.Add (cookie);
+			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
+
+			HttpResponseMessage response = new HttpResponseMessage();
+			var serviceResponse = new BrireRel.Network.ServiceResponse<bool>();
+			response = await client.PostAsJsonAsync(SERVICE_ADDRESS_POST_PHONE, phoneNumber);
+			var responseContent = await response.Content.ReadAsStringAsync();
+
+			// parse the response
+			// if not ok, error... return error
+			if (!response.IsSuccessStatusCode)
+			{
+				serviceResponse.Value = false;
+			}
+			else
+			{
+				// if success return value
+				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
+			}
+
+			client.Dispose ();
+			serviceResponse.StatusCode = response.StatusCode;
+			serviceResponse.Content = responseContent;
+
+			return serviceResponse;
+		}
+
+		#endregion
+
+		#region Helpers
+		/// <summary>
+		/// Null becomes an empty string so the caller's concatenation yields "name=" instead of
+		/// failing. Other values are percent-encoded, e.g. "a b&amp;c" becomes "a%20b%26c".
+		/// </summary>
+		private static string EscapeQueryValue(string value)
+		{
+			return value == null ? string.Empty : Uri.EscapeDataString(value);
+		}
+		#endregion
+	}
+}

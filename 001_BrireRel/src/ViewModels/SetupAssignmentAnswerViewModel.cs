@@ -1,0 +1,317 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Autofac;
+using BrireRel.Helpers.Analytics;
+using BrireRel.Helpers.Toast;
+using BrireRel.Model;
+using BrireRel.Network;
+using BrireRel.Pages;
+using BrireRel.Repository.Abstract;
+using BrireRel.Repository.Concreate;
+using Refractored.Xam.Settings;
+using Xamarin.Forms;
+
+namespace BrireRel.ViewModels
+{
+    /// <summary>
+    /// Holds one exam's questions, the group of the question type being shown, and saves the
+    /// teacher's answers.
+    /// </summary>
+    public class SetupAssignmentAnswerViewModel : ViewModelBase
+    {
+        private int _maxRowNumber;
+        public int MaxRowNumber
+        {
+            get { return _maxRowNumber; }
+            set
+            {
+                if (_maxRowNumber == value)
+                    return;
+
+                _maxRowNumber = value;
+                OnPropertyChanged("MaxRowNumber");
+            }
+        }
+        private List<Question> _allQuestions;
+        public List<Question> AllQuestions
+        {
+            get { return _allQuestions; }
+            set
+            {
+                if (_allQuestions == value)
+                    return;
+
+                _allQuestions = value;
+                OnPropertyChanged("AllQuestions");
+            }
+        }
+
+        private List<ExamQuestionGroup> _examGroups;
+        public List<ExamQuestionGroup> ExamGroups
+        {
+            get { return _examGroups; }
+            set
+            {
+                if (_examGroups == value)
+                    return;
+
+                _examGroups = value;
+                OnPropertyChanged("ExamGroups");
+            }
+        }
+
+        private string _examId;
+        public string ExamId
+        {
+            get { return _examId; }
+            set
+            {
+                // Ids differing only in letter case count as equal and raise no change notice.
+                if (String.Equals(_examId, value, StringComparison.OrdinalIgnoreCase))
+                    return;
+
+                _examId = value;
+                OnPropertyChanged("ExamId");
+            }
+        }
+        private int _currentTypeId;
+        public int CurrentTypeId
+        {
+            get { return _currentTypeId; }
+            set
+            {
+                if (_currentTypeId == value)
+                    return;
+
+                _currentTypeId = value;
+                OnPropertyChanged("CurrentTypeId");
+            }
+        }
+
+        private EnumQuestionType _currentQuestionType;
+        public EnumQuestionType CurrentQuestionType
+        {
+            get { return _currentQuestionType; }
+            set
+            {
+                if (_currentQuestionType == value)
+                    return;
+
+                _currentQuestionType = value;
+                OnPropertyChanged("CurrentQuestionType");
+            }
+        }
+
+
+        private List<Question> _currentTypeQuestions;
+        public List<Question> CurrentTypeQuestions
+        {
+            get { return _currentTypeQuestions; }
+            set
+            {
+                if (_currentTypeQuestions == value)
+                    return;
+
+                _currentTypeQuestions = value;
+                OnPropertyChanged("CurrentTypeQuestions");
+            }
+        }
+        private IExamService _service;
+        private INavigation _navigation;
+        public SetupAssignmentAnswerViewModel(INavigation navigation)
+        {
+            using (var scope = AppContainer.Container.BeginLifetimeScope())
+            {
+                _service = AppContainer.Container.Resolve<BrireRel.Repository.Abstract.IExamService>();
+            }
+
+            _navigation = navigation;
+            ExamGroups = new List<ExamQuestionGroup>();
+            // Starts on group id 1; LoadExamTypeQuestion leaves the list empty if no group has
+            // that id.
+            this.CurrentTypeId = 1;
+            this.MaxRowNumber = 0;
+        }
+
+        /// <summary>
+        /// True only when every question has at least one answer and none of its answers is null or
+        /// empty. An empty question list counts as all answered.
+        /// </summary>
+        private Boolean IsAllQuestionSetAnswer()
+        {
+            bool isSetAnswer = true;
+
+            // AllQuestions must be loaded first; a null list throws here.
+            foreach (Question q in AllQuestions)
+            {
+                if (q.Answer == null || q.Answer.Count == 0)
+                {
+                    isSetAnswer = false;
+                    break;
+                }
+                else
+                {
+                    foreach (var answer in q.Answer)
+                    {
+                        if (string.IsNullOrEmpty(answer))
+                        {
+                            isSetAnswer = false;
+                            break;
+                        }
+                    }
+                }
+            }
+
+            return isSetAnswer;
+        }
+        public async Task SaveAnswers()
+        {
+            // Nothing is sent to the service when any answer is missing; only a toast is shown.
+            if (!IsAllQuestionSetAnswer())
+            {
+                var response = new ServiceResponse<bool>();
+                response.Status = Constants.MOBILE_SERVICE_RESPONSE_STATUS_ERROR;
+                response.ErrorMessage = Repository.Concreate.Constants.MOBILE_SERVICE_RESPONSE_EXAM_SET_ANSWER_INVALID_MESSAGE;
+                ToastNotification.DisplayToast(response.ErrorMessage);
+            }
+            else
+            {
+                try
+                {
+                    ExamSetAnswer answerObj = new ExamSetAnswer();
+                    answerObj.ExamId = Int32.Parse(ExamId);
+                    answerObj.Questions = AllQuestions;
+
+                    // A failed parse of ExamId throws outside the web and HTTP catch blocks and is
+                    // not handled here.
+                    ServiceResponse<bool> updateAnswerResponse = await _service.UpdateAnswer(answerObj);
+                    if (updateAnswerResponse.Status == Constants.MOBILE_SERVICE_RESPONSE_STATUS_OK)
+                    {
+                        // The success toast shows the ErrorMessage field of the response.
+                        ToastNotification.DisplayToast(updateAnswerResponse.ErrorMessage);
+
+                        //Move to list page
+                        var pagesInStack = _navigation.NavigationStack.ToList();
+                        foreach (var p in pagesInStack)
+                        {
+                            if (p is ExamListPage)
+                            {
+                                await _navigation.PopAsync(false);
+                            }
+
+                            if (p is SetupAssignmentAnswerPage)
+                                _navigation.RemovePage(p);
+                        }
+
+                    }
+                    else
+                    {
+                        ToastNotification.DisplayToast(updateAnswerResponse.ErrorMessage);
+                    }
+
+                }
+                catch (WebException webEx)
+                {
+                    MobileServiceHelper.HandleWebException(webEx);
+                }
+                catch (HttpRequestException httpEx)
+                {
+                    GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
+                    ToastNotification.DisplayToast(httpEx.Message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Deletes the exam being edited and, on success, returns to the exam list the same way as
+        /// after saving.
+        /// </summary>
+        public async Task DeleteExamFromListByExamId()
+        {
+            try
+            {
+                ServiceResponse<bool> deleteResponse = await _service.Delete(Int32.Parse(ExamId));
+                if (deleteResponse.Status == Constants.MOBILE_SERVICE_RESPONSE_STATUS_OK)
+                {
+                    ToastNotification.DisplayToast(deleteResponse.ErrorMessage);
+
+                    //Move to list page
+                    var pagesInStack = _navigation.NavigationStack.ToList();
+                    foreach (var p in pagesInStack)
+                    {
+                        if (p is ExamListPage)
+                        {
+                            await _navigation.PopAsync(false);
+                        }
+
+                        if (p is SetupAssignmentAnswerPage)
+                            _navigation.RemovePage(p);
+                    }
+                }
+                else
+                {
+                    ToastNotification.DisplayToast(deleteResponse.ErrorMessage);
+                }
+
+            }
+            catch (WebException webEx)
+            {
+                MobileServiceHelper.HandleWebException(webEx);
+            }
+            catch (HttpRequestException httpEx)
+            {
+                GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
+                ToastNotification.DisplayToast(httpEx.Message);
+            }
+        }
+
+        /// <summary>
+        /// Shows the group whose id equals CurrentTypeId; with no match the question list is empty
+        /// and the row count and type stay unchanged.
+        /// </summary>
+        public void LoadExamTypeQuestion()
+        {
+            this.CurrentTypeQuestions = new List<Question>();
+
+            ExamQuestionGroup examGroupCurrent = ExamGroups.Where(e => e.Id == this.CurrentTypeId).FirstOrDefault();
+            if (examGroupCurrent != null)
+            {
+                this.CurrentTypeQuestions = examGroupCurrent.Questions;
+                // Questions sit two per row, rounded up: 5 questions give 3 rows, 4 give 2.
+                this.MaxRowNumber = (int)Math.Ceiling(this.CurrentTypeQuestions.Count / 2d);
+                // The group's type name is matched to the enum ignoring case; an unknown name
+                // throws.
+                this.CurrentQuestionType = (EnumQuestionType)Enum.Parse(typeof(EnumQuestionType),examGroupCurrent.QuestionType,true);
+            }
+        }
+
+
+        /// <summary>
+        /// Loads the exam detail and keeps all its questions; grouping into ExamGroups happens
+        /// elsewhere.
+        /// </summary>
+        public async Task LoadExams()
+        {
+            try
+            {
+                var response = await _service.GetDetail(Int32.Parse(this.ExamId));
+
+                // A null response or null Data throws here, outside the caught exception types.
+                this.AllQuestions = response.Data.Questions;
+            }
+            catch (WebException webEx)
+            {
+                MobileServiceHelper.HandleWebException(webEx);
+            }
+            catch (HttpRequestException httpEx)
+            {
+                GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
+                ToastNotification.DisplayToast(httpEx.Message);
+            }
+        }
+    }
+}
