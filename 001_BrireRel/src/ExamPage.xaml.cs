@@ -1,10 +1,8 @@
 using Autofac;
 
 using ExifLib;
-using BrireRel.Exceptions;
 using BrireRel.Helpers;
 using BrireRel.Model;
-using BrireRel.Services;
 using BrireRel.ViewModels;
 
 using Xamarin.Forms;

@@ -1,4 +1,5 @@
 using Autofac;
+using BrireRel.Helpers;
 using BrireRel.Network;
 using BrireRel.Repository.Abstract;
 using System;
@@ -111,18 +112,14 @@ namespace BrireRel
             using (var scope = AppContainer.Container.BeginLifetimeScope())
             {
                 var imageService = AppContainer.Container.Resolve<IImageService>();
-                ServiceResponse<byte[]> response = await imageService.FetchImageAsync(url);
-                if (response.HasError)
+                ServiceResponse<byte[]> response = await imageService.FetchImage(url);
+                if (response.Error != null)
                 {
-                    MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Error, new MessagingServiceAlert
-                    {
-                        Title = "服务器错误",
-                        Message = response.ErrorMessage,
-                        Cancel = "好的"
-                    });
+                    // Not awaited, so a caller blocking on the result does not wait for the tap.
+                    Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.DisplayAlert(ConstantValue.ALERT_ERROR_SERVER, response.Error.Message, "好的"));
                     return null;
                 }
-                return response.Data;
+                return response.Value;
             }
         }
 
@@ -135,18 +132,14 @@ namespace BrireRel
             using (var scope = AppContainer.Container.BeginLifetimeScope())
             {
                 var imageService = AppContainer.Container.Resolve<IImageService>();
-                ServiceResponse<string> response = await imageService.UploadImageAsync(imageBytes);
-                if (response.HasError)
+                ServiceResponse<string> response = await imageService.UploadAnswerImage(imageBytes);
+                if (response.Error != null)
                 {
-                    MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Error, new MessagingServiceAlert
-                    {
-                        Title = "服务器错误",
-                        Message = response.ErrorMessage,
-                        Cancel = "好的"
-                    });
+                    // Not awaited, so a caller blocking on the result does not wait for the tap.
+                    Device.BeginInvokeOnMainThread(() => Application.Current.MainPage.DisplayAlert(ConstantValue.ALERT_ERROR_SERVER, response.Error.Message, "好的"));
                     return null;
                 }
-                return response.Data;
+                return response.Value;
             }
         }
 

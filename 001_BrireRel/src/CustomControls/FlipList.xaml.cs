@@ -1,5 +1,4 @@
 using Autofac;
-using BrireRel.Icon;
 using BrireRel.Model;
 using BrireRel.Network;
 using BrireRel.Repository.Abstract;

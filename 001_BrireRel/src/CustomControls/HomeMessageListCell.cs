@@ -24,7 +24,7 @@ namespace BrireRel.CustomControls
 			label_message.SetBinding (Label.TextProperty, "Title",converter: new MessageTitleConverter());
 
 
-			RoundedBoxView rounded_cornor = new RoundedBoxView () { 
+			LocalRoundedBoxView rounded_cornor = new LocalRoundedBoxView () { 
 				CornerRadius = 2.5,
 				WidthRequest = 5,
 				HeightRequest = 5,
@@ -32,7 +32,7 @@ namespace BrireRel.CustomControls
 				Color = ConstantValue.BG_WHITE
 			};
 
-			RoundedBoxView rounded_bg = new RoundedBoxView () { 
+			LocalRoundedBoxView rounded_bg = new LocalRoundedBoxView () { 
 				CornerRadius = 5,
 				BackgroundColor = Color.Transparent,
 				Color = ConstantValue.BG_MESSAGE,

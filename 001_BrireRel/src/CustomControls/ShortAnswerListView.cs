@@ -4,10 +4,8 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using BrireRel.Model;
 using ExifLib;
-using BrireRel.Api;
 using System.Threading.Tasks;
 using BrireRel.Helpers;
-using BrireRel.Services;
 using Toasts.Forms.Plugin.Abstractions;
 using System.IO;
 using XLabs.Platform.Services.Media;
@@ -197,7 +195,7 @@ namespace BrireRel.CustomControls
                         {                           
                             // A path whose picture cannot be loaded still gets a tappable image
                             // with no source.
-                            byte[] bytes = await DependencyService.Get<IPicture>().GetPictureAsync(path);
+                            byte[] bytes = await DependencyService.Get<IPicture>().FetchPictureFromDiskAsync(path) ?? await Utility.FetchImageAsync(path);
 
                             var image = new Image
                             {

@@ -41,6 +41,7 @@ namespace BrireRel.Helpers
 		/// This is a month suffix: the number 3 followed by it reads "3月".
 		/// </summary>
 		public static string LABEL_CHINESE_MONTH = "月";
+		public static string LABEL_CHINESE_YEAR = "年";
 	    /// <summary>
 	    /// Font sizes run from largest to smallest: 20, 16, 14, 12, 9, 7. Keep that order when
 	    /// changing one, since the names describe relative size.
@@ -192,6 +193,7 @@ namespace BrireRel.Helpers
 		public static string MSG_EDIT_SCHOOL = @"msg_edit_school";
 		public static string MSG_EDIT_CLASS = @"msg_edit_class";
 		public static string MSG_EDIT_GRADE = @"msg_edit_grade";
+		public static string MSG_EDIT_SUBJECT = @"msg_edit_subject";
 		public static string MSG_EDIT_ANSWERCARD = @"msg_edit_answercard";
 		public static string MSG_SUBMIT_ANSWERCARD = @"msg_submit_answercard";
 		public static string MSG_REDIRECT_MESSAGE = @"msg_redirect_message";
@@ -271,6 +273,7 @@ namespace BrireRel.Helpers
 		public static string LABEL_CHANGE_SCHOOL = "选择学校";
 		public static string LABEL_CHANGE_GRADE = "选择年级";
 		public static string LABEL_CHANGE_CLASS = "选择班级";
+		public static string LABEL_CHANGE_SUBJECT = "选择科目";
 		public static string LABEL_CHANGE_PROVINCE = "选择省份";
 		public static string LABEL_CURRENT_LOCATION = "当前地址";
 		public static string LABEL_GPS_LOCATION = "GPS定位位置：";
@@ -306,6 +309,8 @@ namespace BrireRel.Helpers
 	    public static string LABEL_EXAM_MISSED = "未做答";
 	    public static string LABEL_EXAM_SUBMITTED = "已提交";
 	    public static string LABEL_SUBMIT_EXAM = "交卷";
+	    public static string LABEL_ANSWER_TRUE = "对";
+	    public static string LABEL_ANSWER_FALSE = "错";
 	    /// <summary>
 	    /// Both of these end with a space that is part of the value, so text placed right after
 	    /// either one is separated from it.
@@ -366,8 +371,11 @@ namespace BrireRel.Helpers
 		public static string ALERT_INFO_ANSWERCARD_SUBMITTED = "答题卡已经提交给老师";
 		public static string ALERT_INFO_JOIN_CLASS_PENDING = "等待加入班级审批";
 		public static string ALERT_INFO_CELLPHONE_CHANGED = "手机号修改成功， 请返回";
+		public static string ALERT_SUCCESS = "成功";
+		public static string ALERT_SUCCESS_REGISTER = "注册成功";
 		public static string ALERT_ERROR = "错误";
 		public static string ALERT_ERROR_MSG = "程序发成错误， 请关闭！";
+		public static string ALERT_ERROR_UNKNOWN = "未知错误";
 		public static string ALERT_ERROR_SERVER = "服务器错误";
 		public static string ALERT_ERROR_NETWORK = "不能连接到网络服务器， 请检查网络连接！";
 		public static string ALERT_ERROR_ENTER_STUDENT_NAME = "请输入姓名";

@@ -1,11 +1,13 @@
 namespace BrireRel.Model
 {
     /// <summary>
-    /// Members number from zero: Exam is 0 and HomeWork is 1.
+    /// Members number from zero: Exam is 0, HomeWork is 1 and Practice is 2. Practice exams are
+    /// answered one question at a time (ExamDetailPage).
     /// </summary>
     public enum EnumExamType
     {
         Exam,
-        HomeWork
+        HomeWork,
+        Practice
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Newtonsoft.Json;
-using SQLite.Net.Attributes;
+using SQLite;
 using BrireRel.Helpers;
 
 namespace BrireRel.Model

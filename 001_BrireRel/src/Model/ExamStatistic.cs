@@ -62,5 +62,19 @@ namespace BrireRel.Model
         /// 不及格人数
         /// </summary>
         public int BjgNum { get; set; }
+
+        /// <summary>
+        /// 优秀、及格、不及格人数占总人数的百分比 (0 when TotalNum is 0)
+        /// </summary>
+        public double DistinctionNumberPer { get { return Percent(YxNum); } }
+
+        public double PassNumberPer { get { return Percent(JgNum); } }
+
+        public double FailNumberPer { get { return Percent(BjgNum); } }
+
+        private double Percent(int number)
+        {
+            return TotalNum == 0 ? 0 : number * 100.0 / TotalNum;
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace BrireRel.Model
 {
@@ -26,5 +27,17 @@ namespace BrireRel.Model
         public double Score { get; set; }
         public double SValue { get; set; }
         public string Description { get; set; }
+
+        /// <summary>
+        /// Marks the question being answered; kept on the device only.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsUnderAnswer { get; set; }
+
+        /// <summary>
+        /// The answer images fetched for display; kept on the device only.
+        /// </summary>
+        [JsonIgnore]
+        public List<QuestionImage> Images { get; set; }
     }
 }

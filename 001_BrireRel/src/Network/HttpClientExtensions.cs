@@ -196,6 +196,58 @@ namespace BrireRel.Network
 		}
 
 		/// <summary>
+		/// Get from API_URL + url with the session cookie; T is the ServiceResponse the service returns.
+		/// </summary>
+		public static Task<T> GetHttpContentWithToken<T>(this HttpClient client, string url) where T : IServiceResponse, new()
+		{
+			return client.SendWithToken<T>(new HttpRequestMessage(HttpMethod.Get, ApiConstants.API_URL + url));
+		}
+
+		/// <summary>
+		/// Post dto as json to API_URL + url with the session cookie.
+		/// </summary>
+		public static Task<T> PostHttpContentWithToken<T>(this HttpClient client, string url, object dto) where T : IServiceResponse, new()
+		{
+			var msg = new HttpRequestMessage(HttpMethod.Post, ApiConstants.API_URL + url);
+			msg.Content = new StringContent(JsonConvert.SerializeObject(dto), Encoding.UTF8, DATA_FORMAT);
+			return client.SendWithToken<T>(msg);
+		}
+
+		/// <summary>
+		/// A success reply's json is parsed into Value; any other status gives Error.
+		/// </summary>
+		static async Task<T> SendWithToken<T>(this HttpClient client, HttpRequestMessage msg) where T : IServiceResponse, new()
+		{
+			T result = new T();
+
+			client.Timeout = ConstantValue.REQUEST_TIME_OUT;
+			msg.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue(DATA_FORMAT));
+			var cookie = Settings.ApplicationCookieSettings;
+			if (!string.IsNullOrEmpty(cookie))
+			{
+				msg.Headers.Add("Cookie", ConstantValue.APP_COOKIE_NAME + "=" + cookie);
+			}
+			var response = await client.SendAsync(msg);
+
+			result.StatusCode = response.StatusCode;
+			result.Content = await response.Content.ReadAsStringAsync();
+			if (response.IsSuccessStatusCode)
+			{
+				// An empty reply (204) leaves Value at its default.
+				if (!string.IsNullOrEmpty(result.Content))
+				{
+					result.SetValueFromJson(result.Content);
+				}
+			}
+			else
+			{
+				result.Error = NetworkUtility.CreateApiException(response);
+			}
+
+			return result;
+		}
+
+		/// <summary>
 		/// Get string データ
 		/// </summary>
 		public static async Task<string> GetStringAsync(this HttpClient client, string url)

@@ -7,7 +7,7 @@ namespace BrireRel.Network
 	/// <summary>
 	/// StatusCode stays 0 when a method returns before sending any request.
 	/// </summary>
-	public class ServiceResponse<T>
+	public class ServiceResponse<T> : IServiceResponse
 	{
 		public ServiceResponse ()
 		{
@@ -35,6 +35,11 @@ namespace BrireRel.Network
 		{
 			get;
 			set;
+		}
+
+		public void SetValueFromJson(string json)
+		{
+			Value = JsonConvert.DeserializeObject<T>(json);
 		}
 	}
 }

@@ -2,8 +2,6 @@ using Autofac;
 using BrireRel.Dependency;
 using BrireRel.Helpers;
 using BrireRel.Repository.Abstract;
-using BrireRel.SQLite;
-using BrireRel.Style;
 using Refractored.Xam.Settings;
 using Refractored.Xam.Settings.Abstractions;
 using Xamarin.Forms;

@@ -1,14 +1,19 @@
 using System;
+using System.IO;
+using System.Threading.Tasks;
 using Autofac;
+using ExifLib;
 using ImageCircle.Forms.Plugin.Abstractions;
 using BrireRel.CustomControls;
-using BrireRel.Extensions;
+using BrireRel.Dependency;
 using BrireRel.Helpers;
 using BrireRel.Network;
 using BrireRel.Repository.Abstract;
 using BrireRel.ViewModels;
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
+using XLabs.Platform.Device;
+using XLabs.Platform.Services.Media;
 
 namespace BrireRel.Pages
 {
@@ -25,7 +30,7 @@ namespace BrireRel.Pages
 		protected StackLayout _popupContent;
 
 		Label name, gender, location, role, className, schoolTop, nameTop, classTop;
-		CircleImage userIcon;
+		CircleImage userIcon, rightImage;
 
 		public BaseContentPage()
 		{
@@ -451,22 +456,24 @@ namespace BrireRel.Pages
 				HeightRequest = 40,
 				FontSize = ConstantValue.SIZE_LARGE
 			};
-			// Settings are cleared only after LogoutAsync returns, whatever the response holds. If
-			// LogoutAsync throws, the reset and the navigation are skipped.
+			// Settings are cleared only after Logoff returns, whatever the response holds. If
+			// Logoff throws, the reset and the navigation are skipped.
 			exitButton.Clicked += async (sender, e) =>
 			{
 				// The scope stays open until the navigation finishes and then disposes whatever it
 				// resolved.
-				using (var scope = App.Container.BeginLifetimeScope())
+				using (var scope = AppContainer.Container.BeginLifetimeScope())
 				{
 					var iConfigService = scope.Resolve<IRegisterService>();
-					ServiceResponse<bool> json = await iConfigService.LogoutAsync();
-					Settings.ResetSettings();
+					ServiceResponse<bool> json = await iConfigService.Logoff();
+					Settings.ClearSettings();
 					await DisplayAlert("提示", "应用注销成功！", "好的");
-					// Popping to root first makes the login page sit directly above the root, not
-					// above this page.
-					await Navigation.PopToRootAsync();
-					await Navigation.PushAsync(new LoginPage());
+					// Below the root, popping to it lets the root's appearing gate push the login
+					// page; pushing here as well would stack two login pages.
+					if (Navigation.NavigationStack.Count > 1)
+						await Navigation.PopToRootAsync();
+					else
+						await Navigation.PushAsync(new LoginPage());
 				}
 			};
 			content.Children.Add(exitButton);
@@ -487,7 +494,7 @@ namespace BrireRel.Pages
 			// moment. Later changes to those settings do not show until the panel is built again.
 			_popupContent = BuildPopupContent();
 
-			var rightImage = new CircleImage
+			rightImage = new CircleImage
 			{
 				BorderColor = Color.White,
 				BorderThickness = ConstantValue.BORDER_SIZE_THIN,
@@ -520,6 +527,55 @@ namespace BrireRel.Pages
 			// The page layout is wrapped with the loading overlay and becomes the popup layout's
 			// content. Children added to _page_layout later still show inside it.
 			_popupLayout.Content = CreateLoadingIndicatorRelativeLayout(_page_layout);
+		}
+
+		/// <summary>
+		/// Closes the side panel and builds it again, with the navbar avatar, from the current
+		/// Settings (e.g. after another user logged in).
+		/// </summary>
+		protected void RefreshPopup()
+		{
+			_popupLayout.DismissPopup();
+			_popupContent = BuildPopupContent();
+			rightImage.Source = string.IsNullOrEmpty(Settings.UserAvatarSettings) ? ImageSource.FromFile("Images/user_big") : ImageSource.FromUri(new Uri(Settings.UserAvatarSettings));
+		}
+
+		/// <summary>
+		/// Picks a photo through the device's media picker and returns it resized for upload
+		/// (turned upright by its EXIF orientation); null when nothing was picked or it failed.
+		/// </summary>
+		protected async Task<byte[]> SelectPhotoAsync()
+		{
+			try
+			{
+				IDevice device;
+				using (AppContainer.Container.BeginLifetimeScope())
+				{
+					device = AppContainer.Container.Resolve<IDevice>();
+				}
+				var file = await device.MediaPicker.SelectPhotoAsync(new CameraMediaStorageOptions { DefaultCamera = CameraDevice.Front, MaxPixelDimension = 1024 });
+				if (file == null)
+					return null;
+				var orientation = file.Exif.Orientation;
+				bool rotate = orientation != ExifOrientation.TopLeft && orientation != ExifOrientation.Undefined;
+				using (var stream = new MemoryStream())
+				{
+					using (var source = file.Source)
+						source.CopyTo(stream);
+					return await DependencyService.Get<IPicture>().ResizeImage(stream.ToArray(), ConstantValue.UPLOAD_IMAGE_HEIGHT, ConstantValue.UPLOAD_IMAGE_HEIGHT, rotate);
+				}
+			}
+			catch (TaskCanceledException)
+			{
+				// The picker was closed without a choice.
+				return null;
+			}
+			catch (Exception ex)
+			{
+				LogMessage.Log(ex.Message);
+				await DisplayAlert(ConstantValue.ALERT_ERROR, ConstantValue.ALERT_ERROR_SELECT_PIC, ConstantValue.LABEL_CONFIRM);
+				return null;
+			}
 		}
 
 		protected ActivityIndicator CreateLoadingIndicator()

@@ -1,6 +1,5 @@
 using Autofac;
 using BrireRel.Helpers;
-using BrireRel.Util;
 using BrireRel.ViewModels;
 using BrireRel.CustomControls;
 using System;

@@ -4,6 +4,8 @@ using BrireRel.Helpers;
 using BrireRel.Model;
 using BrireRel.ViewModels;
 using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -294,11 +296,9 @@ namespace BrireRel.Pages
             {
                 case "填空":
                 case "问答":
-                    _layout_imagepanel.IsVisible = true;                    
-                    // StartNew with an async lambda yields a Task<Task>. Awaiting it only waits
-                    // until RefreshDrawings reaches its first await, not until the thumbnails are
-                    // rebuilt.
-                    await Task.Factory.StartNew(async () => await RefreshDrawings());
+                    _layout_imagepanel.IsVisible = true;
+                    // On the main thread, as it rebuilds the thumbnail views.
+                    await RefreshDrawings();
                     break;
 
                 case "单选":
@@ -314,7 +314,7 @@ namespace BrireRel.Pages
                     _layout_imagepanel.IsVisible = false;
                     _singleSelectionListView = new SingleSelectionListView(
                         _viewModel.Questions[_viewModel.CurrentCount],
-                        true, ConstantValue.ANSWER_LIST_HEITH,
+                        false, ConstantValue.ANSWER_LIST_HEITH,
                         !_viewModel.IsSubmitted);
                     _answer_layout.Children.Add(_singleSelectionListView.AnswerView);
                     break;
@@ -475,6 +475,47 @@ namespace BrireRel.Pages
         private void ClearImages()
         {
             _layout_images.Children.Clear();
+        }
+
+        /// <summary>
+        /// Rebuilds the thumbnails of the current question's answer images, fetching those not
+        /// yet held in its Images; tapping one opens it on the drawing pad.
+        /// </summary>
+        private async Task RefreshDrawings()
+        {
+            var question = _viewModel.Questions[_viewModel.CurrentCount];
+            ClearImages();
+            if (question.Answer == null)
+                return;
+            if (question.Images == null)
+                question.Images = new List<QuestionImage>();
+
+            foreach (var path in question.Answer.ToList())
+            {
+                var image = question.Images.FirstOrDefault(i => i.Path == path);
+                if (image == null)
+                {
+                    image = new QuestionImage { Path = path, Bytes = await _viewModel.FetchImageAsync(ConstantValue.SERVER_HOST + path) };
+                    // A failed fetch is tried again next time.
+                    if (image.Bytes != null)
+                        question.Images.Add(image);
+                }
+                var bytes = image.Bytes;
+                var thumbnail = new Image
+                {
+                    Source = bytes == null ? null : ImageSource.FromStream(() => new MemoryStream(bytes)),
+                    Aspect = Aspect.AspectFit,
+                    HeightRequest = ConstantValue.IMAGE_LIST_HEIGHT,
+                    WidthRequest = ConstantValue.IMAGE_LIST_HEIGHT
+                };
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += async (sender, e) =>
+                {
+                    await Navigation.PushModalAsync(new DrawingPadPage(new DrawingPadViewModel { Url = path, Bytes = bytes, Submitted = _viewModel.IsSubmitted, Question = question }));
+                };
+                thumbnail.GestureRecognizers.Add(tap);
+                _layout_images.Children.Add(thumbnail);
+            }
         }
     }
 }

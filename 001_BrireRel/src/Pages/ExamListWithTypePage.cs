@@ -103,6 +103,9 @@ namespace BrireRel.Pages
         }
         protected override void OnAppearing()
         {
+            // Dropped first: the page appears again after each exam, and two handlers would
+            // reload the list twice.
+            MessagingCenter.Unsubscribe<QuestionViewModel, string>(this, ConstantValue.MSG_EXAM_SUBMITTED);
             MessagingCenter.Subscribe<QuestionViewModel, string>(this, ConstantValue.MSG_EXAM_SUBMITTED, (sender, data) =>
             {
                 Task.Factory.StartNew(async () =>
@@ -121,6 +124,7 @@ namespace BrireRel.Pages
                 // Raising IsLoading here also blocks scroll paging until navigation finishes at
                 // the end of this handler.
                 _viewMode.IsLoading = true;
+                await _viewMode.ClearExamIndicator(data[0]);
                 question.ExamId = data[0];
                 await question.LoadQuestion();
 
@@ -152,7 +156,7 @@ namespace BrireRel.Pages
                 {
                     await Navigation.PushAsync(new ExamResultPage(question));
                 }
-                else if (question.ExamType == EnumExamType.SequenceExamination)
+                else if (question.ExamType == EnumExamType.Practice)
                 {
                     await Navigation.PushAsync(new ExamDetailPage(question));
                 }

@@ -3,6 +3,7 @@ using BrireRel.Helpers;
 using BrireRel.Model;
 using BrireRel.ViewModels;
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using XLabs;
@@ -12,7 +13,6 @@ using static BrireRel.Helpers.ConstantValue;
 using System.IO;
 
 using Xamarin.Forms;
-using XLabs.Ioc;
 
 namespace BrireRel.Pages
 {
@@ -283,7 +283,7 @@ namespace BrireRel.Pages
                 case "填空":
                 case "问答":
                     _layout_imagepanel.IsVisible = true;
-                    await Task.Factory.StartNew(async () => await RefreshDrawings());
+                    await RefreshDrawings();
                     break;
                 case "单选":
                     _layout_imagepanel.IsVisible = false;
@@ -361,7 +361,20 @@ namespace BrireRel.Pages
             _layout_images.Children.Clear();
             ImageSource _newImage = null;
             Image _cloneImage = null;
-            var _bytes = _viewModel.Questions[_viewModel.CurrentCount].Images;
+            var question = _viewModel.Questions[_viewModel.CurrentCount];
+            // The answer images not yet held are fetched by their server paths.
+            if (question.Answer != null)
+            {
+                if (question.Images == null)
+                    question.Images = new List<QuestionImage>();
+                foreach (var path in question.Answer.Where(p => !question.Images.Any(i => i.Path == p)).ToList())
+                {
+                    var bytes = await _viewModel.FetchImageAsync(SERVER_HOST + path);
+                    if (bytes != null)
+                        question.Images.Add(new QuestionImage { Path = path, Bytes = bytes });
+                }
+            }
+            var _bytes = question.Images;
             if (_bytes != null )
             {
                 try

@@ -1,9 +1,6 @@
 using Autofac;
-using BrireRel.CoverManagement;
 using BrireRel.Helpers;
-using BrireRel.Helpers.DependencyKeys;
 using BrireRel.Model;
-using BrireRel.Resources;
 using BrireRel.ViewModels;
 using OxyPlot;
 using OxyPlot.Series;
@@ -88,8 +85,8 @@ namespace BrireRel.Pages
             };
             // The first slice is the unscored part and the second is the score. With TotalValue
             // 100 and TotalScore 75 the slices are 25 and 75, drawn in that order from angle 0.
-            ser1.Slices.Add(new PieSlice() { IsExploded = false, Value = _viewModel.TotalValue - _viewModel.TotalScore, Fill = OxyColor.FromRgb(Convert.ToByte(ConstantValue.TEXT_THEME_R), Convert.ToByte(ConstantValue.TEXT_THEME_G), Convert.ToByte(ConstantValue.TEXT_THEME_B)) });
-            ser1.Slices.Add(new PieSlice() { IsExploded = false, Value = _viewModel.TotalScore, Fill = OxyColor.FromRgb(Convert.ToByte(ConstantValue.TEXT_THEME_GREEN_R), Convert.ToByte(ConstantValue.TEXT_THEME_GREEN_G), Convert.ToByte(ConstantValue.TEXT_THEME_GREEN_B)) });
+            ser1.Slices.Add(new PieSlice(string.Empty, _viewModel.TotalValue - _viewModel.TotalScore) { IsExploded = false, Fill = OxyColor.FromRgb(Convert.ToByte(ConstantValue.TEXT_THEME_R), Convert.ToByte(ConstantValue.TEXT_THEME_G), Convert.ToByte(ConstantValue.TEXT_THEME_B)) });
+            ser1.Slices.Add(new PieSlice(string.Empty, _viewModel.TotalScore) { IsExploded = false, Fill = OxyColor.FromRgb(Convert.ToByte(ConstantValue.TEXT_THEME_GREEN_R), Convert.ToByte(ConstantValue.TEXT_THEME_GREEN_G), Convert.ToByte(ConstantValue.TEXT_THEME_GREEN_B)) });
             model.Series.Add(ser1);
             CustomPlotView graph = new CustomPlotView
             {
@@ -100,7 +97,7 @@ namespace BrireRel.Pages
 
             stack_layout.Children.Add(graph, Constraint.Constant(0), Constraint.Constant(0), Constraint.Constant(square_size), Constraint.Constant(square_size));
             //Center
-            stack_layout.Children.Add(new RoundedBoxView
+            stack_layout.Children.Add(new LocalRoundedBoxView
             {
                 HeightRequest = centerSize,
                 WidthRequest = centerSize,
@@ -116,7 +113,7 @@ namespace BrireRel.Pages
                 VerticalTextAlignment = TextAlignment.Start,
                 HeightRequest = centerSize * 0.5
             };
-            lc.SetBinding(Label.TextProperty, QuestionViewModel.TotalPercentagePropertyName, BindingMode.Default, new CustomConverter.ExamScoreValueConverter());
+            lc.SetBinding(Label.TextProperty, QuestionViewModel.TotalPercentagePropertyName, BindingMode.Default, new BrireRel.CustomControls.CustomConverter.ExamScoreValueConverter());
             Label lb = new Label
             {
                 HorizontalOptions = LayoutOptions.Start,

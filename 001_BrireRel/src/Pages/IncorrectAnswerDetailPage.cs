@@ -120,7 +120,7 @@ namespace BrireRel.Pages
 
                 Children = {
                     label_answer,
-                    Utility.DrawLine(ConstantValue.TEXT_GRAY,Utility.ScreenWidth),
+                    Utility.DrawLine(ConstantValue.TEXT_GRAY,Utility.ScreenWidth,1),
                     _layout_images
                 }
             };
@@ -215,7 +215,7 @@ namespace BrireRel.Pages
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Children = {
                     BuildTitle(),
-                    Utility.DrawLine(ConstantValue.BG_LIGHT_GRAY, Utility.ScreenWidth),
+                    Utility.DrawLine(ConstantValue.BG_LIGHT_GRAY, Utility.ScreenWidth, 1),
                     _content_layout,
                     BuildBottomNav()
                 }
@@ -234,34 +234,34 @@ namespace BrireRel.Pages
         }
 
         /// <summary>
-        /// Saved drawings belong to the current question when their file path contains its Id. The
-        /// image row is cleared first so drawings from the previous question are dropped.
+        /// Shows the current question's answer images, fetched by their server paths. The image
+        /// row is cleared first so drawings from the previous question are dropped.
         /// </summary>
         async void RefreshDrawings ()
         {
-            List<string> files = BrireRel.Helpers.FileExtension.GetFilesInFolder ();
             _layout_images.Children.Clear ();
-            foreach ( string path in files ) {
-                if ( path.Contains ( _viewModel.Questions[_viewModel.CurrentCount].Id ) ) {
+            var answer = _viewModel.Questions[_viewModel.CurrentCount].Answer;
+            if ( answer == null )
+                return;
+            foreach ( string path in answer ) {
+                byte[] bytes = await _viewModel.FetchImageAsync ( ConstantValue.SERVER_HOST + path );
+                if ( bytes == null )
+                    continue;
 
-                    byte[] bytes = await BrireRel.Helpers.FileExtension.LoadPhotoAsync ( path );
-
-                    var image = new Image {
-                       Aspect=Aspect.AspectFill, Source = ImageSource.FromStream(() => new System.IO.MemoryStream( bytes))
-                    };
-                    var viewTapped = new TapGestureRecognizer
-                    {
-                        NumberOfTapsRequired = 1
-                    };
-                    // A tap opens the drawing full-size in a modal page, marked as already
-                    // submitted.
-                    viewTapped.Tapped += async (sender, e) => {
-                        await Navigation.PushModalAsync (new DrawingPadPage (new DrawingPadViewModel() { Url = path,Submitted = true,Bytes = bytes,Question = _viewModel.ConvertToQuestion()} ));
-                    };
-					image.GestureRecognizers.Add(viewTapped);
-                    _layout_images.Children.Add (image);
-                       
-                }
+                var image = new Image {
+                   Aspect=Aspect.AspectFill, Source = ImageSource.FromStream(() => new System.IO.MemoryStream( bytes))
+                };
+                var viewTapped = new TapGestureRecognizer
+                {
+                    NumberOfTapsRequired = 1
+                };
+                // A tap opens the drawing full-size in a modal page, marked as already
+                // submitted.
+                viewTapped.Tapped += async (sender, e) => {
+                    await Navigation.PushModalAsync (new DrawingPadPage (new DrawingPadViewModel() { Url = path,Submitted = true,Bytes = bytes,Question = _viewModel.ConvertToQuestion()} ));
+                };
+                image.GestureRecognizers.Add(viewTapped);
+                _layout_images.Children.Add (image);
             }
         }
 

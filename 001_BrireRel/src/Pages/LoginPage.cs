@@ -2,7 +2,6 @@ using System;
 using Autofac;
 using Xamarin.Forms;
 using XLabs.Forms.Controls;
-using XLabs.Forms.Mvvm;
 using BrireRel.ViewModels;
 using BrireRel.Helpers;
 using Toasts.Forms.Plugin.Abstractions;

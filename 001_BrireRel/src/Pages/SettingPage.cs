@@ -270,13 +270,13 @@ namespace BrireRel.Pages
             version_view_layout.Children.Add(grid_version);
             version_view_layout.Children.Add(CreateSeparatorLine());
 
-            // Settings are cleared and the stack is popped before Logoff runs. If Logoff fails,
-            // the user is already back on the start page with settings cleared.
+            // Logoff runs first, while the cookie is still stored; then Settings are cleared and
+            // the root page's login gate shows the login page.
             button_logout.Clicked += async (sender, e) =>
             {
+                await _service.Logoff();
                 Settings.ClearSettings();
                 await Navigation.PopToRootAsync();
-                await _service.Logoff();
             };
 
             // The height assumes six rows of LIST_VIEW_CELL_HEIGHT_SMALL each plus two 12-unit

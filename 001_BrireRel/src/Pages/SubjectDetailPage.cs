@@ -68,8 +68,7 @@ namespace BrireRel.Pages
 				PlotType=PlotType.XY,
 				Background = color,
 				TitleFontSize = ConstantValue.SIZE_EXTRA_LARGE,
-				Padding=new OxyThickness{ Top=ConstantValue.PADDING_VALUE, Bottom=ConstantValue.PADDING_VALUE, Left=ConstantValue.PADDING_VALUE, Right=ConstantValue.PADDING_VALUE},
-				LegendMaxWidth=100,
+				Padding=new OxyThickness(ConstantValue.PADDING_VALUE),
 			};
 
 			// Scores show from 60 to 100 at first. Panning or zooming can reach down to 0 but
@@ -99,7 +98,7 @@ namespace BrireRel.Pages
 			var series = new LineSeries {
 				Color = OxyColor.FromRgb (Convert.ToByte(ConstantValue.TEXT_THEME_R), Convert.ToByte(ConstantValue.TEXT_THEME_G), Convert.ToByte(ConstantValue.TEXT_THEME_B)),
 				StrokeThickness = 5,
-				Smooth=true,
+				InterpolationAlgorithm=InterpolationAlgorithms.CanonicalSpline,
 			};
 
 			// A score's position in ScoreList is its month on the 1–12 axis. For example, scores
@@ -237,7 +236,8 @@ namespace BrireRel.Pages
 				{								
 					var viewModel = new QuestionViewModel(Navigation);
 
-					this._viewMode.IsLoading=true;										
+					this._viewMode.IsLoading=true;
+					await this._viewMode.ClearExamIndicator(data[0]);
 					viewModel.ExamId=data[0];
 					await viewModel.LoadQuestion();					
 					viewModel.ExamType = (EnumExamType)Enum.Parse(typeof(EnumExamType),data[1]);

@@ -10,11 +10,11 @@ using BrireRel.Repository.Abstract;
 using BrireRel.Dependency;
 using BrireRel.Helpers;
 using BrireRel.Model;
-using BrireRel.SQLite.Service;
 using Refractored.Xam.Settings;
 using BrireRel.Network;
 using Newtonsoft.Json;
 using Xamarin.Forms;
+using Toasts.Forms.Plugin.Abstractions;
 
 namespace BrireRel.ViewModels
 {
@@ -86,72 +86,67 @@ namespace BrireRel.ViewModels
 		public async Task SendExamToTeacher (string examId){
 			try
 			{
-				var response = await _service.SendExamToTeacher(examId);
-				if (response.Success){
-					DependencyService.Get<IMessage>().ShortAlert("发送成功！");
-					// Busy flags are reset and OnRequestComplete is raised only after a successful
-					// send.
-					IsBusy = false;
-					IsNotBusy = true;
-					if (OnRequestComplete != null)
-						OnRequestComplete(this, null);
+				IsLoading = true;
+				var response = await _service.SendAnswerCardToTeacher(examId);
+				if (response.Error == null){
+					await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_INFO, ConstantValue.ALERT_INFO_ANSWERCARD_SUBMITTED);
+					// Reloaded so the sent card loses its draft buttons.
+					await LoadExams();
 				}
 				else
 				{
-					DependencyService.Get<IMessage>().ShortAlert("发送失败！");
+					await DisplayApiExceptionToast(response.Error.Errors);
 				}	
 			}
 			catch (WebException e)
 			{
-				// Network errors are not rethrown. If HandleNetworkException does not handle one,
-				// the message only reaches debug output.
-				if (!HandleNetworkException(e))
-					Debug.WriteLine(e.Message);
+				await DisplayNetworkError();
 			}
 			catch (HttpRequestException e)
 			{
-				if (!HandleNetworkException(e))
-					Debug.WriteLine(e.Message);
+				await DisplayNetworkError();
 			}
 
 			catch(Exception e)
 			{
-				Debug.WriteLine(e.Message);
+				LogMessage.Log(e.Message);
+			}
+			finally
+			{
+				IsLoading = false;
 			}
 		}
 		/// <summary>
-		/// Loads the exams.
+		/// Loads the representative's answer cards of this subject.
 		/// </summary>
 		public async Task LoadExams ()
 		{
 
 			try
 			{
-				var response = await _service.GetDraftExamListAsync();
-				if (response.Success){
+				var response = await _service.GetKdbCreatedExam();
+				if (response.Error == null){
 					// Replacing the whole collection, newest CreatedOn first, goes through the
 					// setter so bindings get one change notification.
-					ExamNewList = new ObservableCollection<ExamNew>(response.Value.OrderByDescending(e=>e.CreatedOn));
+					ExamNewList = new ObservableCollection<ExamNew>(response.Value.Where(e => e.SubjectId.ToString() == SubjectId).OrderByDescending(e=>e.CreatedOn));
 				}
 				else
 				{
-					DependencyService.Get<IMessage>().ShortAlert("发送失败！");
+					await DisplayApiExceptionToast(response.Error.Errors);
 				}	
 			}
 			catch (WebException e)
 			{
-				if (!HandleNetworkException(e))
-					Debug.WriteLine(e.Message);
+				await DisplayNetworkError();
 			}
 			catch (HttpRequestException e)
 			{
-				if (!HandleNetworkException(e))
-					Debug.WriteLine(e.Message);
+				await DisplayNetworkError();
 			}
 
 			catch(Exception e)
 			{
-				Debug.WriteLine(e.Message);
+				LogMessage.Log(e.Message);
 			}
 
 		}

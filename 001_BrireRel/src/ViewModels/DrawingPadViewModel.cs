@@ -8,7 +8,6 @@ using BrireRel.Helpers;
 using BrireRel.CustomControls;
 using Xamarin.Forms;
 using Toasts.Forms.Plugin.Abstractions;
-using BrireRel.Views.Shared;
 using System.Net;
 using System.Net.Http;
 
@@ -113,42 +112,37 @@ namespace BrireRel.ViewModels
         #endregion
 
         /// <summary>
-        /// Returns the server's Data only on State 5. Otherwise it returns an empty string, so
-        /// callers should test for empty rather than null. Failures from the upload are caught,
-        /// shown as a toast and reported.
+        /// Uploads the drawing as an answer image and returns the server's path. On a failure it
+        /// shows a toast and returns an empty string, so callers should test for empty rather than
+        /// null.
         /// </summary>
         public async Task<string> UploadImageAsync(byte[] imageBytes)
         {
             try
             {
-                var serviceResponse = await _service.UploadImage(imageBytes);
+                var serviceResponse = await _service.UploadAnswerImage(imageBytes);
 
-                if (serviceResponse != null)
+                if (serviceResponse.Error == null)
                 {
-                    if(serviceResponse.State == 5)
-                    {
-                        return serviceResponse.Data;
-                    }
-
-                    // A non-null response with any other state shows the server's own Description
-                    // for six seconds. A null response shows nothing.
-                    await App.ShowToast(serviceResponse.Description, ToastNotificationType.Error, string.Empty, TimeSpan.FromSeconds(6));
+                    return serviceResponse.Value;
                 }
+
+                await DisplayApiExceptionToast(serviceResponse.Error.Errors);
             }
             catch (WebException wex)
             {
-                await App.ShowToast(ErrorMessage.UNABLE_TO_CONNECT);
-                AppLogger.Report(wex);
+                await DisplayNetworkError();
+                LogMessage.Log(wex.Message);
             }
             catch (HttpRequestException hrex)
             {
-                await App.ShowToast(ErrorMessage.UNABLE_TO_CONNECT);
-                AppLogger.Report(hrex);
+                await DisplayNetworkError();
+                LogMessage.Log(hrex.Message);
             }
             catch (Exception ex)
             {
-                await App.ShowToast(ErrorMessage.ERROR_OCCURRED);
-                AppLogger.Report(ex);
+                await DisplayServerError();
+                LogMessage.Log(ex.Message);
             }
             return string.Empty;
         }

@@ -26,7 +26,7 @@ namespace BrireRel.ViewModels
         /// </summary>
         public static string ExamsPropertyName = "ExamGroups";
 
-        readonly IExamService _service;
+        protected readonly IExamService _service;
         /// <summary>
         /// PAGE_SIZE is both the page length sent to the server and the divisor for the page
         /// number. Changing it shifts which page follows the items already loaded.
@@ -274,6 +274,25 @@ namespace BrireRel.ViewModels
 
 
         /// <summary>
+        /// Opening an exam clears its new-exam dot, on the server and in the list.
+        /// </summary>
+        public async Task ClearExamIndicator(string examId)
+        {
+            try
+            {
+                var response = await _service.ClearExamIndicator(examId);
+                if (response.Error != null)
+                    return;
+                foreach (var exam in ExamItemList.Where(e => e.Id.ToString() == examId))
+                    exam.Indicator = false;
+            }
+            catch (Exception ex)
+            {
+                LogMessage.Log(ex.Message);
+            }
+        }
+
+        /// <summary>
         /// Runs only when PageNo is 2, meaning 30 to 59 items are held. It clears the indicator on
         /// frozen exams, and each local flag drops only after the server reports no error.
         /// </summary>
@@ -365,49 +384,55 @@ namespace BrireRel.ViewModels
                 }
             }
         }
+        /// <summary>
+        /// The next page of this type and status; a subject's list replaces it with the subject's
+        /// exams.
+        /// </summary>
+        protected virtual Task<ServiceResponse<IEnumerable<Exam>>> FetchExams(int pageNo)
+        {
+            // Type "P" requests both P and Y exams; any other type requests Y only.
+            var metaList = (examType == "P") ? new[] { EnumExamRequestType.P, EnumExamRequestType.Y } : new[] { EnumExamRequestType.Y };
+            var metaListString = string.Join(",", metaList.ToArray());
+            return _service.GetExamListByType(metaListString, ExamStatus, pageNo, PAGE_SIZE);
+        }
+
         public async Task GetExams()
         {
             try
             {
-                // Type "P" requests both P and Y exams; any other type requests Y only.
-                var metaList = (examType == "P") ? new[] { EnumExamRequestType.P, EnumExamRequestType.Y } : new[] { EnumExamRequestType.Y };
+                IsLoading = true;
                 // The page comes from the items already held, e.g. 60 items gives page 3.
                 int page_no = ExamItemList.Count / PAGE_SIZE + 1;
 
-                var metaListString = string.Join(",", metaList.ToArray());
-
-                var response = await _service.GetExamListByType(metaListString, ExamStatus, page_no, PAGE_SIZE);
+                var response = await FetchExams(page_no);
                 var error = response.Error;
                 if (error == null)
                 {
-                    var exams = response.Value.ToArray();
+                    // Skips exams already held, so a page fetched twice adds no row twice.
+                    var page = response.Value.ToArray();
+                    var exams = page.Where(e => !ExamItemList.Any(i => i.Id == e.Id)).ToArray();
                     var groups = from e in exams group e by e.YearMonth;
-                    var grouped = new ObservableCollection<ExamGroup>(groups.Select(e => new ExamGroup(e)));
 
-                    foreach (var exam in exams)
+                    foreach (var month in groups)
                     {
-                        // The lookup key is the release year followed by the month number without
+                        // The key is the release year followed by the month number without
                         // padding, e.g. March 2023 gives "20233".
-                        var group = ExamGroups.FirstOrDefault(m => m.YearMonth == exam.Releasedate.Year.ToString() + exam.Releasedate.Month.ToString());
+                        var group = ExamGroups.FirstOrDefault(m => m.YearMonth == month.Key);
 
                         if (group == null)
                         {
-                            ExamGroups.Add(grouped.FirstOrDefault(m => m.YearMonth == exam.Releasedate.Year.ToString() + exam.Releasedate.Month.ToString()));
+                            ExamGroups.Add(new ExamGroup(month));
                         }
                         else
                         {
-                            foreach (var item in grouped)
+                            foreach (var item in month)
                             {
-                                if (item.YearMonth == group.YearMonth)
-                                {
-                                    foreach (var item2 in item)
-                                    {
-                                        group.Add(item2);
-                                    }
-                                }
+                                group.Add(item);
                             }
                         }
                     }
+                    ExamItemList.AddRange(exams);
+                    OnPropertyChanged(nameof(PageNo));
 
                     // Newest month comes first: groups are sorted descending by the latest release
                     // date each one holds.
@@ -419,7 +444,7 @@ namespace BrireRel.ViewModels
 
                     // A page shorter than PAGE_SIZE means the server has no more items. For
                     // example, 12 returned gives true and 30 returned gives false.
-                    IsLoadedAllItems = exams.Length == 0 || exams.Length < PAGE_SIZE;
+                    IsLoadedAllItems = page.Length == 0 || page.Length < PAGE_SIZE;
                 }
                 else
                     await DisplayApiExceptionToast(error.Errors);
@@ -432,6 +457,10 @@ namespace BrireRel.ViewModels
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                IsLoading = false;
             }
         }
     }

@@ -364,6 +364,17 @@ namespace BrireRel.ViewModels
             try
             {
                 var response = await _service.GetExamCount();
+                if (response.Error == null)
+                {
+                    ParticipatedExamsNumber = response.Value.FinishExamCount.ToString();
+                    PendingExamsNumber = response.Value.PendingExamCount.ToString();
+                    ParticipatedHwsNumber = response.Value.FinishHwCount.ToString();
+                    PendingHwsNumber = response.Value.PendingHwCount.ToString();
+                }
+                else
+                {
+                    await DisplayApiExceptionToast(response.Error.Errors);
+                }
             }
             catch (WebException web_ex)
             {
@@ -393,7 +404,7 @@ namespace BrireRel.ViewModels
                 foreach (Message m in this.Messages)
                 {
                     // update message status
-                    var response_message = await this._service_message.UpdateMessage(m.MessageId, EnumMessageStatus.Read.ToString());
+                    var response_message = await this._service_message.UpdateMessage(m.Id, EnumMessageStatus.Read.ToString());
                     if (response_message.Error != null
                         || response_message.Value == false)
                     {

@@ -50,7 +50,7 @@ namespace BrireRel.ViewModels
             FavouriteQuestion question = Questions[CurrentCount];
             Question q = new Question
             {
-                ID = question.Id,
+                ID = int.Parse(question.Id),
                 Answer = question.Answer,
                 AnswerString = question.AnswerString,
                 Content = question.Content,
@@ -141,15 +141,20 @@ namespace BrireRel.ViewModels
             }
         }
         /// <summary>
-        /// Always marks the current question as a favourite, never unmarks it. The service result
-        /// is not read. Only WebException and HttpRequestException become a network notice; any
-        /// other exception reaches the caller.
+        /// 已掌握: takes the current question out of the book on the server, then tells the list
+        /// (MSG_REMOVE_FAVOURITE_LIST). Only WebException and HttpRequestException become a network
+        /// notice; any other exception reaches the caller.
         /// </summary>
         public async Task UpdateFavourite()
         {
             try
             {
-                ServiceResponse<bool> res = await _service.UpdateFavouriteState(Questions[CurrentCount].Id, true);
+                var question = Questions[CurrentCount];
+                ServiceResponse<bool> res = await _service.UpdateFavourite(question.Id.ToString(), false);
+                if (res.Error == null)
+                    MessagingCenter.Send<IncorrectAnswerDetailViewModel, FavouriteQuestion>(this, ConstantValue.MSG_REMOVE_FAVOURITE_LIST, question);
+                else
+                    await DisplayApiExceptionToast(res.Error.Errors);
             }
             catch (WebException webExp)
             {

@@ -6,7 +6,6 @@ using BrireRel.Model;
 using BrireRel.Repository.Abstract;
 using BrireRel.Helpers;
 using System.Threading.Tasks;
-using BrireRel.Views.Shared;
 using Xamarin.Forms;
 using System.Net.Http;
 using System.Net;
@@ -182,32 +181,31 @@ namespace BrireRel.ViewModels
 
         public async Task LoadFavouriteQuestions()
         {
-            var userId = AppSettings.GetUserId();
-
             try
             {
-                // On a null response, another state or an exception, both collections keep their
-                // previous contents. Failures are only logged.
-                var serviceResponse = await _service.GetFavouriteQuestions(userId, 1, 50);
-                if (serviceResponse != null && serviceResponse.State == 5)
+                // On an error reply or an exception both collections keep their previous
+                // contents.
+                var serviceResponse = await _service.GetFavourite();
+                if (serviceResponse.Error == null)
                 {
-                    this.FavouriteAnswers = ConvertToCollection(serviceResponse.Data);
+                    this.FavouriteAnswers = ConvertToCollection(serviceResponse.Value);
                     // This is a separate copy, so edits to Answers never alter FavouriteAnswers.
-                    this.Answers = ConvertToCollection(serviceResponse.Data);
+                    this.Answers = ConvertToCollection(serviceResponse.Value);
                     return;
                 }
+                await DisplayApiExceptionToast(serviceResponse.Error.Errors);
             }
             catch (WebException wex)
             {
-                AppLogger.Report(wex);
+                await DisplayNetworkError();
             }
             catch (HttpRequestException hrex)
             {
-                AppLogger.Report(hrex);
+                await DisplayNetworkError();
             }
             catch (Exception ex)
             {
-                AppLogger.Report(ex);
+                LogMessage.Log(ex.Message);
             }
 
         }

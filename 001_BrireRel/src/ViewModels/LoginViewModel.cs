@@ -1,4 +1,6 @@
 using System;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Autofac;
@@ -129,17 +131,42 @@ namespace BrireRel.ViewModels
 
         protected async Task ExecuteLoginCommand()
         {
+            if (!await IsValid()) return;
+
             try
             {
-                // Clearing runs before loading, so the fetched lists are not wiped afterwards.
+                IsLoading = true;
+                // Clearing runs before the login, which stores the user's school id that the lists
+                // are loaded for.
                 Settings.ClearSettings();
 
+                var response = await _service.Login(new User { AccountName = LoginName, Password = Password });
+                if (response.Error != null)
+                {
+                    await DisplayApiExceptionToast(response.Error.Errors);
+                    return;
+                }
+
+                Settings.UserNameSettings = LoginName;
                 await LoadMetaData();
+                await _navigation.PopToRootAsync();
+            }
+            catch (WebException)
+            {
+                await DisplayNetworkError();
+            }
+            catch (HttpRequestException)
+            {
+                await DisplayNetworkError();
             }
             catch (Exception e)
             {
                 var log = e.Message;
                 LogMessage.Log(log);
+            }
+            finally
+            {
+                IsLoading = false;
             }
         }
 

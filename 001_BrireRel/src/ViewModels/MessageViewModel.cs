@@ -74,12 +74,12 @@ namespace BrireRel.ViewModels
         {
             try
             {
-                var response = await _service.List();
-                var result = response.Data;
+                var response = await _service.GetMessages(string.Empty, string.Empty);
+                var result = response.Value;
                 
                 if (response.Error == null)
                 {
-                    // Data is read only when Error is null. The whole collection is replaced,
+                    // Value is read only when Error is null. The whole collection is replaced,
                     // newest CreatedOn first, so bound lists rebind through the Messages notice.
                     this.Messages = new ObservableCollection<Message>(result.OrderByDescending(m => m.CreatedOn));
                 }
@@ -127,7 +127,7 @@ namespace BrireRel.ViewModels
 
                     // A non-numeric id makes int.Parse throw, and a null Messages fails in the
                     // loop above. Both reach the general catch and show the server error notice.
-                    var response = await _service.MarkMessageAsRead(int.Parse(SelectedMessageID));
+                    var response = await _service.UpdateMessage(int.Parse(SelectedMessageID), EnumMessageStatus.Read.ToString());
                     // The refresh message is sent only when the server reports no error.
                     if (response.Error == null)
                     {

@@ -484,16 +484,9 @@ namespace BrireRel.ViewModels
 				HtmlWebViewSource source = new HtmlWebViewSource ();
 
 				if (QuestionContent != null) {
-					int src = this.QuestionContent.IndexOf ("src=");
-
-					if (src == -1) {
-						source.Html = QuestionContent;
-					} else {
-						// The offset of 5 skips `src="` so the host goes in front of the path:
-						// `src="/a.png"` becomes `src="` + SERVER_HOST + `/a.png"`. Only the first
-						// src in the content is rewritten.
-						source.Html = QuestionContent.Insert (src + 5, ConstantValue.SERVER_HOST);
-					}
+					// The host goes in front of every path: `src="/a.png"` becomes `src="` +
+					// SERVER_HOST + `/a.png"`.
+					source.Html = QuestionContent.Replace ("src=\"", "src=\"" + ConstantValue.SERVER_HOST);
 				} else {
 					source.Html = String.Empty;
 				}
@@ -617,12 +610,20 @@ namespace BrireRel.ViewModels
 
 			try
 			{
-				response = await _service.GetExamQuestions (ExamId, false);
+				response = await _service.GetQuestionList (ExamId);
 
 				if (response.Error != null) {
 					await DisplayApiExceptionToast (response.Error.Errors);
 				} else {
 					ExamName = response.Value.ExamName;
+					AnswerId = response.Value.AnswerId;
+					ExamStatus = response.Value.Status;
+					IsSubmitted = ExamStatus != EnumExamStatus.Released;
+					IsMarked = ExamStatus == EnumExamStatus.Marked;
+					LimitSeconds = response.Value.LimitSeconds;
+					UsedSeconds = response.Value.UsedSeconds;
+					TotalScore = response.Value.TotalScore;
+					TotalValue = response.Value.TotalValue;
 					Questions = response.Value.Questions.OrderBy (q => q.ID).ToArray ();
 					// CurrentCount has to be within the sorted array here, and the flag goes on
 					// the question at that position after sorting by ID.
@@ -630,13 +631,26 @@ namespace BrireRel.ViewModels
 
 					TotalQuestionNumber = Questions.Count ();
 
-					// Images are fetched one at a time, one awaited request for each question that
-					// has content. A failed fetch leaves ImageSource null, and FetchImageAsync
-					// shows its own toast.
+					// The answer card's groups, one a type in the order 单选, 多选, 判断, 填空, 问答,
+					// with Ids 0, 1, 2... and PageSize rows a page.
+					var types = new [] { EnumQuestionType.单选, EnumQuestionType.多选, EnumQuestionType.判断, EnumQuestionType.填空, EnumQuestionType.问答 };
+					var groups = new List<ExamQuestionGroup> ();
+					foreach (var type in types) {
+						var questions = Questions.Where (q => q.QuestionType == type.ToString ()).ToList ();
+						if (questions.Count > 0)
+							groups.Add (new ExamQuestionGroup { Id = groups.Count, QuestionType = type.ToString (), Questions = questions });
+					}
+					ExamGroups = groups;
+					TotalCardPageNumber = groups.Sum (g => (int)Math.Ceiling (g.Questions.Count / (double)PageSize));
+
+					// Answer images (the server paths in Answer of 填空 and 问答) are fetched one at a
+					// time. A failed fetch leaves Bytes null, and FetchImageAsync shows its own toast.
 					foreach (Question q in this.Questions) {
-						if (!String.IsNullOrEmpty(q.QuestionContent))
+						if (q.Answer != null && (q.QuestionType == EnumQuestionType.填空.ToString () || q.QuestionType == EnumQuestionType.问答.ToString ()))
 						{
-							q.ImageSource = await this.FetchImageAsync (q.QuestionContent);
+							q.Images = new List<QuestionImage> ();
+							foreach (var path in q.Answer.Where (a => !String.IsNullOrEmpty (a)))
+								q.Images.Add (new QuestionImage { Path = path, Bytes = await this.FetchImageAsync (ConstantValue.SERVER_HOST + path) });
 						}
 					}
 				}
@@ -726,7 +740,7 @@ namespace BrireRel.ViewModels
 
 			try
 			{
-				response = await _image_service.UploadImage (imageBytes);
+				response = await _image_service.UploadAnswerImage (imageBytes);
 
 				if (response.Error == null) {
 					return response.Value;
@@ -837,8 +851,7 @@ namespace BrireRel.ViewModels
 
 		/// <summary>
 		/// This is async void, so callers cannot await it or see when it finishes. Errors are
-		/// handled inside. The request is keyed by ExamName, so it needs LoadQuestion to have set
-		/// that name first.
+		/// handled inside. The request is keyed by ExamId.
 		/// </summary>
 		public async void LoadExamStatistics()
 		{
@@ -846,7 +859,7 @@ namespace BrireRel.ViewModels
 
 			try
 			{
-				response = await _service.GetUserExamStatistics (this.ExamName);
+				response = await _service.GetExamStatistics (this.ExamId);
 
 				if (response.Error != null) {
 					await DisplayApiExceptionToast (response.Error.Errors);
@@ -896,8 +909,8 @@ namespace BrireRel.ViewModels
 			{
 				var page = _navigation.NavigationStack.LastOrDefault ();
 
-				// Last page is not question sheet pages
-				if (page is ExamDetailPage || page is AnswerCardPage || page is AnswerSheetPage) {
+				// Last page is not question sheet pages (the timer may fire after the exam was left)
+				if (!IsExamPage (page)) {
 					return;
 				}
 
@@ -910,11 +923,20 @@ namespace BrireRel.ViewModels
 				// + 100 = 3823, which is sent as the string "3823".
 				int elapsedSeconds = elapsed.Hours * 60 * 60 + elapsed.Minutes * 60 + elapsed.Seconds + UsedSeconds;
 
-				response = await _service.SaveAnswerTime (AnswerId, elapsedSeconds.ToString ());
+				// 交卷: the changed answers, then the used time, which submits the sheet.
+				await SaveQuestions ();
+				response = await _service.SaveExamTime (AnswerId, elapsedSeconds.ToString ());
 
 				// Response
 				if (response.Error != null) {
 					await DisplayApiExceptionToast (response.Error.Errors);
+				} else {
+					IsSubmitted = true;
+					MessagingCenter.Send<QuestionViewModel, string> (this, ConstantValue.MSG_EXAM_SUBMITTED, ExamId);
+					// Back to the list the exam was opened from.
+					while (IsExamPage (_navigation.NavigationStack.LastOrDefault ())) {
+						await _navigation.PopAsync ();
+					}
 				}
 			}
 			catch(WebException webex)
@@ -931,6 +953,11 @@ namespace BrireRel.ViewModels
 				// timer with no user action involved.
 				LogMessage.Log (ex.Message);
 			}
+		}
+
+		static bool IsExamPage (Page page)
+		{
+			return page is ExamDetailPage || page is AnswerCardPage || page is AnswerSheetPage;
 		}
 
 		public async Task ExecuteSaveAnswerTimeCommand()

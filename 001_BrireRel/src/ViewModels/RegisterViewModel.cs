@@ -1,4 +1,3 @@
-using XLabs.Ioc;
 using XLabs.Platform.Device;
 using System;
 using System.Threading.Tasks;
@@ -8,7 +7,7 @@ using BrireRel.Model;
 using Xamarin.Forms;
 using BrireRel.Helpers;
 using BrireRel.Network;
-using BrireRel.Network.Error;
+using BrireRel.Pages;
 using Autofac;
 using System.Net.Http;
 using System.Net;
@@ -141,12 +140,13 @@ namespace BrireRel.ViewModels
         {
             if (!await IsInputValid()) return;
 
-            var response = await _service.Register(this);
+            var response = await _service.Register(new User { AccountName = Email, Password = Password, ConfirmPassword = Password, PhoneNumber = Telephone, Type = Type, Code = VerifyCode });
             if (response.Error != null)
             {
                 await DisplayApiExceptionToast(response.Error.Errors);
                 return;
             }
+            Settings.UserNameSettings = Email;
 
             // display message
             await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_SUCCESS, ConstantValue.ALERT_SUCCESS_REGISTER);

@@ -182,7 +182,7 @@ namespace BrireRel.ViewModels
                     StartTimer();
 
                     var response = await _service.RetrieveCode(Settings.UserNameSettings);
-                    if (response != null)
+                    if (response.Error != null)
                     {
                         await DisplayApiExceptionToast(response.Error.Errors);
                         
@@ -299,13 +299,13 @@ namespace BrireRel.ViewModels
                 if (valid)
                 {
                     bool isSuccess = false;
-                    // Only Content == true counts as success. A false result shows the server's
+                    // Only Value == true counts as success. A false result shows the server's
                     // errors when they are present and otherwise the network message. A null
                     // response shows the unknown-error message.
-                    ServiceResponse<bool> response = await _service.ResetPassword(Settings.UserNameSettings, this.VerifyCode, this.Password);
+                    ServiceResponse<bool> response = await _service.ResetPassword(Settings.UserNameSettings, this.Password, this.VerifyCode);
                     if(response != null)
                     {
-                        if (response.Content == true)
+                        if (response.Value == true)
                         {    
                             isSuccess = true;                           
                         }
@@ -313,7 +313,7 @@ namespace BrireRel.ViewModels
                         {
                             if (response.Error != null)
                             {
-                                await DisplayToast(ToastNotificationType.Error, ConstantValue.ALERT_ERROR, response.Error.Errors);
+                                await DisplayApiExceptionToast(response.Error.Errors);
                             }
                             else
                             {
@@ -328,11 +328,10 @@ namespace BrireRel.ViewModels
 
                     if(isSuccess == true)
                     {
-                        // The page is popped before the success message is sent, so subscribers
-                        // receive it after this page has left the navigation stack.
+                        // The page is popped before the success message is shown.
                         await this._navigation.PopAsync();
 
-                        MessagingCenter.Send<ResetPasswordViewModel>(this, MessengerKey.ResetPasswordSuccessorful.ToString());
+                        await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_INFO, ConstantValue.ALERT_INFO_PASSWORD_UPDATED);
 
 
                     }

@@ -21,6 +21,7 @@ namespace BrireRel.ViewModels
 			{            
 				_service = AppContainer.Container.Resolve<IExamService>();
 			}
+			_subjects = new List<Subject> ();
 		}
 
 		public IEnumerable<Subject> Subjects {
@@ -38,15 +39,14 @@ namespace BrireRel.ViewModels
 			}
 		}
 
+		/// <summary>
+		/// On an error reply or a failure it shows the error and leaves Subjects as it was
+		/// (empty at first).
+		/// </summary>
 		public async System.Threading.Tasks.Task LoadSubjects(){
-			ServiceResponse<IEnumerable<Subject>> response = await _service.GetSubjects ();
-
-			// Any non-success status throws and leaves Subjects as it was. The exception message
-			// is the failure code's name.
-			if (response.Status.StatusCode != EnumStatusCode.Success) {
-				throw new WebException (EnumWebExceptionCode.ServerReturnFailure.ToString());
-			} else {
-				Subjects = response.ResponseData;
+			var subjects = await LoadListAsync (() => _service.Subjects ());
+			if (subjects != null) {
+				Subjects = subjects;
 			}
 		}		
 	}

@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Net;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using Toasts.Forms.Plugin.Abstractions;
 using Xamarin.Forms;
 using BrireRel.Helpers;
+using BrireRel.Network;
 
 namespace BrireRel.ViewModels
 {
@@ -93,12 +97,46 @@ namespace BrireRel.ViewModels
             await DisplayToast(ToastNotificationType.Error, ConstantValue.ALERT_ERROR, ConstantValue.ALERT_ERROR_SERVER);
         }
 
+        /// <summary>
+        /// Runs a list call with IsLoading up. On an error reply or an exception it shows the error
+        /// and returns null.
+        /// </summary>
+        protected async Task<IEnumerable<T>> LoadListAsync<T>(Func<Task<ServiceResponse<IEnumerable<T>>>> call)
+        {
+            try
+            {
+                IsLoading = true;
+                var response = await call();
+                if (response.Error == null)
+                    return response.Value;
+                await DisplayApiExceptionToast(response.Error.Errors);
+            }
+            catch (WebException)
+            {
+                await DisplayNetworkError();
+            }
+            catch (HttpRequestException)
+            {
+                await DisplayNetworkError();
+            }
+            catch (Exception ex)
+            {
+                LogMessage.Log(ex.Message);
+                await DisplayServerError();
+            }
+            finally
+            {
+                IsLoading = false;
+            }
+            return null;
+        }
+
         #region Implementation of INotifyPropertyChanged
 
         [field: NonSerialized]
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public virtual void OnPropertyChanged(string propertyName)
+        public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             // The handler is copied to a local so a subscriber removed between the null check and
             // the call cannot leave a null to invoke.

@@ -8,10 +8,10 @@ namespace BrireRel.Repository.Abstract
     public interface IMessageService
     {
         /// <summary>
-        /// Status and type filters are passed as strings.
+        /// Status and type filters are passed as strings; an empty one means any.
         /// </summary>
         Task<ServiceResponse<IEnumerable<Message>>> GetMessages(string status, string type);
 
-        Task<ServiceResponse<bool>> MarkMessageAsRead(int id);
+        Task<ServiceResponse<bool>> UpdateMessage(int id, string status);
     }
 }

@@ -108,9 +108,9 @@ namespace BrireRel.Repository.Concrete
             var httpClient = new HttpClient(handler1);
             var response = await httpClient.GetHttpContentWithToken<ServiceResponse<ExamQuestion>>(SERVICE_QUESTION_LIST + "/" + examId);
             // Stamps the requested id onto the result so callers get it back alongside the
-            // questions. Data must be non-null here, or this line throws before the response is
-            // returned.
-            response.Data.ExamId = examId;
+            // questions; a failed reply has no Value and carries its Error instead.
+            if (response.Value != null)
+                response.Value.ExamId = examId;
             return response;
         }
 

@@ -13,8 +13,9 @@ using BrireRel.Repository.Abstract;
 namespace BrireRel.Repository.Concrete
 {
     /// <summary>
-    /// Each method builds its own HttpClient with a fresh CookieContainer, so no cookies carry over
-    /// between uploads or downloads.
+    /// Each method builds its own HttpClient with a fresh CookieContainer holding only the session
+    /// cookie. Value holds the result (the stored file's server path, or the image bytes); Error is
+    /// set on a failed status or a thrown request.
     /// </summary>
     public class ImageService : IImageService
     {
@@ -28,10 +29,9 @@ namespace BrireRel.Repository.Concrete
 
         #region UploadImage
         /// <summary>
-        /// Posts the avatar as multipart form data together with the current user name. The
-        /// server's reply is returned whatever its status code, so callers must check
-        /// IsSuccessStatusCode. When the request throws, the message is logged and null is
-        /// returned.
+        /// Posts the avatar as multipart form data together with the current user name. The reply,
+        /// a JSON string, is the stored file's server path. When the request throws, the message
+        /// is logged and Error carries the network error text.
         /// </summary>
         public async Task<ServiceResponse<string>> UploadImage(byte[] data)
         {
@@ -42,6 +42,7 @@ namespace BrireRel.Repository.Concrete
                 {
                     CookieContainer = cookieContainer
                 };
+                cookieContainer.Add(new Uri(ConstantValue.SERVER_HOST), new Cookie(ConstantValue.APP_COOKIE_NAME, Settings.ApplicationCookieSettings));
 
                 using (HttpClient httpClient = new HttpClient(handler))
                 {
@@ -65,24 +66,23 @@ namespace BrireRel.Repository.Concrete
                     string fileName = token.ToString() + ".jpg";
                     content = new ByteArrayContent(data);
                     content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data");
-                    content.Headers.ContentDisposition.Parameters.Add(new NameValueHeaderValue("Filedata"));
+                    content.Headers.ContentDisposition.Parameters.Add(new NameValueHeaderValue("name", "Filedata"));
                     content.Headers.ContentDisposition.Parameters.Add(new NameValueHeaderValue("filename", fileName));
                     form.Add(content);
                     
                                 
-                    HttpResponseMessage response = await httpClient.PostAsync(EndPoints.ServerRootAddress + String.Format(SERVICE_ADDRESS), form).ConfigureAwait(false);
+                    HttpResponseMessage response = await httpClient.PostAsync(ApiConstants.API_URL + String.Format(SERVICE_ADDRESS), form).ConfigureAwait(false);
 
-                    // The body is read even for error status codes, so Content may hold an error
-                    // text rather than a result.
                     string result = await response.Content.ReadAsStringAsync();
                     ServiceResponse<string> user = new ServiceResponse<string>()
                     {
                         Content = result,
-                        Header = response.Headers,
-                        RequestMessage = response.RequestMessage,
-                        StatusCode = response.StatusCode,
-                        IsSuccessStatusCode = response.IsSuccessStatusCode
+                        StatusCode = response.StatusCode
                     };
+                    if (response.IsSuccessStatusCode)
+                        user.SetValueFromJson(result);
+                    else
+                        user.Error = NetworkUtility.CreateApiException(response);
                     return user;
 
                 }
@@ -100,14 +100,13 @@ namespace BrireRel.Repository.Concrete
                 LogMessage.Log(ex.Message);
             }
 
-            return null;
+            return new ServiceResponse<string> { Error = new ApiException { Message = ConstantValue.ALERT_ERROR_NETWORK } };
         }
         #endregion
 
         #region UploadAnswerImage
         /// <summary>
-        /// Same contract as UploadImage: the reply is returned for any status code, and null is
-        /// returned after a logged exception. No user name field is added to the form here.
+        /// Same contract as UploadImage. No user name field is added to the form here.
         /// </summary>
         public async Task<ServiceResponse<string>> UploadAnswerImage(byte[] data)
         {
@@ -118,6 +117,7 @@ namespace BrireRel.Repository.Concrete
                 {
                     CookieContainer = cookieContainer
                 };
+                cookieContainer.Add(new Uri(ConstantValue.SERVER_HOST), new Cookie(ConstantValue.APP_COOKIE_NAME, Settings.ApplicationCookieSettings));
 
                 using (HttpClient httpClient = new HttpClient(handler))
                 {
@@ -129,22 +129,23 @@ namespace BrireRel.Repository.Concrete
                     string fileName = token.ToString() + ".jpg";
                     HttpContent content = new ByteArrayContent(data);
                     content.Headers.ContentDisposition = new ContentDispositionHeaderValue("form-data");
-                    content.Headers.ContentDisposition.Parameters.Add(new NameValueHeaderValue("Filedata"));
+                    content.Headers.ContentDisposition.Parameters.Add(new NameValueHeaderValue("name", "Filedata"));
                     content.Headers.ContentDisposition.Parameters.Add(new NameValueHeaderValue("filename", fileName)); 
                     form.Add(content);
                   
 
-                    HttpResponseMessage response = await httpClient.PostAsync(EndPoints.ServerRootAddress + String.Format(SERVICE_ADDRESS_ANSWERIMAGE_UPLOAD, Settings.UserNameSettings), form).ConfigureAwait(false);
+                    HttpResponseMessage response = await httpClient.PostAsync(ApiConstants.API_URL + String.Format(SERVICE_ADDRESS_ANSWERIMAGE_UPLOAD, Settings.UserNameSettings), form).ConfigureAwait(false);
 
                     string result = await response.Content.ReadAsStringAsync();
                     ServiceResponse<string> answer = new ServiceResponse<string>()
                     {
                         Content = result,
-                        Header = response.Headers,
-                        RequestMessage = response.RequestMessage,
-                        StatusCode = response.StatusCode,
-                        IsSuccessStatusCode = response.IsSuccessStatusCode
+                        StatusCode = response.StatusCode
                     };
+                    if (response.IsSuccessStatusCode)
+                        answer.SetValueFromJson(result);
+                    else
+                        answer.Error = NetworkUtility.CreateApiException(response);
 
                     return answer;
                 }
@@ -162,7 +163,7 @@ namespace BrireRel.Repository.Concrete
                 LogMessage.Log(ex.Message);
             }
 
-            return null;
+            return new ServiceResponse<string> { Error = new ApiException { Message = ConstantValue.ALERT_ERROR_NETWORK } };
         }
         #endregion
 
@@ -182,13 +183,16 @@ namespace BrireRel.Repository.Concrete
                 {
                     CookieContainer = cookieContainer
                 };
+                cookieContainer.Add(new Uri(ConstantValue.SERVER_HOST), new Cookie(ConstantValue.APP_COOKIE_NAME, Settings.ApplicationCookieSettings));
 
                 // No Timeout is set here, so HttpClient's default of 100 seconds applies.
                 using (HttpClient httpClient = new HttpClient(handler))
                 {
-                    // The status code is not checked before reading, so a 404 still yields a
-                    // response whose Content holds the error body's bytes.
                     var result = await httpClient.GetAsync(url);
+                    if (!result.IsSuccessStatusCode)
+                    {
+                        return new ServiceResponse<byte[]> { StatusCode = result.StatusCode, Error = NetworkUtility.CreateApiException(result) };
+                    }
 
                     using (MemoryStream memStream = new MemoryStream())
                     {
@@ -199,13 +203,8 @@ namespace BrireRel.Repository.Concrete
                        
                         ServiceResponse<byte[]> serviceResponse = new ServiceResponse<byte[]>()
                         {
-
-                            Content = memStream.ToArray(),
-                            Header = result.Headers,
-                            RequestMessage = result.RequestMessage,
-                            StatusCode = result.StatusCode,
-                            IsSuccessStatusCode = result.IsSuccessStatusCode,
-
+                            Value = memStream.ToArray(),
+                            StatusCode = result.StatusCode
                         };
                         return serviceResponse;
 
@@ -226,9 +225,7 @@ namespace BrireRel.Repository.Concrete
                 LogMessage.Log(ex.Message);
             }
 
-            // Null means the request threw; a non-null result may still carry a failed status
-            // code.
-            return null;
+            return new ServiceResponse<byte[]> { Error = new ApiException { Message = ConstantValue.ALERT_ERROR_NETWORK } };
         }
         #endregion
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using BrireRel.Repository.Abstract;
 using Newtonsoft.Json.Serialization;
 using BrireRel.Network;
+using BrireRel.Helpers;
 using System.Net;
 using System.Net.Http;
 
@@ -12,8 +13,9 @@ namespace BrireRel.Repository.Concrete
 {
     /// <summary>
     /// Every method builds its own HttpClient and CookieContainer, so no cookie survives between
-    /// calls except the session value kept in Settings.KxCookieValue. That value is copied into the
-    /// container before a request and read back after the calls that can refresh it.
+    /// calls except the session value kept in Settings.ApplicationCookieSettings. That value is
+    /// copied into the container before a request and read back after the calls that can refresh
+    /// it. Error is set only on failure.
     /// </summary>
     public class RegisterService : IRegisterService
 	{
@@ -40,8 +42,7 @@ namespace BrireRel.Repository.Concrete
 		#region IRegisterService implementations
 		/// <summary>
 		/// Posts the user as JSON. On success only the session cookie is stored and Value stays
-		/// null. On failure Value is the body parsed as a User, so callers must check StatusCode
-		/// before reading Value.
+		/// null. On failure Error holds the server's message.
 		/// </summary>
 		public async Task<ServiceResponse<User>> Register(User user)
 		{
@@ -64,9 +65,9 @@ namespace BrireRel.Repository.Concrete
 				CookieCollection cookies= cookieContainer.GetCookies(new System.Uri(client.BaseAddress.AbsoluteUri));
 				foreach (Cookie cookie in cookies) 
 				{
-					if (cookie.Name == ".AspNet.ExternalCookie") 
+					if (cookie.Name == ConstantValue.APP_COOKIE_NAME) 
 					{
-						Settings.KxCookieValue = cookie.Value;
+						Settings.ApplicationCookieSettings = cookie.Value;
 						break;
 					}
 				}
@@ -75,7 +76,7 @@ namespace BrireRel.Repository.Concrete
 			else
 			{
 				// if error, parse the returned details
-				serviceResponse.Value = JsonConvert.DeserializeObject<User>(responseContent);
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 
 			serviceResponse.StatusCode = response.StatusCode;
@@ -86,7 +87,7 @@ namespace BrireRel.Repository.Concrete
 
 		/// <summary>
 		/// Sends the stored session cookie with the profile. On success Value stays at its default
-		/// false, so success has to be read from StatusCode, not Value.
+		/// false, so success has to be read from Error, not Value.
 		/// </summary>
 		public async Task<ServiceResponse<bool>> PostUserDetail(UserDetail userDetail)
 		{
@@ -97,10 +98,10 @@ namespace BrireRel.Repository.Concrete
 			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
 			client.DefaultRequestHeaders.Add ("Accept", "application/json");
 			CookieCollection cookies = new CookieCollection ();
-			var cookieValue = Settings.KxCookieValue;
+			var cookieValue = Settings.ApplicationCookieSettings;
 			// The name must match the session cookie name read back in Register and Login, or the
 			// stored value is not sent as that cookie.
-			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
 			cookies.Add (cookie);
 			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
 
@@ -117,9 +118,9 @@ namespace BrireRel.Repository.Concrete
 				cookies= cookieContainer.GetCookies(new System.Uri(client.BaseAddress.AbsoluteUri));
 				foreach (Cookie c in cookies) 
 				{
-					if (c.Name == ".AspNet.ExternalCookie") 
+					if (c.Name == ConstantValue.APP_COOKIE_NAME) 
 					{
-						Settings.KxCookieValue = c.Value;
+						Settings.ApplicationCookieSettings = c.Value;
 						break;
 					}
 				}
@@ -128,7 +129,7 @@ namespace BrireRel.Repository.Concrete
 			else
 			{
 				// if error, parse the returned details
-				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 
 			serviceResponse.StatusCode = response.StatusCode;
@@ -139,8 +140,7 @@ namespace BrireRel.Repository.Concrete
 
 		/// <summary>
 		/// Login sends no stored cookie, and a successful response supplies a new one. On success
-		/// both the cookie and the parsed UserDetail are saved in Settings. On failure the body is
-		/// parsed into the same type, so only StatusCode tells the two apart.
+		/// both the cookie and the user's fields are saved in Settings; on failure Error is set.
 		/// </summary>
 		public async Task<ServiceResponse<UserDetail>> Login(User user)
 		{
@@ -161,9 +161,9 @@ namespace BrireRel.Repository.Concrete
 				CookieCollection cookies= cookieContainer.GetCookies(new System.Uri(client.BaseAddress.AbsoluteUri));
 				foreach (Cookie cookie in cookies) 
 				{
-					if (cookie.Name == ".AspNet.ExternalCookie") 
+					if (cookie.Name == ConstantValue.APP_COOKIE_NAME) 
 					{
-						Settings.KxCookieValue = cookie.Value;
+						Settings.ApplicationCookieSettings = cookie.Value;
 						break;
 					}
 				}
@@ -171,13 +171,13 @@ namespace BrireRel.Repository.Concrete
 				serviceResponse.Value = JsonConvert.DeserializeObject<UserDetail>(responseContent);
 				// Saved before returning so the signed-in user can be read from Settings without
 				// another request.
-				Settings.UserDetail = serviceResponse.Value;
+				SaveUserSettings(serviceResponse.Value);
 				client.Dispose ();
 			}
 			else
 			{
 				// if error, parse the returned details
-				serviceResponse.Value = JsonConvert.DeserializeObject<UserDetail>(responseContent);
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 
 			serviceResponse.StatusCode = response.StatusCode;
@@ -198,7 +198,7 @@ namespace BrireRel.Repository.Concrete
 			HttpClient client = new HttpClient(httpClientHandler);
 			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
 			client.DefaultRequestHeaders.Add ("Accept", "application/json");
-			var c = new Cookie (".AspNet.ExternalCookie", Settings.KxCookieValue);
+			var c = new Cookie (ConstantValue.APP_COOKIE_NAME, Settings.ApplicationCookieSettings);
 			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), c);
 
 			// Both values are escaped so characters such as '&' or '+' cannot split or alter the
@@ -215,6 +215,7 @@ namespace BrireRel.Repository.Concrete
 			if (!response.IsSuccessStatusCode)
 			{
 				serviceResponse.Value = false;
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 			else
 			{
@@ -252,9 +253,7 @@ namespace BrireRel.Repository.Concrete
 			// if error return error
 			if (!response.IsSuccessStatusCode)
 			{
-				var appErr = new BrireRel.Network.ApiException();
-				appErr = JsonConvert.DeserializeObject<BrireRel.Network.ApiException>(responseContent);
-				serviceResponse.Error = appErr;
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 				client.Dispose ();
 				return serviceResponse;
 			}
@@ -292,6 +291,7 @@ namespace BrireRel.Repository.Concrete
 			if (!response.IsSuccessStatusCode)
 			{
 				serviceResponse.Value = false;
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 			else
 			{
@@ -320,14 +320,14 @@ namespace BrireRel.Repository.Concrete
 			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
 			client.DefaultRequestHeaders.Add ("Accept", "application/json");
 			CookieCollection cookies = new CookieCollection ();
-			var cookieValue = Settings.KxCookieValue;
+			var cookieValue = Settings.ApplicationCookieSettings;
 			// This guard, repeated in the methods below, keeps an empty value from being sent as a
 			// cookie. The early result carries no Content.
 			if (string.IsNullOrEmpty(cookieValue))
 			{
 				return new ServiceResponse<bool>();
 			}
-			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
 			cookies.Add (cookie);
 			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
 
@@ -341,6 +341,7 @@ namespace BrireRel.Repository.Concrete
 			if (!response.IsSuccessStatusCode)
 			{
 				serviceResponse.Value = false;
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 			else
 			{
@@ -369,12 +370,12 @@ namespace BrireRel.Repository.Concrete
 			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
 			client.DefaultRequestHeaders.Add ("Accept", "application/json");
 			CookieCollection cookies = new CookieCollection ();
-			var cookieValue = Settings.KxCookieValue;
+			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
 				return new ServiceResponse<bool>();
 			}
-			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
 			cookies.Add (cookie);
 			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
 
@@ -388,11 +389,12 @@ namespace BrireRel.Repository.Concrete
 			if (!response.IsSuccessStatusCode)
 			{
 				serviceResponse.Value = false;
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 			else
 			{
 				// if success, set cookie empty
-				Settings.KxCookieValue = "";
+				Settings.ApplicationCookieSettings = "";
 				// if success return value
 				serviceResponse.Value = JsonConvert.DeserializeObject<bool>(responseContent);
 			}
@@ -418,12 +420,12 @@ namespace BrireRel.Repository.Concrete
 			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
 			client.DefaultRequestHeaders.Add ("Accept", "application/json");
 			CookieCollection cookies = new CookieCollection ();
-			var cookieValue = Settings.KxCookieValue;
+			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
 				return new ServiceResponse<bool>();
 			}
-			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
 			cookies.Add (cookie);
 			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
 
@@ -437,6 +439,7 @@ namespace BrireRel.Repository.Concrete
 			if (!response.IsSuccessStatusCode)
 			{
 				serviceResponse.Value = false;
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 			else
 			{
@@ -452,8 +455,8 @@ namespace BrireRel.Repository.Concrete
 		}
 
 		/// <summary>
-		/// Without a stored cookie Value is null. After a failed request it is an empty UserDetail
-		/// instead, so a null check alone does not detect failure.
+		/// Without a stored cookie Value is null and no request is made. After a failed request Error
+		/// is set.
 		/// </summary>
 		public async Task<ServiceResponse<UserDetail>> GetUser(string userId)
 		{
@@ -465,12 +468,12 @@ namespace BrireRel.Repository.Concrete
 			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
 			client.DefaultRequestHeaders.Add ("Accept", "application/json");
 			CookieCollection cookies = new CookieCollection ();
-			var cookieValue = Settings.KxCookieValue;
+			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
 				return new ServiceResponse<UserDetail>();
 			}
-			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
 			cookies.Add (cookie);
 			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
 
@@ -483,7 +486,7 @@ namespace BrireRel.Repository.Concrete
 			// if not ok, error... return error
 			if (!response.IsSuccessStatusCode)
 			{
-				serviceResponse.Value = new UserDetail();
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 			else
 			{
@@ -512,12 +515,12 @@ namespace BrireRel.Repository.Concrete
 			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
 			client.DefaultRequestHeaders.Add ("Accept", "application/json");
 			CookieCollection cookies = new CookieCollection ();
-			var cookieValue = Settings.KxCookieValue;
+			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
 				return new ServiceResponse<bool>();
 			}
-			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
 			cookies.Add (cookie);
 			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
 
@@ -531,6 +534,7 @@ namespace BrireRel.Repository.Concrete
 			if (!response.IsSuccessStatusCode)
 			{
 				serviceResponse.Value = false;
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 			else
 			{
@@ -559,12 +563,12 @@ namespace BrireRel.Repository.Concrete
 			client.BaseAddress = new Uri(BrireRel.Network.ApiConstants.API_URL);
 			client.DefaultRequestHeaders.Add ("Accept", "application/json");
 			CookieCollection cookies = new CookieCollection ();
-			var cookieValue = Settings.KxCookieValue;
+			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
 				return new ServiceResponse<bool>();
 			}
-			Cookie cookie = new Cookie (".AspNet.ExternalCookie", cookieValue);
+			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
 			cookies.Add (cookie);
 			cookieContainer.Add (new Uri(client.BaseAddress.AbsoluteUri), cookies);
 
@@ -578,6 +582,7 @@ namespace BrireRel.Repository.Concrete
 			if (!response.IsSuccessStatusCode)
 			{
 				serviceResponse.Value = false;
+				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
 			else
 			{
@@ -595,6 +600,34 @@ namespace BrireRel.Repository.Concrete
 		#endregion
 
 		#region Helpers
+		/// <summary>
+		/// Copies the signed-in user's profile into the settings the pages read; the avatar is kept
+		/// as a full URL.
+		/// </summary>
+		private static void SaveUserSettings(UserDetail user)
+		{
+			if (user == null)
+			{
+				return;
+			}
+			Settings.UserIDSettings = user.UserId;
+			Settings.UserFullnameSettings = user.FullName ?? string.Empty;
+			Settings.UserStudentNumberSettings = user.StudentNo ?? string.Empty;
+			Settings.UserGenderSettings = user.Gender ?? string.Empty;
+			Settings.UserPhoneSettings = user.PhoneNumber ?? string.Empty;
+			Settings.UserAvatarSettings = string.IsNullOrEmpty(user.Avatar) ? string.Empty : ConstantValue.SERVER_HOST + user.Avatar;
+			Settings.UserProvinceSettings = user.Province ?? string.Empty;
+			Settings.UserCitySettings = user.City ?? string.Empty;
+			Settings.UserDistrictSettings = user.District ?? string.Empty;
+			Settings.UserSchoolSettings = user.School ?? string.Empty;
+			Settings.UserSchoolIdSettings = user.SchoolId ?? string.Empty;
+			Settings.UserGradeSettings = user.Grade ?? string.Empty;
+			Settings.UserGradeIdSettings = user.GradeId ?? string.Empty;
+			Settings.UserClassSettings = user.Class ?? string.Empty;
+			Settings.UserClassIdSettings = user.ClassId ?? string.Empty;
+			Settings.UserStatusSettings = user.Status ?? string.Empty;
+		}
+
 		/// <summary>
 		/// Null becomes an empty string so the caller's concatenation yields "name=" instead of
 		/// failing. Other values are percent-encoded, e.g. "a b&amp;c" becomes "a%20b%26c".

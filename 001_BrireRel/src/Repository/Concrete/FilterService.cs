@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading.Tasks;
+using BrireRel.Model;
+using BrireRel.Network;
+using BrireRel.Repository.Abstract;
+
+namespace BrireRel.Repository.Concrete
+{
+    /// <summary>
+    /// Paths (GET under WEB_SERVICE_ADDRESS, session cookie sent; each reply a list of {Text, Value}):
+    /// /Filter/Genders, /Filter/Provinces, /Filter/Cities?province=, /Filter/Districts?city=,
+    /// /Filter/Schools?city=&amp;district=, /Filter/Grades?schoolId=&amp;metaType=,
+    /// /Filter/Classes?schoolId=&amp;gradeId=, /Filter/Subjects?schoolId=&amp;metaType=,
+    /// /Filter/KnowledgeGroups?schoolId=&amp;metaType=
+    /// </summary>
+    public class FilterService : IFilterService
+    {
+        private const string SERVICE_GENDERS = "/Filter/Genders";
+        private const string SERVICE_PROVINCES = "/Filter/Provinces";
+        private const string SERVICE_CITIES = "/Filter/Cities";
+        private const string SERVICE_DISTRICTS = "/Filter/Districts";
+        private const string SERVICE_SCHOOLS = "/Filter/Schools";
+        private const string SERVICE_GRADES = "/Filter/Grades";
+        private const string SERVICE_CLASSES = "/Filter/Classes";
+        private const string SERVICE_SUBJECTS = "/Filter/Subjects";
+        private const string SERVICE_KNOWLEDGE_GROUPS = "/Filter/KnowledgeGroups";
+
+        public Task<ServiceResponse<IEnumerable<Gender>>> Genders()
+        {
+            return Get<IEnumerable<Gender>>(SERVICE_GENDERS);
+        }
+
+        public Task<ServiceResponse<IEnumerable<Province>>> Provinces()
+        {
+            return Get<IEnumerable<Province>>(SERVICE_PROVINCES);
+        }
+
+        public Task<ServiceResponse<IEnumerable<City>>> Cities(string province)
+        {
+            return Get<IEnumerable<City>>(SERVICE_CITIES + "?province=" + Escape(province));
+        }
+
+        public Task<ServiceResponse<IEnumerable<District>>> Districts(string city)
+        {
+            return Get<IEnumerable<District>>(SERVICE_DISTRICTS + "?city=" + Escape(city));
+        }
+
+        public Task<ServiceResponse<IEnumerable<School>>> Schools(string city, string district)
+        {
+            return Get<IEnumerable<School>>(SERVICE_SCHOOLS + "?city=" + Escape(city) + "&district=" + Escape(district));
+        }
+
+        public Task<ServiceResponse<IEnumerable<Grade>>> Grades(string school, string gradeParameter)
+        {
+            return Get<IEnumerable<Grade>>(SERVICE_GRADES + "?schoolId=" + Escape(school) + "&metaType=" + Escape(gradeParameter));
+        }
+
+        public Task<ServiceResponse<IEnumerable<Class>>> Classes(string schoolId, string gradeId)
+        {
+            return Get<IEnumerable<Class>>(SERVICE_CLASSES + "?schoolId=" + Escape(schoolId) + "&gradeId=" + Escape(gradeId));
+        }
+
+        public Task<ServiceResponse<IEnumerable<SubjectFilter>>> Subjects(string schoolId, string metaType)
+        {
+            return Get<IEnumerable<SubjectFilter>>(SERVICE_SUBJECTS + "?schoolId=" + Escape(schoolId) + "&metaType=" + Escape(metaType));
+        }
+
+        public Task<ServiceResponse<IEnumerable<KnowledgeGroup>>> KnowledgeGroups(string schoolId, string metaType)
+        {
+            return Get<IEnumerable<KnowledgeGroup>>(SERVICE_KNOWLEDGE_GROUPS + "?schoolId=" + Escape(schoolId) + "&metaType=" + Escape(metaType));
+        }
+
+        private static async Task<ServiceResponse<T>> Get<T>(string path)
+        {
+            using (var httpClient = new HttpClient())
+            {
+                return await httpClient.GetHttpContentWithToken<ServiceResponse<T>>(path);
+            }
+        }
+
+        private static string Escape(string value)
+        {
+            return Uri.EscapeDataString(value ?? string.Empty);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using BrireRel.Model;
+using BrireRel.Network;
+using BrireRel.Repository.Abstract;
+
+namespace BrireRel.Repository.Concrete
+{
+    /// <summary>
+    /// Path (under WEB_SERVICE_ADDRESS, session cookie sent):
+    /// GET /Location/GetLocation?lat=&amp;lon= -> GPSReturnAddress (the district containing the point)
+    /// </summary>
+    public class LocationService : ILocationService
+    {
+        private const string SERVICE_GET_LOCATION = "/Location/GetLocation";
+
+        public async Task<ServiceResponse<GPSReturnAddress>> GetLocation(string lat, string lon)
+        {
+            using (var httpClient = new HttpClient())
+            {
+                return await httpClient.GetHttpContentWithToken<ServiceResponse<GPSReturnAddress>>(SERVICE_GET_LOCATION + "?lat=" + Uri.EscapeDataString(lat ?? string.Empty) + "&lon=" + Uri.EscapeDataString(lon ?? string.Empty));
+            }
+        }
+    }
+}
