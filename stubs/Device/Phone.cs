@@ -53,12 +53,12 @@ namespace BrireRel.Droid
 			MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, a) =>
 			{
 				_dialogs.Add(a);
-				Print($"[alert] {a.Title}: {a.Message} [{string.Join("] [", new[] { a.Accept, a.Cancel }.Where(b => b != null))}]");
+				Print(DialogLine(a));
 			});
 			MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, a) =>
 			{
 				_dialogs.Add(a);
-				Print($"[action sheet] {a.Title} [{string.Join("] [", SheetButtons(a))}]");
+				Print(DialogLine(a));
 			});
 		}
 
@@ -203,13 +203,15 @@ namespace BrireRel.Droid
 			var sb = new StringBuilder();
 			lock (_toasts)
 				foreach (var t in _toasts)
-					sb.AppendLine("toast shows: " + t);
+					sb.AppendLine("shows: [toast] " + t);
 			foreach (var d in _dialogs)
-				sb.AppendLine(d is AlertArguments a
-					? $"alert waits: {a.Title}: {a.Message} [{string.Join("] [", new[] { a.Accept, a.Cancel }.Where(b => b != null))}]"
-					: $"action sheet waits: {((ActionSheetArguments)d).Title} [{string.Join("] [", SheetButtons((ActionSheetArguments)d))}]");
+				sb.AppendLine("waits: " + DialogLine(d));
 			return sb.ToString();
 		}
+
+		static string DialogLine(object dialog) => dialog is AlertArguments a
+			? $"[alert] {a.Title}: {a.Message} [{string.Join("] [", new[] { a.Accept, a.Cancel }.Where(b => b != null))}]"
+			: $"[action sheet] {((ActionSheetArguments)dialog).Title} [{string.Join("] [", SheetButtons((ActionSheetArguments)dialog))}]";
 
 		public void Dispose()
 		{

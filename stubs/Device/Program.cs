@@ -7,5 +7,8 @@ Console.WriteLine("BrireRel on the stand-in phone. " + Phone.Help);
 phone.Start(new DeviceSetup());
 string line;
 while (!phone.Closed && (line = Console.ReadLine()) != null)
+{
+	if (Console.IsInputRedirected) Console.WriteLine("> " + line);
 	phone.Run(line);
+}
 phone.Dispose();

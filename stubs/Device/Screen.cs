@@ -110,7 +110,7 @@ namespace BrireRel.Droid
 			string Q(string s) => "\"" + s + "\"";
 			switch (e)
 			{
-				case Label l when !inRow: return $"{e.GetType().Name} {Q(l.Text ?? l.FormattedText?.ToString())}";
+				case Label l when !inRow && !string.IsNullOrEmpty(l.Text ?? l.FormattedText?.ToString()): return $"{e.GetType().Name} {Q(l.Text ?? l.FormattedText?.ToString())}";
 				case Entry en: return $"{e.GetType().Name} [{en.Placeholder}] {Q(en.Text)}{(en.IsPassword ? " (password)" : "")}";
 				case Editor ed: return $"{e.GetType().Name} [{ed.Placeholder}] {Q(ed.Text)}";
 				case Button b: return $"{e.GetType().Name} {Q(b.Text)}";

@@ -390,10 +390,8 @@ namespace BrireRel.ViewModels
         /// </summary>
         protected virtual Task<ServiceResponse<IEnumerable<Exam>>> FetchExams(int pageNo)
         {
-            // Type "P" requests both P and Y exams; any other type requests Y only.
-            var metaList = (examType == "P") ? new[] { EnumExamRequestType.P, EnumExamRequestType.Y } : new[] { EnumExamRequestType.Y };
-            var metaListString = string.Join(",", metaList.ToArray());
-            return _service.GetExamListByType(metaListString, ExamStatus, pageNo, PAGE_SIZE);
+            // The type as home passes it (EnumExamRequestType: Y exams, P homework), so the list holds what its count counts.
+            return _service.GetExamListByType(examType, ExamStatus, pageNo, PAGE_SIZE);
         }
 
         public async Task GetExams()

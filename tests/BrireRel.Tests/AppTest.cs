@@ -1,0 +1,47 @@
+using BrireRel.Droid;
+using Microsoft.AspNetCore.Builder;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BrireRel.Tests;
+
+/// <summary>
+/// Starts the stand-in school service on a free loopback port and the app on the stand-in phone,
+/// with a settings file of its own, and drives it the way the console does.
+/// </summary>
+public abstract class AppTest : IDisposable
+{
+    protected readonly WebApplication Server;
+    protected readonly string ServerUrl;
+    protected Phone Phone;
+    readonly string _folder = Directory.CreateTempSubdirectory("brirerel-test").FullName;
+
+    protected AppTest()
+    {
+        Environment.SetEnvironmentVariable("BRIREREL_SETTINGS", Path.Combine(_folder, "settings.json"));
+        Server = SchoolService.SchoolServer.Build("http://127.0.0.1:0");
+        Server.StartAsync().Wait();
+        ServerUrl = Server.Urls.First();
+    }
+
+    /// <summary>Starts (or restarts, keeping the stored settings) the app on a new phone.</summary>
+    protected string StartApp()
+    {
+        Phone = new Phone { DataFolder = _folder };
+        return Phone.Start(new DeviceSetup(), server: ServerUrl);
+    }
+
+    /// <summary>Runs console commands one after another; returns all that was printed.</summary>
+    protected string Run(params string[] commands) => string.Concat(commands.Select(c => Phone.Run(c)));
+
+    protected string LogIn(string account = "student1", string password = "123456") =>
+        Run("type 账号 " + account, "type 密码 " + password, "tap 登陆");
+
+    public void Dispose()
+    {
+        Phone?.Dispose();
+        Server.StopAsync().Wait();
+        Directory.Delete(_folder, true);
+    }
+}
