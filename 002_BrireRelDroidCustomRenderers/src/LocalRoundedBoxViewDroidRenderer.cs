@@ -4,6 +4,7 @@ using BrireRel.Droid.CustomRenderers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using LocalRoundedBoxView = BrireRel.CustomControls.LocalRoundedBoxView;
+using Rect = Android.Graphics.Rect;
 
 [assembly : ExportRendererAttribute(typeof (LocalRoundedBoxView), typeof (LocalRoundedBoxViewDroidRenderer))]
 namespace BrireRel.Droid.CustomRenderers

@@ -1,9 +1,12 @@
-using Android.Content;
 using Android.Widget;
+using BrireRel.CustomControls;
+using BrireRel.Droid.CustomRenderers;
 using BrireRel.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using View = Android.Views.View;
+
+[assembly: ExportRenderer(typeof(NoBorderPicker), typeof(NoBorderPickerDroidRenderer))]
 
 namespace BrireRel.Droid.CustomRenderers
 {

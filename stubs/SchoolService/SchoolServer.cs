@@ -22,8 +22,11 @@ public static partial class SchoolServer
         var gate = new SemaphoreSlim(1);
         app.Use(async (ctx, next) => { await gate.WaitAsync(); try { await next(); } finally { gate.Release(); } });
         MapAccount(app, state);
+        MapExam(app, state);
+        MapMessage(app, state);
+        MapFilter(app, state);
         app.MapGet("/Files/{name}", (string name) =>
-            state.Files.TryGetValue(name, out var bytes) ? Results.File(bytes, "image/jpeg") : Results.NotFound());
+            state.Files.TryGetValue(name, out var bytes) ? Results.File(bytes, name.EndsWith(".png") ? "image/png" : "image/jpeg") : Results.NotFound());
         return app;
     }
 

@@ -97,11 +97,14 @@ public class State
         var kind = e.ExamType == "HomeWork" ? "作业" : e.ExamType == "Practice" ? "练习" : "考试";
         var subject = School(e.SchoolId)?.Subjects.FirstOrDefault(x => x.Id == e.SubjectId)?.Name ?? "";
         foreach (var u in ClassStudents(e))
-            Messages.Add(new MessageRec
-            {
-                Id = Messages.Count == 0 ? 1 : Messages.Max(m => m.Id) + 1, UserId = u.Id, Type = "Exam", CreatedOn = e.Releasedate,
-                Title = "新" + kind, Msg = $"{subject}{kind}《{e.Name}》已发布", Status = Sheet(e.Id, u.Id)?.Opened == true ? "Read" : "UnRead"
-            });
+            Notify(u.Id, "Exam", "新" + kind, $"{subject}{kind}《{e.Name}》已发布", e.Releasedate).Status = Sheet(e.Id, u.Id)?.Opened == true ? "Read" : "UnRead";
+    }
+
+    public MessageRec Notify(int userId, string type, string title, string msg, DateTime on)
+    {
+        var m = new MessageRec { Id = Messages.Count == 0 ? 1 : Messages.Max(x => x.Id) + 1, UserId = userId, Type = type, Title = title, Msg = msg, CreatedOn = on };
+        Messages.Add(m);
+        return m;
     }
 
     public IEnumerable<UserRec> ClassStudents(ExamRec e) => Users.Where(u => u.Role == "Student" && u.SchoolId == e.SchoolId && u.ClassId == e.ClassId);

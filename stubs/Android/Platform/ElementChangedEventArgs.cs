@@ -1,0 +1,13 @@
+// Stand-in of Xamarin.Forms.Platform.Android.ElementChangedEventArgs.
+using System;
+
+namespace Xamarin.Forms.Platform.Android
+{
+	public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
+	{
+		public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
+
+		public TElement OldElement { get; }
+		public TElement NewElement { get; }
+	}
+}
