@@ -42,6 +42,7 @@ namespace BrireRel
             cb.RegisterType<RegisterDetailSchoolViewModel>();
             cb.RegisterType<RegisterDetailGradeViewModel>();
             cb.RegisterType<RegisterDetailClassViewModel>();
+            cb.RegisterType<RegisterDetailSubjectViewModel>();
             cb.RegisterType<ResetPasswordViewModel>();
             cb.RegisterType<ChangeCellphoneViewModel>();
             cb.RegisterType<LoginViewModel>();

@@ -76,6 +76,8 @@ namespace BrireRel.Droid
 			try
 			{
 				var lastActivity = Stopwatch.StartNew();
+				// Work the app started on the thread pool (Task.Factory.StartNew) counts as running too.
+				int pool = PoolBusy();
 				while (true)
 				{
 					while (TryDequeue(out var action))
@@ -86,7 +88,7 @@ namespace BrireRel.Droid
 					if (_signal.Wait(50))
 						continue;
 					bool http = HttpWatch.InFlight > 0;
-					bool busy = http || (Volatile.Read(ref _operations) > 0 && !WaitsForUser());
+					bool busy = http || PoolBusy() > pool || (Volatile.Read(ref _operations) > 0 && !WaitsForUser());
 					// Give up waiting after a request's time-out, or after 5 s of an async handler doing nothing.
 					if (!busy || lastActivity.Elapsed > TimeSpan.FromSeconds(http ? 35 : 5))
 						break;
@@ -96,6 +98,13 @@ namespace BrireRel.Droid
 			{
 				SetSynchronizationContext(previous);
 			}
+		}
+
+		static int PoolBusy()
+		{
+			ThreadPool.GetMaxThreads(out var max, out _);
+			ThreadPool.GetAvailableThreads(out var free, out _);
+			return max - free;
 		}
 
 		/// <summary>Lets time pass: timers due within it fire in order, each followed by the work it causes.</summary>

@@ -234,6 +234,14 @@ namespace BrireRel.Droid
 							swipe.SendSwiped(swiped, direction);
 							return null;
 						}
+						else if (e is ListView scrolled && direction == SwipeDirection.Up)
+						{
+							// The finger scrolls the list to its end: its last row comes on the screen.
+							var rows = ((ITemplatedItemsView<Cell>)scrolled).TemplatedItems;
+							var last = scrolled.IsGroupingEnabled && rows.Count > 0 ? rows.GetGroup(rows.Count - 1) : rows;
+							if (last.Count > 0) scrolled.SendCellAppearing(last[last.Count - 1]);
+							return null;
+						}
 					return "nothing there takes a swipe";
 				case "draw":
 					var points = new List<Point>();

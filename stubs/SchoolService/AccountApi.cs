@@ -95,7 +95,8 @@ public static partial class SchoolServer
             if (u == null) return Fail("未登录", 401);
             string Get(string k) => d[k]?.ToString() ?? "";
             string AreaId(IEnumerable<Area> areas, string v) => areas.FirstOrDefault(a => a.Id == v || a.Name == v)?.Id ?? "";
-            if (Get("ClassId") != u.ClassId) u.Status = "Unapproved";
+            // Class ids repeat between schools: another school is another class too.
+            if (Get("ClassId") != u.ClassId || Get("SchoolId") != u.SchoolId) u.Status = "Unapproved";
             u.FullName = Get("FullName"); u.StudentNo = Get("StudentNo"); u.Gender = Get("Gender");
             u.ProvinceId = AreaId(s.Provinces, Get("Province")); u.CityId = AreaId(s.Cities, Get("City")); u.DistrictId = AreaId(s.Districts, Get("District"));
             u.SchoolId = Get("SchoolId"); u.GradeId = Get("GradeId"); u.ClassId = Get("ClassId");

@@ -16,10 +16,12 @@ public abstract class AppTest : IDisposable
     protected readonly string ServerUrl;
     protected Phone Phone;
     readonly string _folder = Directory.CreateTempSubdirectory("brirerel-test").FullName;
+    readonly StringWriter _serverConsole = new StringWriter();
 
     protected AppTest()
     {
         Environment.SetEnvironmentVariable("BRIREREL_SETTINGS", Path.Combine(_folder, "settings.json"));
+        Console.SetOut(_serverConsole);
         Server = SchoolService.SchoolServer.Build("http://127.0.0.1:0");
         Server.StartAsync().Wait();
         ServerUrl = Server.Urls.First();
@@ -36,7 +38,11 @@ public abstract class AppTest : IDisposable
     protected string Run(params string[] commands) => string.Concat(commands.Select(c => Phone.Run(c)));
 
     protected string LogIn(string account = "student1", string password = "123456") =>
-        Run("type 账号 " + account, "type 密码 " + password, "tap 登陆");
+        Run("type 用户名 " + account, "type 密码 " + password, "tap 登陆");
+
+    /// <summary>The last code the service "texted" to this phone number.</summary>
+    protected string LastCode(string phone) =>
+        System.Text.RegularExpressions.Regex.Matches(_serverConsole.ToString(), "SMS to " + phone + ": code (\\d+)").Last().Groups[1].Value;
 
     public void Dispose()
     {

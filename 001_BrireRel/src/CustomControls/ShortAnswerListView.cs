@@ -195,7 +195,7 @@ namespace BrireRel.CustomControls
                         {                           
                             // A path whose picture cannot be loaded still gets a tappable image
                             // with no source.
-                            byte[] bytes = await DependencyService.Get<IPicture>().FetchPictureFromDiskAsync(path) ?? await Utility.FetchImageAsync(path);
+                            byte[] bytes = await DependencyService.Get<IPicture>().FetchPictureFromDiskAsync(path) ?? await Utility.FetchImageAsync(ConstantValue.SERVER_HOST + path);
 
                             var image = new Image
                             {

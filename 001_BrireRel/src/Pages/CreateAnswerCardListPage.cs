@@ -88,11 +88,20 @@ namespace BrireRel.Pages
 		}
 		protected override void BackTap_Tapped (object sender, EventArgs e)
 		{
-			// Both subscriptions from RegisterMessage are dropped before leaving, so this page
-			// stops handling cell buttons once back is tapped.
+			UnregisterMessage ();
+			base.BackTap_Tapped (sender, e);
+		}
+		protected override bool OnBackButtonPressed ()
+		{
+			UnregisterMessage ();
+			return base.OnBackButtonPressed ();
+		}
+		// Both subscriptions from RegisterMessage are dropped before leaving (back tapped or the
+		// hardware back), so a left page no longer handles cell buttons (a second 提交).
+		void UnregisterMessage ()
+		{
 			MessagingCenter.Unsubscribe<ExamNewListCell, string[]> (this, ConstantValue.MSG_EDIT_ANSWERCARD);
 			MessagingCenter.Unsubscribe<ExamNewListCell, string[]> (this, ConstantValue.MSG_SUBMIT_ANSWERCARD);
-			base.BackTap_Tapped (sender, e);
 		}
 	}
 }

@@ -127,6 +127,12 @@ namespace BrireRel.Pages
                 await _viewMode.ClearExamIndicator(data[0]);
                 question.ExamId = data[0];
                 await question.LoadQuestion();
+                // Not loaded (the toast told why): nothing to open.
+                if (question.Questions == null)
+                {
+                    _viewMode.IsLoading = false;
+                    return;
+                }
 
                 // The message array is [exam id, EnumExamType member name, status label].
                 // Enum.Parse throws if the name is not a member.

@@ -27,6 +27,7 @@ namespace BrireRel.Pages
         StackLayout _layout_images;
         StackLayout _answer_layout;
         Grid _layout_imagepanel;
+        Label _score = new Label { HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Center, TextColor = TEXT_GRAY, FontSize = SIZE_SMALL };
 
         #endregion
 
@@ -251,6 +252,7 @@ namespace BrireRel.Pages
                 Children =
                     {
                         _typeTitle,
+                        _score,
                         _progress
                     }
             };
@@ -278,6 +280,7 @@ namespace BrireRel.Pages
         {
             RemoveAnswerLayout();
             var type = _viewModel.Questions[_viewModel.CurrentCount].QuestionType;
+            _score.Text = "得分: " + _viewModel.Questions[_viewModel.CurrentCount].Score + "/" + _viewModel.Questions[_viewModel.CurrentCount].SValue;
             switch (type)
             {
                 case "填空":

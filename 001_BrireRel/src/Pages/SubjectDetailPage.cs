@@ -240,6 +240,12 @@ namespace BrireRel.Pages
 					await this._viewMode.ClearExamIndicator(data[0]);
 					viewModel.ExamId=data[0];
 					await viewModel.LoadQuestion();					
+					// Not loaded (the toast told why): nothing to open.
+					if(viewModel.Questions==null)
+					{
+						this._viewMode.IsLoading=false;
+						return;
+					}
 					viewModel.ExamType = (EnumExamType)Enum.Parse(typeof(EnumExamType),data[1]);
 					viewModel.PageNumber = 1;
 					viewModel.ExamStartTime=DateTime.Now;					

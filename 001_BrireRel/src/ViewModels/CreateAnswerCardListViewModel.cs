@@ -89,9 +89,9 @@ namespace BrireRel.ViewModels
 				IsLoading = true;
 				var response = await _service.SendAnswerCardToTeacher(examId);
 				if (response.Error == null){
-					await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_INFO, ConstantValue.ALERT_INFO_ANSWERCARD_SUBMITTED);
-					// Reloaded so the sent card loses its draft buttons.
+					// Reloaded so the sent card loses its draft buttons (before the toast's 3 s).
 					await LoadExams();
+					await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_INFO, ConstantValue.ALERT_INFO_ANSWERCARD_SUBMITTED);
 				}
 				else
 				{

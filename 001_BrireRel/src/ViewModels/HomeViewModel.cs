@@ -280,9 +280,9 @@ namespace BrireRel.ViewModels
                 {
                     // check user status
                     var response = await this._service_register.GetUser(Settings.UserIDSettings.ToString());
-                    // The setting is rewritten only when the status differs ignoring case. It then
-                    // takes the server's exact casing.
-                    if (response.Value.Status.ToLower() != Settings.UserStatusSettings.ToLower())
+                    // On no error, the setting is rewritten only when the status differs ignoring
+                    // case. It then takes the server's exact casing.
+                    if (response.Error == null && response.Value.Status.ToLower() != Settings.UserStatusSettings.ToLower())
                         Settings.UserStatusSettings = response.Value.Status;
                 }
             }

@@ -128,7 +128,7 @@ namespace BrireRel.ViewModels
         }
         /// <summary>
         /// Built fresh on every read from the current QuestionContent, so it has no backing field
-        /// and raises no change of its own.
+        /// and raises no change of its own. Image paths get SERVER_HOST in front.
         /// </summary>
         public WebViewSource QuestionSource
         {
@@ -136,7 +136,7 @@ namespace BrireRel.ViewModels
             {
                 return new HtmlWebViewSource()
                 {
-                    Html = QuestionContent,
+                    Html = QuestionContent?.Replace("src=\"", "src=\"" + ConstantValue.SERVER_HOST),
                 };
             }
         }

@@ -786,6 +786,9 @@ namespace BrireRel.ViewModels
 						// Response
 						if (response.Error != null) {
 							await DisplayApiExceptionToast (response.Error.Errors);
+						} else {
+							// What the server now holds, so the next check sees no change.
+							target.AnswerString = String.Join (",", target.Answer ?? new List<string> ());
 						}
 					}
 				}
@@ -831,6 +834,9 @@ namespace BrireRel.ViewModels
 					// Response
 					if (response.Error != null) {
 						await DisplayApiExceptionToast (response.Error.Errors);
+					} else {
+						foreach (Model.Question question in dirtyList)
+							question.AnswerString = String.Join (",", question.Answer ?? new List<string> ());
 					}
 				}
 			}

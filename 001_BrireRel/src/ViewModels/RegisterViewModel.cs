@@ -147,6 +147,8 @@ namespace BrireRel.ViewModels
                 return;
             }
             Settings.UserNameSettings = Email;
+            Settings.UserIDSettings = response.Value.UserId;
+            Settings.UserPhoneSettings = Telephone;
 
             // display message
             await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_SUCCESS, ConstantValue.ALERT_SUCCESS_REGISTER);

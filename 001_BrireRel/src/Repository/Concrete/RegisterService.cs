@@ -41,8 +41,8 @@ namespace BrireRel.Repository.Concrete
 
 		#region IRegisterService implementations
 		/// <summary>
-		/// Posts the user as JSON. On success only the session cookie is stored and Value stays
-		/// null. On failure Error holds the server's message.
+		/// Posts the user as JSON. On success the session cookie is stored and Value holds the new
+		/// account (name, phone, id). On failure Error holds the server's message.
 		/// </summary>
 		public async Task<ServiceResponse<User>> Register(User user)
 		{
@@ -71,6 +71,7 @@ namespace BrireRel.Repository.Concrete
 						break;
 					}
 				}
+				serviceResponse.Value = JsonConvert.DeserializeObject<User>(responseContent);
 				client.Dispose ();
 			}
 			else
