@@ -76,7 +76,7 @@ namespace BrireRel.Droid
 			try
 			{
 				var lastActivity = Stopwatch.StartNew();
-				// Work the app started on the thread pool (Task.Factory.StartNew) counts as running too.
+				// Work the app started on the thread pool (Task.Factory.StartNew) counts as running too, queued or begun.
 				int pool = PoolBusy();
 				while (true)
 				{
@@ -88,7 +88,7 @@ namespace BrireRel.Droid
 					if (_signal.Wait(50))
 						continue;
 					bool http = HttpWatch.InFlight > 0;
-					bool busy = http || PoolBusy() > pool || (Volatile.Read(ref _operations) > 0 && !WaitsForUser());
+					bool busy = http || PoolBusy() > pool || ThreadPool.PendingWorkItemCount > 0 || (Volatile.Read(ref _operations) > 0 && !WaitsForUser());
 					// Give up waiting after a request's time-out, or after 5 s of an async handler doing nothing.
 					if (!busy || lastActivity.Elapsed > TimeSpan.FromSeconds(http ? 35 : 5))
 						break;

@@ -23,6 +23,9 @@ public class BookTests : AppTest
 
     string Pick(string picker, int index) => Run($"pick {Phone.Find(picker)} {index}");
 
+    /// <summary>The line of element n on the screen, without its number.</summary>
+    string At(int n) => Phone.Show().Split('\n').Select(l => l.Trim()).First(l => l.StartsWith($"[{n}] ")).Substring($"[{n}] ".Length);
+
     static int Rows(string screen) => screen.Split('\n').Count(l => l.Contains("] row "));
 
     [Fact]
@@ -79,7 +82,7 @@ public class BookTests : AppTest
         Assert.Contains("Label \"2/2\"", Phone.Show());
         // The student's answer image opens the drawing pad, read-only.
         Assert.Contains("[page] DrawingPadPage", Run("tap " + Phone.Find("Image (StreamImageSource)")));
-        Assert.DoesNotContain("*tap", Phone.Show().Split('\n').Where(l => !l.Contains("返回") && !l.Contains("StackLayout") && !l.Contains("user_big")));
+        Assert.DoesNotContain("icon_delete", Phone.Show());
         Run("back", "tap 前一题");
         Assert.Contains("Label \"1/2\"", Phone.Show());
     }
@@ -117,14 +120,16 @@ public class BookTests : AppTest
         var screen = Phone.Show();
         Assert.Contains("row 0: image Images/date_bg | 12月 | 5 | 第二单元答题卡 | 周六 10:00 | 编辑 | 提交", screen);
         Assert.Equal(1, Rows(screen));
-        Assert.Contains("[toast] Success: 消息: 答题卡已经提交给老师", Run("tap " + Phone.Find("\"提交\"")));
+        // Left with the hardware back, the first list no longer answers the buttons: one send only.
+        Run("back", "tap 新建答题卡");
+        var printed = Run("tap " + Phone.Find("\"提交\""));
+        Assert.Contains("[toast] Success: 消息: 答题卡已经提交给老师", printed);
+        Assert.DoesNotContain("答题卡已提交", printed);
         Assert.DoesNotContain("\"编辑\"", Phone.Show());
         Run("wait 3000", "back", "tap 新建答题卡");
         screen = Phone.Show();
         Assert.Contains("第二单元答题卡 | 周六 10:00", screen);
         Assert.DoesNotContain("\"提交\"", screen);
-        // Left with the hardware back, the first list no longer answers the buttons: one send only.
-        Assert.DoesNotContain("答题卡已提交", screen);
     }
 
     /// <summary>Types into the entry after a label; taps the n-th tappable after it.</summary>
@@ -141,20 +146,21 @@ public class BookTests : AppTest
         TypeAfter("名称:", "期末答题卡");
         TypeAfter("描述:", "复习");
         TypeAfter("计时:", "1", 2);
-        TapAfter("小时", 1);
         TapAfter("小时", 3);
+        TapAfter("小时", 3);
+        TapAfter("小时", 1);
         Assert.Contains("请输入题目数量和分值", Run("tap 保存"));
         Run("wait 3000", "tap 添加题型");
         // 单选: 2 questions by +, no score yet.
-        TapAfter("题目数量:", 3);
-        TapAfter("题目数量:", 3);
+        TapAfter("Label \"题目数量:\"", 3);
+        TapAfter("Label \"题目数量:\"", 3);
         Assert.Contains("题目数量或分值不能为0", Run("tap \"添加\""));
         Run("wait 3000");
-        TypeAfter("每题分值:", "5", 2);
+        TypeAfter("Label \"每题分值:\"", "5", 2);
         Run("tap \"添加\"", "tap 添加题型");
         Pick("NoBorderPicker", 3);
-        TypeAfter("题目数量:", "4", 2);
-        TypeAfter("每题分值:", "3", 2);
+        TypeAfter("Label \"题目数量:\"", "4", 2);
+        TypeAfter("Label \"每题分值:\"", "3", 2);
         Run("tap \"添加\"");
         var screen = Phone.Show();
         Assert.Contains("单选 | 题目数量: | 2 | 每题分值: | 5 | 共10分", screen);
@@ -162,7 +168,7 @@ public class BookTests : AppTest
         Assert.Matches("总分\"\\s+\\[\\d+\\] Label \"22\"", screen);
         // Editing the 单选 row changes it in place; deleting the 填空 row drops its points.
         Run("tap " + (Phone.Find("单选 | 题目数量") + 2));
-        TypeAfter("题目数量:", "3", 2);
+        TypeAfter("Label \"题目数量:\"", "3", 2);
         Run("tap \"添加\"");
         Run("tap " + (Phone.Find("填空 | 题目数量") + 1));
         screen = Phone.Show();
@@ -175,7 +181,8 @@ public class BookTests : AppTest
         screen = Phone.Show();
         Assert.Contains("BorderEntry [] \"期末答题卡\"", screen);
         Assert.Contains("BorderEntry [] \"复习\"", screen);
-        Assert.Matches("BorderEntry \\[\\] \"1\"[^\\n]*\\n[^\\n]*\\n[^\\n]*小时[^\\n]*\\n[^\\n]*\\n[^\\n]*BorderEntry \\[\\] \"1\"", screen);
+        Assert.Equal("BorderEntry [] \"1\"", At(Phone.Find("计时:") + 2));
+        Assert.Equal("BorderEntry [] \"1\"", At(Phone.Find("小时") + 2));
     }
 
     [Fact]

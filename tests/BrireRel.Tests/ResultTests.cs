@@ -88,7 +88,7 @@ public class ResultTests : AppTest
         OpenResult("已结束的考试", "第一单元测验");
         TapAfter("得分: 12/20");
         Assert.Contains("[toast] Info: 消息: 已收藏到错题本", Run("tap 收藏"));
-        File.WriteAllText("/tmp/results/dbg1.txt", Run("wait 3000", "back", "back", "back", "tap 错题本") + Phone.Show());
+        Run("wait 3000", "back", "back", "back", "tap 错题本");
         // 203 was seeded as a favourite; 205 is the new one.
         Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(Phone.Show(), "row \\d: .*第一单元测验").Count);
 
@@ -105,14 +105,10 @@ public class ResultTests : AppTest
     {
         // 期中考试: eight objective questions of 10 and two subjective ones left empty (0, so the sheets are marked).
         // student1 70 (及格): 多选 right in any order, 判断 wrong; student2 60 (及格 at its edge): 606 wrong, 多选 only partly.
-        var sw0 = System.Diagnostics.Stopwatch.StartNew();
         Submit("student1", 6, new() { [601] = ["A"], [602] = ["B"], [603] = ["C"], [604] = ["B"], [605] = ["A"], [606] = ["B"], [607] = ["D", "A", "C"], [608] = ["错"] });
         Submit("student2", 6, new() { [601] = ["A"], [602] = ["B"], [603] = ["C"], [604] = ["B"], [605] = ["A"], [606] = ["C"], [607] = ["A", "C"], [608] = ["对"] });
-        File.WriteAllText("/tmp/results/dbg3.txt", sw0.ElapsedMilliseconds + "");
-        var sw = System.Diagnostics.Stopwatch.StartNew();
-        var o = OpenResult("已结束的考试", "期中考试") + sw.ElapsedMilliseconds;
+        OpenResult("已结束的考试", "期中考试");
         var screen = Screen();
-        File.WriteAllText("/tmp/results/dbg2.txt", o + screen);
         Assert.Contains("CustomPlotView pie 30 | 70", screen);
         Assert.Equal("0 100 0", Bars());
         Assert.Contains("Label \"得分: 60/60\"", screen);

@@ -220,7 +220,6 @@ namespace BrireRel.Pages
             var select_pic = new Button()
             {
                 Text = ConstantValue.LABEL_SELECT_PIC,
-                IsEnabled = !_viewModel.IsSubmitted,
                 Style = (Style)Application.Current.Resources[ConstantValue.THEME_BUTTON_STYLE],
                 WidthRequest = (Utility.ScreenWidth - 3 * ConstantValue.PADDING_VALUE) * 0.5,
                 VerticalOptions = LayoutOptions.Center,
@@ -232,7 +231,9 @@ namespace BrireRel.Pages
                     {
                         await RefreshDrawings();
                     }
-                })
+                }),
+                // After Command, which would enable the button again.
+                IsEnabled = !_viewModel.IsSubmitted
             };
 
             // Height is the sum of the four rows. The title row (TITLE_LINE_HEIGHT - 1) plus the

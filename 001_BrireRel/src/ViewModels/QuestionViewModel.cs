@@ -590,6 +590,11 @@ namespace BrireRel.ViewModels
 								.ResizeImage(imageBytes, ConstantValue.UPLOAD_IMAGE_HEIGHT, ConstantValue.UPLOAD_IMAGE_HEIGHT, rotationNeeded).Result;
 
 							var imageId = UploadImageAsync(resizedImageBytes).Result;
+							// The server path (a null one throws and is logged) joins the current question's answers.
+							var question = Questions [CurrentCount];
+							if (question.Answer == null)
+								question.Answer = new List<string> ();
+							question.Answer.Add (imageId.Replace (ConstantValue.SERVER_HOST, String.Empty));
 							var result = DependencyService.Get<IPicture> ().SavePictureToDiskAsync (imageId, resizedImageBytes).Result;
 						}
 
