@@ -4,30 +4,20 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using BrireRel.Model;
-using Autofac;
-using BrireRel.Repository.Abstract;
 using Toasts.Forms.Plugin.Abstractions;
 using BrireRel.Helpers;
 
 namespace BrireRel.ViewModels
 {
     /// <summary>
-    /// Drives the change-cellphone page: the server sends a code to the new number (gated by a 60
-    /// second countdown), then the number is verified with that code and stored.
+    /// Drives the change-cellphone page as the reset-password page is driven: the server sends a
+    /// code to the new number (gated by the same countdown), then the number is verified with that
+    /// code and stored.
     /// </summary>
-    public class ChangeCellphoneViewModel : ViewModelBase
+    public class ChangeCellphoneViewModel : ResetPasswordViewModel
     {
-        IRegisterService _service;
-        private INavigation _navigation;
-        public const string ConfirmCommandPropertyName = "ConfirmCommand";
-
-        public ChangeCellphoneViewModel(INavigation navigation)
+        public ChangeCellphoneViewModel(INavigation navigation) : base(navigation)
         {
-            using (var scope = AppContainer.Container.BeginLifetimeScope())
-                this._service = AppContainer.Container.Resolve<IRegisterService>();
-
-            this._navigation = navigation;
-            RetrieveButtonEnabled = true;
         }
 
         #region Properties
@@ -46,51 +36,6 @@ namespace BrireRel.ViewModels
             }
         }
 
-        private string _VerifyCode;
-        public static string VerifyCodePropertyName = "VerifyCode";
-        public string VerifyCode
-        {
-            get { return this._VerifyCode; }
-            set
-            {
-                if (string.Equals(this._VerifyCode, value, StringComparison.Ordinal))
-                    return;
-                this._VerifyCode = value;
-                OnPropertyChanged(VerifyCodePropertyName);
-            }
-        }
-
-        private bool _RetrieveButtonEnabled;
-        public static string RetrieveButtonEnabledPropertyName = "RetrieveButtonEnabled";
-        public bool RetrieveButtonEnabled
-        {
-            get { return this._RetrieveButtonEnabled; }
-            set
-            {
-                if (this._RetrieveButtonEnabled == value)
-                    return;
-                this._RetrieveButtonEnabled = value;
-                OnPropertyChanged(RetrieveButtonEnabledPropertyName);
-            }
-        }
-
-        private string _Time;
-        public static string TimePropertyName = "Time";
-        /// <summary>
-        /// The remaining seconds as text while the countdown runs, else empty.
-        /// </summary>
-        public string Time
-        {
-            get { return this._Time; }
-            set
-            {
-                if (string.Equals(this._Time, value, StringComparison.Ordinal))
-                    return;
-                this._Time = value;
-                OnPropertyChanged(TimePropertyName);
-            }
-        }
-
         #endregion
 
         #region Commands
@@ -98,7 +43,7 @@ namespace BrireRel.ViewModels
         /// <summary>
         /// Asks the server to send a code to the new number; does nothing while the countdown runs.
         /// </summary>
-        public async Task ExecuteRetrieveCode()
+        public override async Task ExecuteRetrieveCode()
         {
             try
             {
@@ -127,40 +72,7 @@ namespace BrireRel.ViewModels
             }
         }
 
-        public void StartTimer()
-        {
-            if (this.RetrieveButtonEnabled == false)
-                return;
-
-            int count = 60;
-            this.RetrieveButtonEnabled = false;
-            Device.StartTimer(TimeSpan.FromSeconds(1.0), () =>
-            {
-                count--;
-                Time = count + string.Empty;
-
-                if (count == 0)
-                {
-                    Time = string.Empty;
-                    this.RetrieveButtonEnabled = true;
-                    return false;
-                }
-
-                return true;
-            });
-        }
-
-        private Command confirmCommand;
-        public Command ConfirmCommand
-        {
-            get
-            {
-                return confirmCommand ??
-                       (confirmCommand = new Command(async () => await ExecuteConfirmCommand()));
-            }
-        }
-
-        protected async Task ExecuteConfirmCommand()
+        protected override async Task ExecuteConfirmCommand()
         {
             try
             {

@@ -19,8 +19,8 @@ namespace BrireRel.ViewModels
     /// </summary>
     public class ResetPasswordViewModel : ViewModelBase
     {
-        IRegisterService _service;
-        private INavigation _navigation;
+        protected IRegisterService _service;
+        protected INavigation _navigation;
         public const string ConfirmCommandPropertyName = "ConfirmCommand";
 
         public ResetPasswordViewModel(INavigation navigation)
@@ -173,7 +173,7 @@ namespace BrireRel.ViewModels
         /// the request is sent, so a failed request still leaves the button locked until the
         /// countdown ends.
         /// </summary>
-        public async Task ExecuteRetrieveCode()
+        public virtual async Task ExecuteRetrieveCode()
         {
             try
             {
@@ -290,7 +290,7 @@ namespace BrireRel.ViewModels
         }
 
 
-        protected async Task ExecuteConfirmCommand()
+        protected virtual async Task ExecuteConfirmCommand()
         {
             try
             {
