@@ -13,8 +13,6 @@ public class SubjectTests : AppTest
     static bool HasDot(string screen, string subject) =>
         Regex.IsMatch(screen, "\"" + subject + "\"\\s*\\n\\s*\\[\\d+\\] Image Images/icon_dot");
 
-    static string Row(string screen, string name) => screen.Split('\n').Single(l => l.Contains(" " + name + " |"));
-
     [Fact]
     public void SubjectTilesDotUnopenedExamsAndSubmittingShowsSubmitted()
     {
