@@ -16,8 +16,7 @@ namespace BrireRel.Droid
 		protected override void RegisterDependencies(ContainerBuilder cb)
 		{
 			base.RegisterDependencies(cb);
-			var folder = Phone.Current?.DataFolder ?? Path.Combine(Path.GetTempPath(), "brirerel-device");
-			cb.RegisterInstance<IDevice>(new PhoneDevice(folder));
+			cb.RegisterInstance<IDevice>(new PhoneDevice(Phone.Current.DataFolder));
 			cb.RegisterInstance<IGeolocator>(new PhoneGeolocator());
 		}
 	}
@@ -30,7 +29,7 @@ namespace BrireRel.Droid
 			// Like ANDROID_ID: made once, then the same on every start.
 			var idFile = Path.Combine(folder, "device-id");
 			if (!File.Exists(idFile)) File.WriteAllText(idFile, Guid.NewGuid().ToString("N").Substring(0, 16));
-			Id = Environment.GetEnvironmentVariable("BRIREREL_DEVICE_ID") ?? File.ReadAllText(idFile).Trim();
+			Id = File.ReadAllText(idFile).Trim();
 			MediaPicker = new PhoneMediaPicker(folder);
 		}
 
@@ -65,7 +64,7 @@ namespace BrireRel.Droid
 				}
 			}
 			Phone.Current?.Print("[picked photo] " + path);
-			return Task.FromResult(new MediaFile(path, () => File.OpenRead(path)));
+			return Task.FromResult(new MediaFile(() => File.OpenRead(path)));
 		}
 	}
 

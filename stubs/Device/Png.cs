@@ -11,12 +11,13 @@ namespace BrireRel.Droid
 		public readonly int Width, Height;
 		public readonly byte[] Rgba;
 
-		public Bitmap(int width, int height, byte r = 255, byte g = 255, byte b = 255)
+		/// <summary>All white.</summary>
+		public Bitmap(int width, int height)
 		{
 			Width = Math.Max(1, width);
 			Height = Math.Max(1, height);
 			Rgba = new byte[Width * Height * 4];
-			for (int i = 0; i < Rgba.Length; i += 4) { Rgba[i] = r; Rgba[i + 1] = g; Rgba[i + 2] = b; Rgba[i + 3] = 255; }
+			Array.Fill(Rgba, (byte)255);
 		}
 
 		public void Set(int x, int y, byte r, byte g, byte b)
@@ -97,7 +98,7 @@ namespace BrireRel.Droid
 				p += 12 + length;
 			}
 			int channels = type == 0 ? 1 : type == 2 ? 3 : type == 4 ? 2 : 4;
-			if (width <= 0 || height <= 0 || channels == 0 || type < 0) return null;
+			if (width <= 0 || height <= 0 || type < 0) return null;
 			int stride = width * channels;
 			var raw = new byte[height * (stride + 1)];
 			idat.Position = 0;

@@ -17,7 +17,7 @@ namespace BrireRel.Droid
 		/// <summary>Drawing surfaces: (view, stroke points) gives true when the view took the stroke.</summary>
 		public readonly List<Func<Element, IReadOnlyList<Point>, bool>> Drawers = new List<Func<Element, IReadOnlyList<Point>, bool>>();
 
-		sealed class Item { public Element Element; public string Line; public ListView List; public Cell Cell; public int Group, Index; }
+		sealed class Item { public Element Element; public string Line; public ListView List; public int Group, Index; }
 		readonly List<Item> _items = new List<Item>();
 		VisualElement _focused;
 
@@ -170,7 +170,7 @@ namespace BrireRel.Droid
 		{
 			tappable |= typeof(Cell).GetField("Tapped", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(cell) != null;
 			var line = $"row {index}: {string.Join(" | ", Texts(cell))}{(Covered(list) ? " (covered)" : tappable ? " *tap" : "")}";
-			_items.Add(new Item { Element = cell, Line = line, List = list, Cell = cell, Group = group, Index = index });
+			_items.Add(new Item { Element = cell, Line = line, List = list, Group = group, Index = index });
 			sb.AppendLine($"{new string(' ', depth * 2)}[{_items.Count}] {line}");
 			foreach (var child in cell.LogicalChildren)
 				Walk(child, depth + 1, sb, true);
@@ -266,7 +266,7 @@ namespace BrireRel.Droid
 			{
 				if (e is Cell cell)
 				{
-					var row = item.Cell == cell ? item : _items.FirstOrDefault(i => i.Cell == cell);
+					var row = _items.FirstOrDefault(i => i.List != null && i.Element == cell);
 					if (row == null || !row.List.IsEnabled) return "nothing to tap there";
 					if (row.Group >= 0) row.List.NotifyRowTapped(row.Group, row.Index, cell);
 					else row.List.NotifyRowTapped(row.Index, cell);

@@ -54,8 +54,7 @@ public static partial class SchoolServer
         // The app makes the code and asks the service to text it.
         app.MapPost("/ApiAccount/SendSmsMessage", (string phoneNumber, string code) =>
         {
-            s.Codes[phoneNumber] = code;
-            Console.WriteLine($"SMS to {phoneNumber}: code {code}");
+            SendCode(s, phoneNumber, phoneNumber, code);
             return Results.Json(true);
         });
 

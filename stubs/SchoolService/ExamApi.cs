@@ -44,8 +44,8 @@ public static partial class SchoolServer
         return a;
     }
 
-    static List<string> Given(AnswerRec a, int q) =>
-        a != null && a.Answers.TryGetValue(q, out var l) ? l.Where(x => !string.IsNullOrEmpty(x)).ToList() : new();
+    static List<string> AnswerOf(AnswerRec a, int q) => a != null && a.Answers.TryGetValue(q, out var l) ? l : new();
+    static List<string> Given(AnswerRec a, int q) => AnswerOf(a, q).Where(x => !string.IsNullOrEmpty(x)).ToList();
 
     /// <summary>The question's points on the sheet; null while a subjective answer waits for its mark.</summary>
     static double? Points(QuestionRec q, AnswerRec a)
@@ -77,7 +77,7 @@ public static partial class SchoolServer
 
     static object QuestionItem(ExamRec e, QuestionRec q, AnswerRec a, UserRec u, bool closed)
     {
-        var given = a != null && a.Answers.TryGetValue(q.Id, out var l) ? l : new List<string>();
+        var given = AnswerOf(a, q.Id);
         return new
         {
             ID = q.Id, IsFavourite = u.Favourites.Contains(q.Id), QuestionType = q.Type, q.Content, ExamName = e.Name,
@@ -192,8 +192,8 @@ public static partial class SchoolServer
         app.MapGet("/Answer/SaveTotalScoreAndTime", (HttpContext ctx) => Auth(ctx, s, u =>
         {
             var a = s.Sheets.FirstOrDefault(x => x.Id.ToString() == Q(ctx, "id") && x.UserId == u.Id);
-            var e = a == null ? null : s.Exams.First(x => x.Id == a.ExamId);
             if (a == null) return Fail("答题卡不存在", 404);
+            var e = s.Exams.First(x => x.Id == a.ExamId);
             if (Status(e, a) != "Released") return Fail(a.Submitted ? "答题卡已提交" : "考试已经收卷，不能继续答题");
             if (int.TryParse(Q(ctx, "totalSeconds"), out var secs)) a.UsedSeconds = secs;
             a.Submitted = true;
@@ -231,7 +231,7 @@ public static partial class SchoolServer
                 .OrderByDescending(x => x.e.Releasedate).Select(x =>
                 {
                     var a = s.Sheet(x.e.Id, u.Id);
-                    var given = a != null && a.Answers.TryGetValue(x.q.Id, out var l) ? l : new List<string>();
+                    var given = AnswerOf(a, x.q.Id);
                     return new
                     {
                         Id = x.q.Id.ToString(), IsFavourite = true, QuestionType = x.q.Type, x.q.Content, ExamName = x.e.Name, AnswerString = string.Join(",", given),

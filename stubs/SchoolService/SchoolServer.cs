@@ -1,17 +1,15 @@
 // Stand-in of the school web service: ASP.NET Core minimal API on 127.0.0.1, state in memory.
-using System.Text.Json;
-
 namespace SchoolService;
 
 public static partial class SchoolServer
 {
     public const string CookieName = ".AspNet.ApplicationCookie";
 
-    /// <summary>Builds the server; urls like http://127.0.0.1:5080 (port 0 picks a free one).</summary>
+    /// <summary>Builds the server on 127.0.0.1 at the port of urls, like http://127.0.0.1:5080 (port 0 picks a free one).</summary>
     public static WebApplication Build(string urls, string seedPath = null)
     {
         var builder = WebApplication.CreateSlimBuilder();
-        builder.WebHost.UseUrls(urls);
+        builder.WebHost.ConfigureKestrel(k => k.Listen(System.Net.IPAddress.Loopback, new Uri(urls).Port));
         builder.Logging.ClearProviders();
         builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
         var app = builder.Build();
@@ -43,13 +41,12 @@ public static partial class SchoolServer
         ctx.Response.Cookies.Append(CookieName, token, new CookieOptions { Path = "/", HttpOnly = true });
     }
 
-    /// <summary>Stands in for a text message: the code is printed on the server's console.</summary>
-    static string SendCode(State state, string key, string phone)
+    /// <summary>Stands in for a text message: the code (a new one unless given) is printed on the server's console.</summary>
+    static void SendCode(State state, string key, string phone, string code = null)
     {
-        var code = Random.Shared.Next(0, 1000000).ToString("D6");
+        code ??= Random.Shared.Next(0, 1000000).ToString("D6");
         state.Codes[key] = code;
         Console.WriteLine($"SMS to {phone}: code {code}");
-        return code;
     }
 
     static string StoreFile(State state, byte[] bytes, string extension)

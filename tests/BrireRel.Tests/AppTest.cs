@@ -1,3 +1,6 @@
+using System.Net;
+using System.Net.Http.Json;
+using System.Text.RegularExpressions;
 using BrireRel.Droid;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -40,9 +43,25 @@ public abstract class AppTest : IDisposable
     protected string LogIn(string account = "student1", string password = "123456") =>
         Run("type 用户名 " + account, "type 密码 " + password, "tap 登陆");
 
+    /// <summary>Taps the element offset places after the first whose line holds the text (a row's grid, a square's frame).</summary>
+    protected string TapAfter(string text, int offset = 1) => Run("tap " + (Phone.Find(text) + offset));
+
+    /// <summary>The screen without the element numbers.</summary>
+    protected string Screen() => Regex.Replace(Phone.Show(), @"\[\d+\] ", "").Replace("\r", "");
+
+    protected static int Rows(string screen) => Regex.Matches(screen, @"row \d+:").Count;
+
+    /// <summary>A session of its own on the service, as another device of the account.</summary>
+    protected HttpClient Session(string account = "student1", string password = "123456")
+    {
+        var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(ServerUrl) };
+        http.PostAsJsonAsync("/ApiAccount/Login", new { AccountName = account, Password = password }).Result.EnsureSuccessStatusCode();
+        return http;
+    }
+
     /// <summary>The last code the service "texted" to this phone number.</summary>
     protected string LastCode(string phone) =>
-        System.Text.RegularExpressions.Regex.Matches(_serverConsole.ToString(), "SMS to " + phone + ": code (\\d+)").Last().Groups[1].Value;
+        Regex.Matches(_serverConsole.ToString(), "SMS to " + phone + ": code (\\d+)").Last().Groups[1].Value;
 
     public void Dispose()
     {

@@ -18,15 +18,10 @@ public class BookTests : AppTest
         Phone.RunUntilIdle();
     }
 
-    /// <summary>Taps the row of a list whose line holds the text (its tappable grid follows it).</summary>
-    string TapRow(string text) => Run("tap " + (Phone.Find(text) + 1));
-
     string Pick(string picker, int index) => Run($"pick {Phone.Find(picker)} {index}");
 
     /// <summary>The line of element n on the screen, without its number.</summary>
     string At(int n) => Phone.Show().Split('\n').Select(l => l.Trim()).First(l => l.StartsWith($"[{n}] ")).Substring($"[{n}] ".Length);
-
-    static int Rows(string screen) => screen.Split('\n').Count(l => l.Contains("] row "));
 
     [Fact]
     public void TheBookListsTheSavedQuestionsWithTheirDateExamAndKnowledge()
@@ -65,7 +60,7 @@ public class BookTests : AppTest
     {
         StartWithBook("204");
         Run("tap 错题本");
-        Assert.Contains("[page] IncorrectAnswerDetailPage", TapRow("第一单元测验"));
+        Assert.Contains("[page] IncorrectAnswerDetailPage", TapAfter("第一单元测验"));
         var screen = Phone.Show();
         Assert.Contains("Label \"判断\"", screen);
         Assert.Contains("Label \"1/2\"", screen);
@@ -93,7 +88,7 @@ public class BookTests : AppTest
         StartWithBook("301");
         Run("tap 错题本");
         Pick("[科目]", 2);
-        TapRow("第一单元测验");
+        TapAfter("第一单元测验");
         Run("tap 已掌握", "back");
         var screen = Phone.Show();
         Assert.Equal(0, Rows(screen));
@@ -132,9 +127,8 @@ public class BookTests : AppTest
         Assert.DoesNotContain("\"提交\"", screen);
     }
 
-    /// <summary>Types into the entry after a label; taps the n-th tappable after it.</summary>
+    /// <summary>Types into the entry offset places after a label.</summary>
     string TypeAfter(string label, string text, int offset = 1) => Run($"type {Phone.Find(label) + offset} {text}");
-    string TapAfter(string label, int offset) => Run($"tap {Phone.Find(label) + offset}");
 
     [Fact]
     public void ANewCardIsCheckedTotalledAndSavedIntoTheList()

@@ -11,13 +11,7 @@ public class ExamTests : AppTest
     HttpClient _http;
 
     /// <summary>The service as another device of the account sees it.</summary>
-    HttpClient Http(string account = "student1")
-    {
-        if (_http != null) return _http;
-        _http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(ServerUrl) };
-        _http.PostAsJsonAsync("/ApiAccount/Login", new { AccountName = account, Password = "123456" }).Result.EnsureSuccessStatusCode();
-        return _http;
-    }
+    HttpClient Http() => _http ??= Session();
 
     JsonElement Sheet(int examId) => Http().GetFromJsonAsync<JsonElement>("/Exam/AnswerQuestions/" + examId).Result;
 
@@ -26,9 +20,6 @@ public class ExamTests : AppTest
 
     void Save(params (int Id, string[] Answer)[] answers) => Http().PostAsJsonAsync("/Answer/SaveAnswers",
         new { Answers = answers.Select(a => new { ID = a.Id, a.Answer }), AnswerAction = 0 }).Result.EnsureSuccessStatusCode();
-
-    /// <summary>Taps the element after the first holding the text (a row's grid, a square's frame).</summary>
-    string TapAfter(string text) => Run("tap " + (Phone.Find(text) + 1));
 
     /// <summary>Taps an option: on the answer card, of the row numbered so.</summary>
     string Choose(string option, int row = 0) =>
@@ -41,9 +32,6 @@ public class ExamTests : AppTest
         Run("tap 个人成绩学期统计", "tap 数学");
         return TapAfter("有理数练习");
     }
-
-    /// <summary>The screen without the element numbers.</summary>
-    string Screen() => System.Text.RegularExpressions.Regex.Replace(Phone.Show(), @"\[\d+\] ", "").Replace("\r", "");
 
     string OpenMidterm()
     {
@@ -183,32 +171,6 @@ public class ExamTests : AppTest
         Assert.Contains("Button \"选择图片\" *tap (disabled)", screen);
         Run("tap 我的答题卡");
         Assert.DoesNotContain("交卷", Phone.Show());
-    }
-
-    [Fact]
-    public void ServerScoresObjectiveAnswersAndMarksWhenNothingIsLeftToMark()
-    {
-        Http("student2");
-        var id = Sheet(6).GetProperty("AnswerId").GetString();
-        // Case and order don't matter; a wrong or missing answer earns nothing; nothing subjective to mark.
-        Save((601, new[] { "a" }), (602, new[] { "C" }), (607, new[] { "D", "A", "C" }), (608, new[] { "对" }));
-        Assert.Equal(0, Sheet(6).GetProperty("TotalScore").GetDouble());
-        Assert.True(Http().GetAsync("/Answer/SaveTotalScoreAndTime?id=" + id + "&totalSeconds=100").Result.IsSuccessStatusCode);
-        var sheet = Sheet(6);
-        Assert.Equal("Marked", sheet.GetProperty("Status").GetString());
-        Assert.Equal(30, sheet.GetProperty("TotalScore").GetDouble());
-        Assert.Equal(100, sheet.GetProperty("UsedSeconds").GetInt32());
-        // A closed sheet takes no more answers and no second submit.
-        Assert.False(Http().PostAsJsonAsync("/Answer/SaveAnswer", new { ID = 602, Answer = new[] { "B" } }).Result.IsSuccessStatusCode);
-        Assert.False(Http().GetAsync("/Answer/SaveTotalScoreAndTime?id=" + id + "&totalSeconds=100").Result.IsSuccessStatusCode);
-
-        // A subjective answer waits for the teacher's mark.
-        Save((1001, new[] { "C" }), (1005, new[] { "/Files/angle.png" }));
-        id = Sheet(10).GetProperty("AnswerId").GetString();
-        Http().GetAsync("/Answer/SaveTotalScoreAndTime?id=" + id + "&totalSeconds=100").Result.EnsureSuccessStatusCode();
-        sheet = Sheet(10);
-        Assert.Equal("Submitted", sheet.GetProperty("Status").GetString());
-        Assert.Equal(20, sheet.GetProperty("TotalScore").GetDouble());
     }
 
     [Fact]

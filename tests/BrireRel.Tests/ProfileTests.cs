@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Http.Json;
 using System.Text.Json;
 using Xunit;
 
@@ -18,27 +16,11 @@ public class ProfileTests : AppTest
     /// <summary>What /ApiAccount/GetUserProfile returns for the account, in a session of its own.</summary>
     JsonElement ServerProfile(string account = "student1", string password = "123456")
     {
-        using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(ServerUrl) };
-        http.PostAsJsonAsync("/ApiAccount/Login", new { AccountName = account, Password = password }).Result.EnsureSuccessStatusCode();
+        using var http = Session(account, password);
         return JsonDocument.Parse(http.GetStringAsync("/ApiAccount/GetUserProfile").Result).RootElement;
     }
 
     static string Str(JsonElement e, string name) => e.GetProperty(name).ToString();
-
-    /// <summary>
-    /// Taps, then waits until the text shows: the choice pages load on pool threads, which the
-    /// phone's loop does not see. Returns the screen.
-    /// </summary>
-    string Open(string tap, string text)
-    {
-        Run(tap);
-        for (int i = 0; i < 100 && !Phone.Show().Contains(text); i++)
-        {
-            Thread.Sleep(50);
-            Phone.RunUntilIdle();
-        }
-        return Phone.Show();
-    }
 
     [Fact]
     public void TheProfileShowsTheStoredUser()
@@ -71,7 +53,7 @@ public class ProfileTests : AppTest
     public void TheAreaComesFromTheListsOrFromTheGpsPosition()
     {
         OpenProfile();
-        Assert.Contains("row 1: 江苏省", Open("tap 地区", "row 1: 江苏省"));
+        Assert.Contains("row 1: 江苏省", Run("tap 地区", "show"));
         Assert.Contains("row 1: 苏州市", Run("tap 江苏省", "show"));
         Assert.Contains("row 1: 鼓楼区", Run("tap 南京市", "show"));
         Assert.Contains("江苏省 南京市 鼓楼区", Run("tap 鼓楼区", "show"));
@@ -81,7 +63,7 @@ public class ProfileTests : AppTest
         Environment.SetEnvironmentVariable("BRIREREL_LONGITUDE", "120.60");
         try
         {
-            Assert.Contains("江苏省 苏州市 姑苏区", Open("tap 地区", "姑苏区"));
+            Assert.Contains("江苏省 苏州市 姑苏区", Run("tap 地区", "show"));
             Run("tap 确定");
             var screen = Phone.Show();
             Assert.StartsWith("RegisterDetailPage", screen);
@@ -98,13 +80,13 @@ public class ProfileTests : AppTest
     public void AnotherSchoolAndClassAreSavedAndTheUserAwaitsApproval()
     {
         OpenProfile();
-        Open("tap 地区", "row 1: 江苏省");
+        Run("tap 地区");
         Run("tap 江苏省", "tap 南京市", "tap 玄武区");
-        Assert.DoesNotContain("海淀实验中学", Open("tap 学校", "玄武中学"));
+        Assert.DoesNotContain("海淀实验中学", Run("tap 学校", "show"));
         Run("tap 玄武中学");
-        Open("tap 年级", "初一");
+        Run("tap 年级");
         Run("tap 初一");
-        Open("tap 班级", "初一(1)班");
+        Run("tap 班级");
         Run("tap 初一(1)班");
         Assert.Contains("[page] SettingPage", Run("tap 保存"));
 
@@ -133,20 +115,20 @@ public class ProfileTests : AppTest
     {
         OpenProfile();
         // The same school keeps grade and class.
-        Open("tap 学校", "海淀实验中学");
+        Run("tap 学校");
         var screen = Run("tap 海淀实验中学", "show");
         Assert.Contains("初一(1)班", screen);
 
-        Open("tap 年级", "初二");
+        Run("tap 年级");
         screen = Run("tap 初二", "show");
         Assert.Contains("\"初二\"", screen);
         Assert.DoesNotContain("初一(1)班", screen);
-        Assert.Contains("row 0: 初二(1)班", Open("tap 班级", "初二(1)班"));
+        Assert.Contains("row 0: 初二(1)班", Run("tap 班级", "show"));
         Run("tap 初二(1)班");
 
-        Open("tap 地区", "row 1: 江苏省");
+        Run("tap 地区");
         Run("tap 江苏省", "tap 南京市", "tap 玄武区");
-        Open("tap 学校", "玄武中学");
+        Run("tap 学校");
         Run("tap 玄武中学");
         screen = Phone.Show();
         Assert.Contains("玄武中学", screen);
@@ -176,16 +158,16 @@ public class ProfileTests : AppTest
         Assert.Contains("[alert] 提示: 请选择学校", Run("answer 确定", "tap 年级"));
         Assert.Contains("[alert] 提示: 请选择年级", Run("answer 确定", "tap 班级"));
         Run("answer 确定");
-        Open("tap 地区", "row 0: 北京市");
+        Run("tap 地区");
         Run("tap row 0: 北京市", "tap 北京市", "tap 海淀区");
         Assert.Contains("请选择学校", Run("tap 保存"));
-        Open("tap 学校", "海淀实验中学");
+        Run("tap 学校");
         Run("tap 海淀实验中学");
         Assert.Contains("请选择年级", Run("tap 保存"));
-        Open("tap 年级", "初二");
+        Run("tap 年级");
         Run("tap 初二");
         Assert.Contains("请选择班级", Run("tap 保存"));
-        Open("tap 班级", "初二(1)班");
+        Run("tap 班级");
         Run("tap 初二(1)班");
         Assert.Contains("[page] HomePage", Run("tap 保存"));
 

@@ -1,4 +1,3 @@
-using System.Net;
 using System.Net.Http.Json;
 using Xamarin.Forms;
 using Xunit;
@@ -17,12 +16,6 @@ public class ResultTests : AppTest
         return TapAfter(exam);
     }
 
-    /// <summary>Taps the element that follows the first one holding the text (a row's grid, a section's first square).</summary>
-    string TapAfter(string text) => Run("tap " + (Phone.Find(text) + 1));
-
-    /// <summary>The screen without the element numbers.</summary>
-    string Screen() => System.Text.RegularExpressions.Regex.Replace(Phone.Show(), @"\[\d+\] ", "").Replace("\r", "");
-
     /// <summary>The widths of the class statistics bars 优秀, 及格, 不及格.</summary>
     string Bars()
     {
@@ -34,8 +27,7 @@ public class ResultTests : AppTest
     /// <summary>Answers an exam over HTTP as the account and hands it in.</summary>
     void Submit(string account, int examId, Dictionary<int, string[]> answers)
     {
-        using var http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() }) { BaseAddress = new Uri(ServerUrl) };
-        http.PostAsJsonAsync("/ApiAccount/Login", new { AccountName = account, Password = "123456" }).Result.EnsureSuccessStatusCode();
+        using var http = Session(account);
         http.PostAsJsonAsync("/Answer/SaveAnswers", new { Answers = answers.Select(a => new { ID = a.Key, Answer = a.Value }), AnswerAction = 0 }).Result.EnsureSuccessStatusCode();
         var sheet = http.GetFromJsonAsync<System.Text.Json.JsonElement>("/Exam/AnswerQuestions/" + examId).Result.GetProperty("AnswerId").GetString();
         http.GetAsync("/Answer/SaveTotalScoreAndTime?id=" + sheet + "&totalSeconds=600").Result.EnsureSuccessStatusCode();

@@ -7,9 +7,6 @@ namespace BrireRel.Tests;
 
 public class SubjectTests : AppTest
 {
-    /// <summary>Taps an exam row where a finger would: on the cell's view, the element after the row's line.</summary>
-    string TapExam(string name) => Run("tap " + (Phone.Find(name) + 1));
-
     static bool HasDot(string screen, string subject) =>
         Regex.IsMatch(screen, "\"" + subject + "\"\\s*\\n\\s*\\[\\d+\\] Image Images/icon_dot");
 
@@ -26,7 +23,7 @@ public class SubjectTests : AppTest
 
         Assert.Contains("[page] SubjectDetailPage", Run("tap 英语"));
         Assert.Contains("icon_dot | 12月 | 1 | 词汇作业", Phone.Show());
-        Assert.Contains("[page] AnswerCardPage", TapExam("词汇作业"));
+        Assert.Contains("[page] AnswerCardPage", TapAfter("词汇作业"));
         Run("tap 我的答题卡", "tap 交卷", "answer 确定");
         // Back on the subject: the row shows 已提交 and its dot is gone.
         Assert.Contains("image Images/date_bg | 12月 | 1 | 词汇作业 | 周二 16:00 | 已提交", Phone.Show());
@@ -66,12 +63,12 @@ public class SubjectTests : AppTest
         LogIn("student3");
         Run("tap 待参加的作业");
         var screen = Phone.Show();
-        Assert.Equal(30, Regex.Matches(screen, "row \\d+:").Count);
+        Assert.Equal(30, Rows(screen));
         Assert.DoesNotContain("周练1 |", screen);
 
         Run("swipe ListView up");
         screen = Phone.Show();
-        Assert.Equal(31, Regex.Matches(screen, "row \\d+:").Count);
+        Assert.Equal(31, Rows(screen));
         // The second page's item joins October's group from the first page, at its end.
         Assert.Equal(new[] { "2026年11月", "2026年10月" }, Regex.Matches(screen, "group: (\\S+)").Select(m => m.Groups[1].Value));
         Assert.Contains("row 15: image Images/date_bg | image Images/icon_dot | 10月 | 16 | 周练1 |", screen);
@@ -80,7 +77,7 @@ public class SubjectTests : AppTest
         var model = (ExamListWithTypeViewModel)Phone.CurrentPage.BindingContext;
         Assert.True(model.IsLoadedAllItems);
         Run("swipe ListView up");
-        Assert.Equal(31, Regex.Matches(Phone.Show(), "row \\d+:").Count);
+        Assert.Equal(31, Rows(Phone.Show()));
         Assert.Equal(31, model.ExamItemList.Count);
     }
 
@@ -91,22 +88,22 @@ public class SubjectTests : AppTest
         LogIn();
         Run("tap 已结束的考试");
         // Freezed: the collected alert, no page.
-        Assert.Contains("[alert] 考试: " + ConstantValue.ALERT_ERROR_EXAM_COLLECTED, TapExam("语法小测"));
+        Assert.Contains("[alert] 考试: " + ConstantValue.ALERT_ERROR_EXAM_COLLECTED, TapAfter("语法小测"));
         Run("answer 确定");
         Assert.StartsWith("ExamListWithTypePage", Phone.Show());
-        Assert.Contains("[page] ExamResultPage", TapExam("第一单元测验"));   // Marked
+        Assert.Contains("[page] ExamResultPage", TapAfter("第一单元测验"));   // Marked
         Run("back", "back", "tap 已完成的作业");
-        Assert.Contains("[page] ExamResultPage", TapExam("古诗词作业"));    // NotAnswer
+        Assert.Contains("[page] ExamResultPage", TapAfter("古诗词作业"));    // NotAnswer
         Run("back", "back", "tap 个人成绩学期统计", "tap 数学");
-        Assert.Contains("[page] ExamDetailPage", TapExam("有理数练习"));    // a practice
+        Assert.Contains("[page] ExamDetailPage", TapAfter("有理数练习"));    // a practice
         Run("back");
-        Assert.Contains("[page] AnswerCardPage", TapExam("几何作业"));      // homework
+        Assert.Contains("[page] AnswerCardPage", TapAfter("几何作业"));      // homework
         Run("back");
         Assert.DoesNotContain("icon_dot | 12月 | 8 | 几何作业", Phone.Show());
 
         // An exam that can't be loaded opens nothing, and the list takes taps again.
         Server.StopAsync().Wait();
-        Assert.Contains(ConstantValue.ALERT_ERROR_NETWORK, TapExam("几何作业") + Run("wait 3000", "wait 3000"));
+        Assert.Contains(ConstantValue.ALERT_ERROR_NETWORK, TapAfter("几何作业") + Run("wait 3000", "wait 3000"));
         var screen = Phone.Show();
         Assert.StartsWith("SubjectDetailPage", screen);
         Assert.DoesNotContain("ActivityIndicator running", screen);

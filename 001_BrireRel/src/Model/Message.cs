@@ -16,11 +16,6 @@ namespace BrireRel.Model
 
         public string Msg { get; set; }
 
-        /// <summary>
-        /// An EnumMessageType member name.
-        /// </summary>
-        public string Type { get; set; }
-
         public DateTime CreatedOn { get; set; }
 
         /// <summary>

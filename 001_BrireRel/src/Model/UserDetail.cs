@@ -3,9 +3,9 @@ namespace BrireRel.Model
     /// <summary>
     /// The user's profile as the server returns it on login and GetUserProfile and takes it in
     /// SaveUserProfile. Area, school, grade and class travel as names, school, grade and class also
-    /// by id. An error reply fills ErrorMessage instead.
+    /// by id.
     /// </summary>
-    public class UserDetail : ModelBase
+    public class UserDetail
     {
         public int UserId { get; set; }
 

@@ -3,7 +3,6 @@ using BrireRel.Helpers;
 using BrireRel.Model;
 using BrireRel.ViewModels;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using XLabs;
@@ -364,20 +363,7 @@ namespace BrireRel.Pages
             _layout_images.Children.Clear();
             ImageSource _newImage = null;
             Image _cloneImage = null;
-            var question = _viewModel.Questions[_viewModel.CurrentCount];
-            // The answer images not yet held are fetched by their server paths.
-            if (question.Answer != null)
-            {
-                if (question.Images == null)
-                    question.Images = new List<QuestionImage>();
-                foreach (var path in question.Answer.Where(p => !question.Images.Any(i => i.Path == p)).ToList())
-                {
-                    var bytes = await _viewModel.FetchImageAsync(SERVER_HOST + path);
-                    if (bytes != null)
-                        question.Images.Add(new QuestionImage { Path = path, Bytes = bytes });
-                }
-            }
-            var _bytes = question.Images;
+            var _bytes = _viewModel.Questions[_viewModel.CurrentCount].Images;
             if (_bytes != null )
             {
                 try

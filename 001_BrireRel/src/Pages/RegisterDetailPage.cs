@@ -29,10 +29,6 @@ namespace BrireRel.Pages
             }
             BindingContext = _viewModel;
 
-            MessagingCenter.Subscribe<EditRegisterCityDetailPage, string[]>(this, ConstantValue.MSG_GPS_RETURN_LOCATION, (sender, area) =>
-            {
-                _viewModel.SetArea(area[0], area[1], area[2]);
-            });
             _viewModel.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName != ViewModelBase.IsLoadingPropertyName && e.PropertyName != RegisterDetailViewModel.AvatarPropertyName && e.PropertyName != "Genders")

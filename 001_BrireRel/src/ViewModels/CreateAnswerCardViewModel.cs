@@ -26,7 +26,6 @@ namespace BrireRel.ViewModels
         public static string MinutePropertyName = "Minute";
         public static string ExamDetailsPropertyName = "ExamDetails";
         public static string TotalScorePropertyName = "TotalScore";
-        public static string SelectedQuestionTypePropertyName = "SelectedQuestionType";
         public static string QuestionCountPropertyName = "QuestionCount";
         public static string QuestionValuePropertyName = "QuestionValue";
         public static string AddingQuestionPropertyName = "AddingQuestion";
@@ -104,12 +103,7 @@ namespace BrireRel.ViewModels
             set { if (totalScore != value) { totalScore = value; OnPropertyChanged(TotalScorePropertyName); } }
         }
 
-        string selectedQuestionType;
-        public string SelectedQuestionType
-        {
-            get { return selectedQuestionType; }
-            set { if (selectedQuestionType != value) { selectedQuestionType = value; OnPropertyChanged(SelectedQuestionTypePropertyName); } }
-        }
+        public string SelectedQuestionType { get; set; }
 
         int questionCount;
         public int QuestionCount

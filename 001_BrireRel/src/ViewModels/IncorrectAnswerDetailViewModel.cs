@@ -150,7 +150,7 @@ namespace BrireRel.ViewModels
             try
             {
                 var question = Questions[CurrentCount];
-                ServiceResponse<bool> res = await _service.UpdateFavourite(question.Id.ToString(), false);
+                ServiceResponse<bool> res = await _service.UpdateFavourite(question.Id, false);
                 if (res.Error == null)
                     MessagingCenter.Send<IncorrectAnswerDetailViewModel, FavouriteQuestion>(this, ConstantValue.MSG_REMOVE_FAVOURITE_LIST, question);
                 else

@@ -649,7 +649,7 @@ namespace BrireRel.ViewModels
 					TotalCardPageNumber = groups.Sum (g => (int)Math.Ceiling (g.Questions.Count / (double)PageSize));
 
 					// Answer images (the server paths in Answer of 填空 and 问答) are fetched one at a
-					// time. A failed fetch leaves Bytes null, and FetchImageAsync shows its own toast.
+					// time. A failed fetch leaves Bytes null.
 					foreach (Question q in this.Questions) {
 						if (q.Answer != null && (q.QuestionType == EnumQuestionType.填空.ToString () || q.QuestionType == EnumQuestionType.问答.ToString ()))
 						{
@@ -977,8 +977,8 @@ namespace BrireRel.ViewModels
 
 			try
 			{
-				// This does the same as ExecuteSaveTimeCommand without the navigation-stack check,
-				// so it always saves.
+				// Only the used time, without submitting and without ExecuteSaveTimeCommand's
+				// navigation-stack check, so it always saves.
 				TimerRunning = false;
 				TimeSpan elapsed = DateTime.Now - ExamStartTime;
 				int elapsedSeconds = elapsed.Hours * 60 * 60 + elapsed.Minutes * 60 + elapsed.Seconds + UsedSeconds;

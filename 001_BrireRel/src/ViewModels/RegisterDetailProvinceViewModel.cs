@@ -1,5 +1,4 @@
 using System;
-using System.Collections.ObjectModel;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -16,9 +15,8 @@ namespace BrireRel.ViewModels
     /// The provinces to choose from, and the area the device's GPS position lies in, which the
     /// confirm button takes as the user's area.
     /// </summary>
-    public class RegisterDetailProvinceViewModel : ViewModelBase
+    public class RegisterDetailProvinceViewModel : FilterListViewModel<Province>
     {
-        private IFilterService _service;
         private ILocationService _service_location;
         private IGeolocator _gLocator;
         private INavigation _navigation;
@@ -27,31 +25,17 @@ namespace BrireRel.ViewModels
         /// <summary>
         /// The misspelling is the page's: it binds the provinces through this constant.
         /// </summary>
-        public static string PorvincesPropertyName = "Provinces";
+        public static string PorvincesPropertyName = ItemsPropertyName;
         public static string LocationPropertyName = "Location";
 
         public RegisterDetailProvinceViewModel(INavigation navigation)
         {
             using (AppContainer.Container.BeginLifetimeScope())
             {
-                _service = AppContainer.Container.Resolve<IFilterService>();
                 _service_location = AppContainer.Container.Resolve<ILocationService>();
                 _gLocator = AppContainer.Container.Resolve<IGeolocator>();
             }
             _navigation = navigation;
-        }
-
-        private ObservableCollection<Province> _provinces;
-        public ObservableCollection<Province> Provinces
-        {
-            get { return _provinces; }
-            set
-            {
-                if (_provinces == value)
-                    return;
-                _provinces = value;
-                OnPropertyChanged(PorvincesPropertyName);
-            }
         }
 
         private string _location;
@@ -70,11 +54,9 @@ namespace BrireRel.ViewModels
             }
         }
 
-        public async Task LoadData()
+        public Task LoadData()
         {
-            var items = await LoadListAsync(() => _service.Provinces());
-            if (items != null)
-                Provinces = new ObservableCollection<Province>(items);
+            return Load(() => _service.Provinces());
         }
 
         /// <summary>

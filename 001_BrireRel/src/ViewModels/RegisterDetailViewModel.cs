@@ -24,8 +24,6 @@ namespace BrireRel.ViewModels
         private IFilterService _service_filter;
         private IImageService _service_image;
 
-        public static string FullNamePropertyName = "FullName";
-        public static string StudentNoPropertyName = "StudentNo";
         public static string GenderPropertyName = "Gender";
         public static string AreaPropertyName = "Area";
         public static string SchoolPropertyName = "School";
@@ -61,6 +59,7 @@ namespace BrireRel.ViewModels
             });
             MessagingCenter.Subscribe<EditRegisterGenderDetailPage, string>(this, ConstantValue.MSG_EDIT_GENDER, (sender, arg) => Gender = arg);
             MessagingCenter.Subscribe<RegisterDetailProvinceViewModel, string[]>(this, ConstantValue.MSG_GPS_RETURN_LOCATION, (sender, arg) => SetArea(arg[0], arg[1], arg[2]));
+            MessagingCenter.Subscribe<EditRegisterCityDetailPage, string[]>(this, ConstantValue.MSG_GPS_RETURN_LOCATION, (sender, arg) => SetArea(arg[0], arg[1], arg[2]));
             MessagingCenter.Subscribe<EditRegisterSchoolDetailPage, string[]>(this, ConstantValue.MSG_EDIT_SCHOOL, (sender, arg) => SetSchool(arg[0], arg[1]));
             MessagingCenter.Subscribe<EditRegisterGradeDetailPage, string[]>(this, ConstantValue.MSG_EDIT_GRADE, (sender, arg) => SetGrade(arg[0], arg[1]));
             MessagingCenter.Subscribe<EditRegisterClassDetailPage, string[]>(this, ConstantValue.MSG_EDIT_CLASS, (sender, arg) =>
@@ -154,7 +153,7 @@ namespace BrireRel.ViewModels
 
         #endregion
 
-        public void SetArea(string province, string city, string district)
+        private void SetArea(string province, string city, string district)
         {
             Province = province;
             City = city;
@@ -162,7 +161,7 @@ namespace BrireRel.ViewModels
             OnPropertyChanged(AreaPropertyName);
         }
 
-        public void SetSchool(string name, string id)
+        private void SetSchool(string name, string id)
         {
             if (id != SchoolId)
             {
@@ -172,7 +171,7 @@ namespace BrireRel.ViewModels
             SchoolId = id;
         }
 
-        public void SetGrade(string name, string id)
+        private void SetGrade(string name, string id)
         {
             if (id != GradeId)
             {

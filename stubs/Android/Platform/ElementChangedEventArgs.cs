@@ -5,9 +5,8 @@ namespace Xamarin.Forms.Platform.Android
 {
 	public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
 	{
-		public ElementChangedEventArgs(TElement oldElement, TElement newElement) { OldElement = oldElement; NewElement = newElement; }
+		public ElementChangedEventArgs(TElement newElement) { NewElement = newElement; }
 
-		public TElement OldElement { get; }
 		public TElement NewElement { get; }
 	}
 }

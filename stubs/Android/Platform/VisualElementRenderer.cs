@@ -16,7 +16,7 @@ namespace Xamarin.Forms.Platform.Android
 			Element = element;
 			if (element != null)
 				element.PropertyChanged += OnElementPropertyChanged;
-			OnElementChanged(new ElementChangedEventArgs<TElement>(old, element));
+			OnElementChanged(new ElementChangedEventArgs<TElement>(element));
 			UpdateLayout();
 		}
 

@@ -6,7 +6,7 @@ namespace Android.Views
 	public class View
 	{
 		/// <summary>Pixels per layout unit of the stand-in phone's screen (xxhdpi).</summary>
-		public static float Density { get; set; } = 3f;
+		public static float Density { get; } = 3f;
 
 		public int Left { get; private set; }
 		public int Top { get; private set; }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -39,37 +38,37 @@ namespace BrireRel.Repository.Concrete
 
         public Task<ServiceResponse<IEnumerable<City>>> Cities(string province)
         {
-            return Get<IEnumerable<City>>(SERVICE_CITIES + "?province=" + Escape(province));
+            return Get<IEnumerable<City>>(SERVICE_CITIES + "?province=" + RegisterService.EscapeQueryValue(province));
         }
 
         public Task<ServiceResponse<IEnumerable<District>>> Districts(string city)
         {
-            return Get<IEnumerable<District>>(SERVICE_DISTRICTS + "?city=" + Escape(city));
+            return Get<IEnumerable<District>>(SERVICE_DISTRICTS + "?city=" + RegisterService.EscapeQueryValue(city));
         }
 
         public Task<ServiceResponse<IEnumerable<School>>> Schools(string city, string district)
         {
-            return Get<IEnumerable<School>>(SERVICE_SCHOOLS + "?city=" + Escape(city) + "&district=" + Escape(district));
+            return Get<IEnumerable<School>>(SERVICE_SCHOOLS + "?city=" + RegisterService.EscapeQueryValue(city) + "&district=" + RegisterService.EscapeQueryValue(district));
         }
 
         public Task<ServiceResponse<IEnumerable<Grade>>> Grades(string school, string gradeParameter)
         {
-            return Get<IEnumerable<Grade>>(SERVICE_GRADES + "?schoolId=" + Escape(school) + "&metaType=" + Escape(gradeParameter));
+            return Get<IEnumerable<Grade>>(SERVICE_GRADES + "?schoolId=" + RegisterService.EscapeQueryValue(school) + "&metaType=" + RegisterService.EscapeQueryValue(gradeParameter));
         }
 
         public Task<ServiceResponse<IEnumerable<Class>>> Classes(string schoolId, string gradeId)
         {
-            return Get<IEnumerable<Class>>(SERVICE_CLASSES + "?schoolId=" + Escape(schoolId) + "&gradeId=" + Escape(gradeId));
+            return Get<IEnumerable<Class>>(SERVICE_CLASSES + "?schoolId=" + RegisterService.EscapeQueryValue(schoolId) + "&gradeId=" + RegisterService.EscapeQueryValue(gradeId));
         }
 
         public Task<ServiceResponse<IEnumerable<SubjectFilter>>> Subjects(string schoolId, string metaType)
         {
-            return Get<IEnumerable<SubjectFilter>>(SERVICE_SUBJECTS + "?schoolId=" + Escape(schoolId) + "&metaType=" + Escape(metaType));
+            return Get<IEnumerable<SubjectFilter>>(SERVICE_SUBJECTS + "?schoolId=" + RegisterService.EscapeQueryValue(schoolId) + "&metaType=" + RegisterService.EscapeQueryValue(metaType));
         }
 
         public Task<ServiceResponse<IEnumerable<KnowledgeGroup>>> KnowledgeGroups(string schoolId, string metaType)
         {
-            return Get<IEnumerable<KnowledgeGroup>>(SERVICE_KNOWLEDGE_GROUPS + "?schoolId=" + Escape(schoolId) + "&metaType=" + Escape(metaType));
+            return Get<IEnumerable<KnowledgeGroup>>(SERVICE_KNOWLEDGE_GROUPS + "?schoolId=" + RegisterService.EscapeQueryValue(schoolId) + "&metaType=" + RegisterService.EscapeQueryValue(metaType));
         }
 
         private static async Task<ServiceResponse<T>> Get<T>(string path)
@@ -78,11 +77,6 @@ namespace BrireRel.Repository.Concrete
             {
                 return await httpClient.GetHttpContentWithToken<ServiceResponse<T>>(path);
             }
-        }
-
-        private static string Escape(string value)
-        {
-            return Uri.EscapeDataString(value ?? string.Empty);
         }
     }
 }

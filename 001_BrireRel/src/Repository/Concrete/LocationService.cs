@@ -1,4 +1,3 @@
-using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using BrireRel.Model;
@@ -19,7 +18,7 @@ namespace BrireRel.Repository.Concrete
         {
             using (var httpClient = new HttpClient())
             {
-                return await httpClient.GetHttpContentWithToken<ServiceResponse<GPSReturnAddress>>(SERVICE_GET_LOCATION + "?lat=" + Uri.EscapeDataString(lat ?? string.Empty) + "&lon=" + Uri.EscapeDataString(lon ?? string.Empty));
+                return await httpClient.GetHttpContentWithToken<ServiceResponse<GPSReturnAddress>>(SERVICE_GET_LOCATION + "?lat=" + RegisterService.EscapeQueryValue(lat) + "&lon=" + RegisterService.EscapeQueryValue(lon));
             }
         }
     }

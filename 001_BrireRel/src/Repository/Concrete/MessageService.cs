@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -22,7 +21,7 @@ namespace BrireRel.Repository.Concrete
         {
             using (var httpClient = new HttpClient())
             {
-                return await httpClient.GetHttpContentWithToken<ServiceResponse<IEnumerable<Message>>>(SERVICE_GET_MESSAGES + "?status=" + Uri.EscapeDataString(status ?? string.Empty) + "&type=" + Uri.EscapeDataString(type ?? string.Empty));
+                return await httpClient.GetHttpContentWithToken<ServiceResponse<IEnumerable<Message>>>(SERVICE_GET_MESSAGES + "?status=" + RegisterService.EscapeQueryValue(status) + "&type=" + RegisterService.EscapeQueryValue(type));
             }
         }
 
@@ -30,7 +29,7 @@ namespace BrireRel.Repository.Concrete
         {
             using (var httpClient = new HttpClient())
             {
-                return await httpClient.GetHttpContentWithToken<ServiceResponse<bool>>(SERVICE_UPDATE_MESSAGE + "?id=" + id + "&status=" + Uri.EscapeDataString(status ?? string.Empty));
+                return await httpClient.GetHttpContentWithToken<ServiceResponse<bool>>(SERVICE_UPDATE_MESSAGE + "?id=" + id + "&status=" + RegisterService.EscapeQueryValue(status));
             }
         }
     }

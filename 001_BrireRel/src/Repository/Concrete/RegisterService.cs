@@ -633,7 +633,7 @@ namespace BrireRel.Repository.Concrete
 		/// Null becomes an empty string so the caller's concatenation yields "name=" instead of
 		/// failing. Other values are percent-encoded, e.g. "a b&amp;c" becomes "a%20b%26c".
 		/// </summary>
-		private static string EscapeQueryValue(string value)
+		internal static string EscapeQueryValue(string value)
 		{
 			return value == null ? string.Empty : Uri.EscapeDataString(value);
 		}

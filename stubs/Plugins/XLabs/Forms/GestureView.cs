@@ -1,4 +1,4 @@
-// Stand-in for XLabs.Forms GestureView: a content view that raises swipe events.
+// Stand-in for XLabs.Forms GestureView: a content view that raises an event on a right swipe.
 using System;
 using Xamarin.Forms;
 
@@ -6,35 +6,13 @@ namespace XLabs.Forms.Controls
 {
     public class GestureView : ContentView
     {
-        public event EventHandler SwipeLeft;
         public event EventHandler SwipeRight;
-        public event EventHandler SwipeUp;
-        public event EventHandler SwipeDown;
 
         public GestureView()
         {
-            foreach (SwipeDirection direction in Enum.GetValues(typeof(SwipeDirection)))
-            {
-                var recognizer = new SwipeGestureRecognizer { Direction = direction };
-                recognizer.Swiped += (sender, e) => OnSwiped(e.Direction);
-                GestureRecognizers.Add(recognizer);
-            }
-        }
-
-        /// <summary>A finger swipe over the view in the given direction (the device console calls it).</summary>
-        public void Swipe(SwipeDirection direction)
-        {
-            foreach (var recognizer in GestureRecognizers)
-                if (recognizer is SwipeGestureRecognizer swipe && swipe.Direction == direction)
-                    swipe.SendSwiped(this, direction);
-        }
-
-        void OnSwiped(SwipeDirection direction)
-        {
-            var handler = direction == SwipeDirection.Left ? SwipeLeft
-                : direction == SwipeDirection.Right ? SwipeRight
-                : direction == SwipeDirection.Up ? SwipeUp : SwipeDown;
-            handler?.Invoke(this, EventArgs.Empty);
+            var recognizer = new SwipeGestureRecognizer { Direction = SwipeDirection.Right };
+            recognizer.Swiped += (sender, e) => SwipeRight?.Invoke(this, EventArgs.Empty);
+            GestureRecognizers.Add(recognizer);
         }
     }
 }

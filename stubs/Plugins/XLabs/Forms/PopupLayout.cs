@@ -32,11 +32,6 @@ namespace XLabs.Forms.Controls
             }
         }
 
-        public bool IsPopupActive
-        {
-            get { return popup != null; }
-        }
-
         /// <summary>Puts the view over the content at the given bounds, replacing any popup shown.</summary>
         public void ShowPopup(View popupView, Constraint xConstraint, Constraint yConstraint, Constraint widthConstraint = null, Constraint heightConstraint = null)
         {

@@ -10,13 +10,10 @@ namespace XLabs.Platform.Services.Media
         readonly Func<Stream> streamGetter;
         JpegInfo exif;
 
-        public MediaFile(string path, Func<Stream> streamGetter)
+        public MediaFile(Func<Stream> streamGetter)
         {
-            Path = path;
             this.streamGetter = streamGetter;
         }
-
-        public string Path { get; }
 
         /// <summary>A new stream over the photo's bytes on each read.</summary>
         public Stream Source
