@@ -1,15 +1,12 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Autofac;
 using Xamarin.Forms;
 using Toasts.Forms.Plugin.Abstractions;
 using BrireRel.Helpers;
 using BrireRel.Model;
-using BrireRel.Network;
 using BrireRel.Repository.Abstract;
 
 namespace BrireRel.ViewModels
@@ -219,9 +216,9 @@ namespace BrireRel.ViewModels
                 return;
             }
 
-            try
+            // Built inside the call, so a bad subject id is shown as an error too.
+            var response = await CallAsync(() =>
             {
-                IsLoading = true;
                 var exam = new ExamNew
                 {
                     Id = ExamId,
@@ -232,29 +229,10 @@ namespace BrireRel.ViewModels
                     TotalValue = TotalScore,
                     ExamDetail = ExamDetails.ToList()
                 };
-                ServiceResponse<bool> response = ExamId == 0 ? await _service.SaveExam(exam) : await _service.KdbUpdateExam(exam);
-                if (response.Error == null)
-                    await _navigation.PopAsync();
-                else
-                    await DisplayApiExceptionToast(response.Error.Errors);
-            }
-            catch (WebException)
-            {
-                await DisplayNetworkError();
-            }
-            catch (HttpRequestException)
-            {
-                await DisplayNetworkError();
-            }
-            catch (Exception ex)
-            {
-                LogMessage.Log(ex.Message);
-                await DisplayServerError();
-            }
-            finally
-            {
-                IsLoading = false;
-            }
+                return ExamId == 0 ? _service.SaveExam(exam) : _service.KdbUpdateExam(exam);
+            });
+            if (response != null)
+                await _navigation.PopAsync();
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Autofac;
 using Xamarin.Forms;
@@ -194,38 +192,13 @@ namespace BrireRel.ViewModels
         /// </summary>
         public async Task<bool> UploadAvatar(byte[] data)
         {
-            try
-            {
-                IsLoading = true;
-                var response = await _service_image.UploadImage(data);
-                if (response.Error != null)
-                {
-                    await DisplayApiExceptionToast(response.Error.Errors);
-                    return false;
-                }
-                var url = response.Value.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? response.Value : ConstantValue.SERVER_HOST + response.Value;
-                Settings.UserAvatarSettings = url;
-                Avatar = url;
-                return true;
-            }
-            catch (WebException)
-            {
-                await DisplayNetworkError();
-            }
-            catch (HttpRequestException)
-            {
-                await DisplayNetworkError();
-            }
-            catch (Exception ex)
-            {
-                LogMessage.Log(ex.Message);
-                await DisplayServerError();
-            }
-            finally
-            {
-                IsLoading = false;
-            }
-            return false;
+            var response = await CallAsync(() => _service_image.UploadImage(data));
+            if (response == null)
+                return false;
+            var url = response.Value.StartsWith("http", StringComparison.OrdinalIgnoreCase) ? response.Value : ConstantValue.SERVER_HOST + response.Value;
+            Settings.UserAvatarSettings = url;
+            Avatar = url;
+            return true;
         }
 
         /// <summary>
@@ -237,65 +210,39 @@ namespace BrireRel.ViewModels
             if (!await IsValid())
                 return false;
 
-            try
+            var detail = new UserDetail
             {
-                IsLoading = true;
-                var detail = new UserDetail
-                {
-                    UserId = Settings.UserIDSettings,
-                    FullName = FullName,
-                    StudentNo = StudentNo,
-                    Gender = Gender,
-                    PhoneNumber = Settings.UserPhoneSettings,
-                    Province = Province,
-                    City = City,
-                    District = District,
-                    School = School,
-                    SchoolId = SchoolId,
-                    Grade = Grade,
-                    GradeId = GradeId,
-                    Class = Class,
-                    ClassId = ClassId
-                };
-                var response = await _service.PostUserDetail(detail);
-                if (response.Error != null)
-                {
-                    await DisplayApiExceptionToast(response.Error.Errors);
-                    return false;
-                }
+                UserId = Settings.UserIDSettings,
+                FullName = FullName,
+                StudentNo = StudentNo,
+                Gender = Gender,
+                PhoneNumber = Settings.UserPhoneSettings,
+                Province = Province,
+                City = City,
+                District = District,
+                School = School,
+                SchoolId = SchoolId,
+                Grade = Grade,
+                GradeId = GradeId,
+                Class = Class,
+                ClassId = ClassId
+            };
+            if (await CallAsync(() => _service.PostUserDetail(detail)) == null)
+                return false;
 
-                Settings.UserFullnameSettings = FullName;
-                Settings.UserStudentNumberSettings = StudentNo ?? string.Empty;
-                Settings.UserGenderSettings = Gender;
-                Settings.UserProvinceSettings = Province;
-                Settings.UserCitySettings = City;
-                Settings.UserDistrictSettings = District;
-                Settings.UserSchoolSettings = School;
-                Settings.UserSchoolIdSettings = SchoolId;
-                Settings.UserGradeSettings = Grade;
-                Settings.UserGradeIdSettings = GradeId;
-                Settings.UserClassSettings = Class;
-                Settings.UserClassIdSettings = ClassId;
-                return true;
-            }
-            catch (WebException)
-            {
-                await DisplayNetworkError();
-            }
-            catch (HttpRequestException)
-            {
-                await DisplayNetworkError();
-            }
-            catch (Exception ex)
-            {
-                LogMessage.Log(ex.Message);
-                await DisplayServerError();
-            }
-            finally
-            {
-                IsLoading = false;
-            }
-            return false;
+            Settings.UserFullnameSettings = FullName;
+            Settings.UserStudentNumberSettings = StudentNo ?? string.Empty;
+            Settings.UserGenderSettings = Gender;
+            Settings.UserProvinceSettings = Province;
+            Settings.UserCitySettings = City;
+            Settings.UserDistrictSettings = District;
+            Settings.UserSchoolSettings = School;
+            Settings.UserSchoolIdSettings = SchoolId;
+            Settings.UserGradeSettings = Grade;
+            Settings.UserGradeIdSettings = GradeId;
+            Settings.UserClassSettings = Class;
+            Settings.UserClassIdSettings = ClassId;
+            return true;
         }
 
         private async Task<bool> IsValid()

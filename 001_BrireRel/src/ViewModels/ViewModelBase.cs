@@ -98,17 +98,17 @@ namespace BrireRel.ViewModels
         }
 
         /// <summary>
-        /// Runs a list call with IsLoading up. On an error reply or an exception it shows the error
-        /// and returns null.
+        /// Runs a service call with IsLoading up. On an error reply or an exception it shows the
+        /// error and returns null; else the response.
         /// </summary>
-        protected async Task<IEnumerable<T>> LoadListAsync<T>(Func<Task<ServiceResponse<IEnumerable<T>>>> call)
+        protected async Task<ServiceResponse<T>> CallAsync<T>(Func<Task<ServiceResponse<T>>> call)
         {
             try
             {
                 IsLoading = true;
                 var response = await call();
                 if (response.Error == null)
-                    return response.Value;
+                    return response;
                 await DisplayApiExceptionToast(response.Error.Errors);
             }
             catch (WebException)
@@ -129,6 +129,15 @@ namespace BrireRel.ViewModels
                 IsLoading = false;
             }
             return null;
+        }
+
+        /// <summary>
+        /// A list call through CallAsync: the list, or null after the error was shown.
+        /// </summary>
+        protected async Task<IEnumerable<T>> LoadListAsync<T>(Func<Task<ServiceResponse<IEnumerable<T>>>> call)
+        {
+            var response = await CallAsync(call);
+            return response == null ? null : response.Value;
         }
 
         #region Implementation of INotifyPropertyChanged
