@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -218,7 +219,11 @@ namespace BrireRel.Droid
 			MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
 			MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName);
 			if (Application.Current == App && App != null) Application.ClearCurrent();
-			if (Current == this) Current = null;
+			if (Current != this) return;
+			Current = null;
+			// The app ends with its phone: its pages' subscriptions live on until the GC takes them
+			// and would answer the next phone's messages (open exams, start timers there).
+			typeof(MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
 		}
 	}
 }
