@@ -204,9 +204,11 @@ public class ExamTests : AppTest
         var id = Sheet(6).GetProperty("AnswerId").GetString();
         Http().GetAsync("/Answer/SaveAnswerTime?id=" + id + "&seconds=2300").Result.EnsureSuccessStatusCode();
         OpenMidterm();
-        Run("tap 返回");
-        // The time spent on the phone is added to the time used before.
+        Run("back");
+        // Leaving, by the hardware back too, adds the time spent on the phone to the time used
+        // before and stops the countdown.
         Assert.InRange(Sheet(6).GetProperty("UsedSeconds").GetInt32(), 2300, 2330);
+        Assert.DoesNotContain("时间到", Run("wait 500000"));
 
         TapAfter("期中考试");
         Choose("A", 1);

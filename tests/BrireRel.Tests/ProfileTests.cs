@@ -111,7 +111,7 @@ public class ProfileTests : AppTest
     }
 
     [Fact]
-    public void TheSchoolClearsGradeAndClassAndTheGradeClearsTheClass()
+    public void TheAreaClearsTheSchoolTheSchoolTheGradeAndTheGradeTheClass()
     {
         OpenProfile();
         // The same school keeps grade and class.
@@ -126,13 +126,15 @@ public class ProfileTests : AppTest
         Assert.Contains("row 0: 初二(1)班", Run("tap 班级", "show"));
         Run("tap 初二(1)班");
 
+        // Another area clears the school, and with it grade and class.
         Run("tap 地区");
         Run("tap 江苏省", "tap 南京市", "tap 玄武区");
+        screen = Phone.Show();
+        Assert.DoesNotContain("海淀实验中学", screen);
+        Assert.DoesNotContain("初二", screen);
         Run("tap 学校");
         Run("tap 玄武中学");
-        screen = Phone.Show();
-        Assert.Contains("玄武中学", screen);
-        Assert.DoesNotContain("初二", screen);
+        Assert.Contains("玄武中学", Phone.Show());
 
         // Unsaved changes are offered for saving on the way back; 取消 drops them.
         Assert.Contains("[alert] 提示: 是否要保存个人信息", Run("back"));

@@ -79,6 +79,15 @@ public class SubjectTests : AppTest
         Run("swipe ListView up");
         Assert.Equal(31, Rows(Phone.Show()));
         Assert.Equal(31, model.ExamItemList.Count);
+
+        // 交卷 reloads the list, which no longer holds the submitted item.
+        TapAfter("周练31");
+        Run("tap 对", "tap 我的答题卡", "tap 交卷");
+        screen = Phone.Show();
+        Assert.Empty(Phone.Crashes);
+        Assert.Equal(30, Rows(screen));
+        Assert.Equal(new[] { "2026年11月", "2026年10月" }, Regex.Matches(screen, "group: (\\S+)").Select(m => m.Groups[1].Value));
+        Assert.DoesNotContain("周练31 |", screen);
     }
 
     [Fact]

@@ -294,6 +294,17 @@ namespace BrireRel.Pages
 			}
 
 		protected override  void BackTap_Tapped (object sender, EventArgs e)
+		{
+			Leave ();
+			base.BackTap_Tapped (sender, e);
+		}
+		protected override bool OnBackButtonPressed ()
+		{
+			Leave ();
+			return base.OnBackButtonPressed ();
+		}
+		// The leaving work of the back arrow and the hardware back alike.
+		void Leave ()
 		{			
 			// Time is saved only for an unsubmitted exam with a time limit. It runs as a separate
 			// task so going back does not wait for it.
@@ -307,7 +318,6 @@ namespace BrireRel.Pages
 
 			// This stops a page that has been left from still reacting to answer messages.
 			UnSubscribeMessage ();
-			base.BackTap_Tapped (sender, e);
 		}
 	}
 }

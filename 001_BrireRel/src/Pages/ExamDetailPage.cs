@@ -457,6 +457,17 @@ namespace BrireRel.Pages
 
         protected override void BackTap_Tapped(object sender, EventArgs e)
         {
+            Leave();
+            base.BackTap_Tapped(sender, e);
+        }
+        protected override bool OnBackButtonPressed()
+        {
+            Leave();
+            return base.OnBackButtonPressed();
+        }
+        // The leaving work of the back arrow and the hardware back alike.
+        void Leave()
+        {
             // Elapsed time is saved only for unsubmitted exams that have a time limit. The save
             // runs unawaited, so leaving the page does not wait for it.
             if (!_viewModel.IsSubmitted && _viewModel.LimitSeconds != 0)
@@ -470,7 +481,6 @@ namespace BrireRel.Pages
             // disappears while the answer sheet or the drawing pad is pushed, and it must still
             // receive their messages then.
             UnSubscribeMessage();
-            base.BackTap_Tapped(sender, e);
         }
 
         private void ClearImages()

@@ -108,7 +108,7 @@ namespace BrireRel.Pages
             MessagingCenter.Unsubscribe<QuestionViewModel, string>(this, ConstantValue.MSG_EXAM_SUBMITTED);
             MessagingCenter.Subscribe<QuestionViewModel, string>(this, ConstantValue.MSG_EXAM_SUBMITTED, (sender, data) =>
             {
-                Task.Factory.StartNew(async () =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
                     // Both collections are cleared so the reload does not append onto stale
                     // entries.

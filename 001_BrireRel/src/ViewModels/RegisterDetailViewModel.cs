@@ -153,6 +153,10 @@ namespace BrireRel.ViewModels
 
         private void SetArea(string province, string city, string district)
         {
+            if (province != Province || city != City || district != District)
+            {
+                SetSchool(string.Empty, string.Empty);
+            }
             Province = province;
             City = city;
             District = district;
