@@ -60,6 +60,7 @@ namespace BrireRel
             cb.RegisterType<CreateAnswerCardListViewModel>();
 
             cb.RegisterType<ExamListWithTypeViewModel>();
+            cb.RegisterType<GroupService>().As<IGroupService>();
         }
     }
 }

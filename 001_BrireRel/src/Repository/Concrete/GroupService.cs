@@ -30,9 +30,9 @@ namespace BrireRel.Repository.Concrete
             var handler = new HttpClientHandler { CookieContainer = cookieContainer };
             var client = new HttpClient(handler);
 
-            // Posts with no body; the service replies with the teacher's classes.
-            var result = await client.PostJsonAsync<IEnumerable<TeacherClass>>(
-                NetworkHelper.CreateWebUri(SERVICE_TEACHER_CLASSES));
+            // Posts a null body; the service replies with the teacher's classes.
+            var result = await client.PostHttpContentWithToken<ServiceResponse<IEnumerable<TeacherClass>>>(
+                SERVICE_TEACHER_CLASSES, null);
 
             return result;
         }
@@ -44,8 +44,8 @@ namespace BrireRel.Repository.Concrete
             var client = new HttpClient(handler);
 
             // The class id is sent wrapped in ClassDetailPostModel, not as a bare string.
-            var result = await client.PostJsonAsync<ClassDetail>(
-                NetworkHelper.CreateWebUri(SERVICE_GET_CLASS_DETAIL),
+            var result = await client.PostHttpContentWithToken<ServiceResponse<ClassDetail>>(
+                SERVICE_GET_CLASS_DETAIL,
                 new ClassDetailPostModel
                 {
                     ClassId = classId
@@ -62,8 +62,8 @@ namespace BrireRel.Repository.Concrete
             var client = new HttpClient(handler);
 
             // The whole group is the request body, and the reply is read as a bool.
-            var result = await client.PostJsonAsync<bool>(
-                   NetworkHelper.CreateWebUri(SERVICE_POST_GROUP_INFO),
+            var result = await client.PostHttpContentWithToken<ServiceResponse<bool>>(
+                   SERVICE_POST_GROUP_INFO,
                    group);
 
             return result;
