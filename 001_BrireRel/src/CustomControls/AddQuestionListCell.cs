@@ -54,7 +54,7 @@ namespace BrireRel.CustomControls
 			grid.Children.Add (label_type, 1, 0);
 
 			var label_question_quantity = new Label () {
-				Text=ConstantValue.LABEL_ASSIGNMENT_QUESTION_NUMBER, 
+				Text=ConstantValue.LABEL_QUESTION_COUNT, 
 				TextColor = ConstantValue.TEXT_GRAY, 
 				FontSize = ConstantValue.SIZE_EXTRA_MEDIUM, 
 				YAlign = TextAlignment.Center,
@@ -88,7 +88,7 @@ namespace BrireRel.CustomControls
 			entry_question_quantity.SetBinding (Entry.TextProperty, "Count");
 
 			var label_question_value = new Label () {
-				Text=ConstantValue.LABEL_ASSIGNMENT_QUESTION_VALUE, 
+				Text=ConstantValue.LABEL_QUESTION_VALUE, 
 				TextColor = ConstantValue.TEXT_GRAY, 
 				FontSize = ConstantValue.SIZE_EXTRA_MEDIUM, 
 				YAlign = TextAlignment.Center ,

@@ -136,6 +136,7 @@ namespace BrireRel.Helpers
 		public static Color BORDER_GRAY = Color.FromHex("585858");
 		public static Color GRAY_LINE = Color.FromHex ("CCCCCC");
 		public static Color BG_MESSAGE = Color.FromHex("72A6E6");
+		public static Color TEXT_DARK_GREEN = Color.FromHex("3A9D7F");
 
 		/// <summary>
 		/// This is THEME_COLOR in integer form: 255, 145, 119 are FF, 91, 77 in hex. The two are
@@ -205,6 +206,9 @@ namespace BrireRel.Helpers
 		public static string MSG_REMOVE_FAVOURITE_LIST = @"msg_remove_favourite_list";
 		public static string MSG_GPS_RETURN_LOCATION = @"msg_gps_return_location";
 	    public static string MSG_EXIT_HOME_PAGE = @"msg_exit_home_page";
+		public static string MSG_CHANGE_QUESTION_COUNT = @"msg_change_question_count";
+		public static string MSG_CHANGE_QUESTION_SCORE = @"msg_change_question_score";
+		public static string MSG_REMOVE_EXAM_QUESTION = @"msg_remove_exam_question";
 		#endregion        
         
 		#region sizes & UI dimensions
@@ -356,6 +360,21 @@ namespace BrireRel.Helpers
 	    public static string LABEL_SCHOOL = "学校:  ";
 	    public static string LABEL_GRADE = "年级:";
 	    public static string LABEL_MY_MESSAGE = "我的消息";
+	    /// <summary>
+	    /// The exam list's status labels and row actions. Each action label is matched by text
+	    /// against the others sent under the same message, so those must differ.
+	    /// </summary>
+	    public static string LABEL_EXAM_DRAFT = "草稿";
+	    public static string LABEL_EXAM_RELEASED = "已发布";
+	    public static string LABEL_EXAM_MARKED = "已批改";
+	    public static string LABEL_EXAM_SETUP_ANSWER = "设置答案";
+	    public static string LABEL_EXAM_MARK_ANSWER = "批改";
+	    public static string LABEL_EXAM_RESULT = "查看成绩";
+	    public static string LABEL_EXAM_PUBLISH = "发布";
+	    public static string LABEL_EXAM_COLLECT = "收卷";
+	    public static string LABEL_EXAM_FINISH_MARK = "完成批改";
+	    public static string LABEL_EXAM_DELETE = "删除";
+	    public static string LABEL_EXAM_EDIT = "编辑";
 
         #endregion
 

@@ -9,6 +9,8 @@ namespace BrireRel.Model
         Freezed,
         Marked,
         NotAnswer,
-        Submitted
+        Submitted,
+        Draft,
+        Send
     }
 }

@@ -1,6 +1,5 @@
 using BrireRel.Helpers;
 using BrireRel.Model;
-using BrireRel.Repository.Concreate;
 using System;
 using System.Globalization;
 using Xamarin.Forms;

@@ -34,7 +34,7 @@ namespace BrireRel.CustomControls.CustomConverter
                     status = ConstantValue.LABEL_EXAM_RELEASED;
                     break;
                 case EnumExamStatus.Freezed:
-                    status = ConstantValue.LABEL_EXAM_FREEZED;
+                    status = ConstantValue.LABEL_SUBMITTED_EXAM;
                     break;
                 case EnumExamStatus.Marked:
                     status = ConstantValue.LABEL_EXAM_MARKED;
