@@ -61,6 +61,15 @@ namespace BrireRel
 
             cb.RegisterType<ExamListWithTypeViewModel>();
             cb.RegisterType<GroupService>().As<IGroupService>();
+            // The teacher-version pages' view models (no screen of the student program reaches them).
+            cb.RegisterType<AssignmentListViewModel>();
+            cb.RegisterType<SetupAssignmentAnswerViewModel>();
+            cb.RegisterType<PublishExamViewModel>();
+            cb.RegisterType<ExamResultStatisticViewModel>();
+            cb.RegisterType<StudentAnswerDetailViewModel>();
+            cb.RegisterType<MyClassViewModel>();
+            cb.RegisterType<MyClassDetailViewModel>();
+            cb.RegisterType<MyClassGroupViewModel>();
         }
     }
 }

@@ -20,6 +20,15 @@ namespace BrireRel
         public static int ScreenHeight;
 
         /// <summary>
+        /// The screen height against the 640 units the layouts were drawn for; sizes that scale
+        /// with the screen are multiplied by it.
+        /// </summary>
+        public static double ScreenHeightRatio
+        {
+            get { return ScreenHeight / 640d; }
+        }
+
+        /// <summary>
         /// Resolves the device service on every read, so each access asks the platform for the id
         /// again instead of caching it.
         /// </summary>

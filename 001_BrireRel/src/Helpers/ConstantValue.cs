@@ -137,6 +137,10 @@ namespace BrireRel.Helpers
 		public static Color GRAY_LINE = Color.FromHex ("CCCCCC");
 		public static Color BG_MESSAGE = Color.FromHex("72A6E6");
 		public static Color TEXT_DARK_GREEN = Color.FromHex("3A9D7F");
+		public static Color TEXT_LIGHT_GRAY = Color.FromHex("C7C7C7");
+		public static Color TEXT_ORANGE = Color.FromHex("F5A623");
+		public static Color TEXT_PINK = Color.FromHex("F76C8A");
+		public static Color BG_GRAY = Color.FromHex("E5E5E5");
 
 		/// <summary>
 		/// This is THEME_COLOR in integer form: 255, 145, 119 are FF, 91, 77 in hex. The two are
@@ -209,6 +213,14 @@ namespace BrireRel.Helpers
 		public static string MSG_CHANGE_QUESTION_COUNT = @"msg_change_question_count";
 		public static string MSG_CHANGE_QUESTION_SCORE = @"msg_change_question_score";
 		public static string MSG_REMOVE_EXAM_QUESTION = @"msg_remove_exam_question";
+		public static string MSG_EXAM_ACTION_FIRST = @"msg_exam_action_first";
+		public static string MSG_EXAM_ACTION_SECOND = @"msg_exam_action_second";
+		public static string MSG_EXAM_ACTION_THIRD = @"msg_exam_action_third";
+		public static string MSG_EXAM_ACTION_FOURTH = @"msg_exam_action_fourth";
+		/// <summary>
+		/// A key of Application.Current.Properties: true when the class detail must load again.
+		/// </summary>
+		public static string REFRESH_FLAG = @"refresh_flag";
 		#endregion        
         
 		#region sizes & UI dimensions
@@ -237,6 +249,19 @@ namespace BrireRel.Helpers
 		public static int RESULT_SQUARE_HEIGHT_SMALL = 36;
 		public static int RESULT_SQUARE_HEIGHT_LARGE = 48;
 		public static int MESSAGE_LIST_HEIGHT = 20;
+		public static int RESULT_SQUARE_HEIGHT_EXTRA_LARGE = 60;
+		public static int BUTTON_WIDTH = 120;
+		/// <summary>
+		/// A user's icon with his name below it.
+		/// </summary>
+		public static int USER_ICON_LIST_HEIGHT = 90;
+		/// <summary>
+		/// The tiles of the class pages; an option tile adds the selection dot above its block.
+		/// </summary>
+		public static int MYCLASS_BLOCK_HEIGHT = 80;
+		public static int MYCLASS_BLOCK_WIDTH = 150;
+		public static int MYCLASS_BLOCK_OPTION_HEIGHT = 120;
+		public static int PENDING_MEMBER_BLOCK_WIDTH = 260;
 		#endregion
         
 		#region labels
@@ -375,6 +400,39 @@ namespace BrireRel.Helpers
 	    public static string LABEL_EXAM_FINISH_MARK = "完成批改";
 	    public static string LABEL_EXAM_DELETE = "删除";
 	    public static string LABEL_EXAM_EDIT = "编辑";
+	    public static string LABEL_ASSIGNMENT_LIST_ALL = "所有考试/作业";
+	    public static string LABEL_EXAM_NAME = "考试名称";
+	    public static string LABEL_ASSIGNMENT_QUESTION_TYPE = "题型";
+	    public static string LABEL_EXAM_STATUS = "状态";
+	    public static string LABEL_EXAM_CREATED_DATE = "创建时间";
+	    public static string LABEL_EXAM_ACTION = "操作";
+	    public static string LABEL_ASSIGNMENT_SUBMIT_CORRECT_ANSWER = "提交答案";
+	    public static string LABEL_PASS_PERCENTAGE = "及格率";
+	    public static string LABEL_QUESTION_STUDENT_ANSWER = "学生作答";
+	    public static string LABEL_SEGMENT_CLASS = "按班级";
+	    public static string LABEL_SEGMENT_GROUP = "按小组";
+	    public static string LABEL_CONFIRM_PUBLISH = "确认发布";
+	    /// <summary>
+	    /// string.Format texts: {0} is the number selected.
+	    /// </summary>
+	    public static string LABEL_FORMAT_TEXT_SELECTED_CLASS = "已选择{0}个班级";
+	    public static string LABEL_FORMAT_TEXT_SELECTED_GROUP = "已选择{0}个小组";
+	    public static string LABEL_FORMAT_TEXT_SELECTED_MEMBER = "已选择{0}名成员";
+	    public static string LABEL_MY_CLASS = "我的班级";
+	    /// <summary>
+	    /// Put before a class id on a class tile, and stripped from the tile's text to get the id
+	    /// back.
+	    /// </summary>
+	    public static string LABEL_CLASS_NO = "班级号:";
+	    public static string LABEL_CLASS_MEMBER_LIST = "班级成员";
+	    public static string LABEL_CLASS_GROUP_LIST = "班级小组";
+	    public static string LABEL_KDB_SELECT = "设为课代表";
+	    public static string LABEL_ACCEPT = "同意";
+	    public static string LABEL_REGECT = "拒绝";
+	    public static string LABEL_ADD_GROUP = "添加小组";
+	    public static string LABEL_GROUP_CREATE_TITLE = "创建小组";
+	    public static string LABEL_GROUP_CREATE_BUTTON = "创建";
+	    public static string LABEL_INPUT_GROUP_NAME = "请输入小组名称";
 
         #endregion
 
@@ -382,6 +440,14 @@ namespace BrireRel.Helpers
 		public static string ALERT_REMINDER = "提示";
 		public static string ALERT_REMINDER_MSG = "您有未完成的考试/作业,是否前去完成！";
 		public static string ALERT_REMINDER_SAVE_INFO = "是否要保存个人信息";
+		public static string ALERT_REMINDER_NO_SETUP_QUESTION_ANSWER = "还有题目没有设置答案";
+		public static string ALERT_REMINDER_NO_STUDENT_IN_CLASS = "这个班级还没有学生";
+		/// <summary>
+		/// Asked on leaving the answer setup: 是 keeps the exam, 否 deletes it.
+		/// </summary>
+		public static string ALERT_YESNO_MSG = "是否保留这次考试？ 选否将删除它";
+		public static string ALERT_YES = "是";
+		public static string ALERT_NO = "否";
 		public static string ALERT_CANNOT_CHANGE_SCHOOL = "不能更改学校信息";
 		public static string ALERT_CANNOT_CHANGE_AREA = "不能更改地区信息";
 		public static string ALERT_INFO = "消息";
@@ -390,6 +456,10 @@ namespace BrireRel.Helpers
 		public static string ALERT_INFO_ANSWERCARD_SUBMITTED = "答题卡已经提交给老师";
 		public static string ALERT_INFO_JOIN_CLASS_PENDING = "等待加入班级审批";
 		public static string ALERT_INFO_CELLPHONE_CHANGED = "手机号修改成功， 请返回";
+		public static string ALERT_INFO_EXAM_FREEZED = "收卷成功";
+		public static string ALERT_INFO_EXAM_FINISHED = "批改完成， 成绩已发布";
+		public static string ALERT_INFO_EXAM_DELETED = "考试已删除";
+		public static string ALERT_INFO_EXAM_ANSWER_SAVED = "答案已保存";
 		public static string ALERT_SUCCESS = "成功";
 		public static string ALERT_SUCCESS_REGISTER = "注册成功";
 		public static string ALERT_ERROR = "错误";

@@ -109,6 +109,9 @@ namespace BrireRel.Helpers
 
     private const string UserAliasKey = "user_alias";
     private static readonly string UserAliasKeyDefault = string.Empty;
+
+    private const string UserIsBzrKey = "user_is_bzr";
+    private static readonly bool UserIsBzrDefault = false;
     #endregion
 
     /// <summary>
@@ -261,11 +264,21 @@ namespace BrireRel.Helpers
         set { AppSettings.AddOrUpdateValue(UserAliasKey, value); }
     }
 
+    /// <summary>
+    /// True when the user is the homeroom teacher (班主任) of his class, who decides on the
+    /// requests to join it.
+    /// </summary>
+    public static bool UserIsBzrSettings
+    {
+        get { return AppSettings.GetValueOrDefault(UserIsBzrKey, UserIsBzrDefault); }
+        set { AppSettings.AddOrUpdateValue(UserIsBzrKey, value); }
+    }
+
 
     /// <summary>
     /// Resets the signed-in state: the id goes to 0, and the cookie and the profile, school, grade,
-    /// class and list fields go to empty. The user name, phone, alias and both location values are
-    /// not touched, so they outlast this call.
+    /// class and list fields go to empty, the homeroom flag to false. The user name, phone, alias
+    /// and both location values are not touched, so they outlast this call.
     /// </summary>
     public static void ClearSettings()
     {
@@ -287,6 +300,7 @@ namespace BrireRel.Helpers
         KnowledgeListSettings = string.Empty;
         UserStudentNumberSettings = string.Empty;
         UserStatusSettings = string.Empty;
+        UserIsBzrSettings = false;
     }
 }
 }

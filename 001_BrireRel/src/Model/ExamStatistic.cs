@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
 
 namespace BrireRel.Model
@@ -71,6 +72,11 @@ namespace BrireRel.Model
         public double PassNumberPer { get { return Percent(JgNum); } }
 
         public double FailNumberPer { get { return Percent(BjgNum); } }
+
+        /// <summary>
+        /// 各题型每题的正确率 (the teacher's statistics; a student's have none)
+        /// </summary>
+        public List<ExamDetailStatisticsGroup> ExamGroups { get; set; }
 
         private double Percent(int number)
         {

@@ -44,5 +44,10 @@ namespace BrireRel.Model
         /// An EnumUserStatus member name.
         /// </summary>
         public string Status { get; set; }
+
+        /// <summary>
+        /// The member's role in a class's detail: "Teacher" for its teachers.
+        /// </summary>
+        public string Role { get; set; }
     }
 }

@@ -25,6 +25,7 @@ namespace BrireRel.Pages
 	{
 		protected RelativeLayout _page_layout;
 		protected Grid _baseNavbar;
+		Label _title_label;
 		protected RelativeLayout _no_network_layout;
 		protected PopupLayout _popupLayout;
 		protected StackLayout _popupContent;
@@ -71,6 +72,14 @@ namespace BrireRel.Pages
 		async protected virtual void BackTap_Tapped(object sender, EventArgs e)
 		{
 			await this.Navigation.PopAsync();
+		}
+
+		/// <summary>
+		/// Changes the title InitializeNavbar put in the bar.
+		/// </summary>
+		protected void SetTitle(string title)
+		{
+			_title_label.Text = title;
 		}
 
 		protected void InitializeNavbar(string title)
@@ -125,7 +134,7 @@ namespace BrireRel.Pages
 			back_arrow_stack_tap.Tapped += BackTap_Tapped;
 			back_arrow_stack.GestureRecognizers.Add(back_arrow_stack_tap);
 
-			var title_label = new Label
+			var title_label = _title_label = new Label
 			{
 				HorizontalTextAlignment = TextAlignment.Center,
 				VerticalTextAlignment = TextAlignment.Center,

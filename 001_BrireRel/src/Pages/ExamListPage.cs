@@ -83,7 +83,7 @@ namespace BrireRel.Pages
 
             var labelExamTotalValueTitle = new Label()
             {
-                Text = ConstantValue.LABEL_EXAM_TOTAL_VALUE,
+                Text = ConstantValue.LABEL_ANSWERCARD_TOTAL_SCORE,
                 FontSize = ConstantValue.SIZE_EXTRA_MEDIUM,
                 TextColor = ConstantValue.TEXT_GRAY,
                 VerticalOptions = LayoutOptions.FillAndExpand
@@ -205,10 +205,6 @@ namespace BrireRel.Pages
                 {
                      await this.Navigation.PushAsync(new SetupAssignmentAnswerPage(data[0]));
                 }
-            else if (data[1] == ConstantValue.LABEL_EXAM_MARK_ANSWER)
-                 {
-                     await this.Navigation.PushAsync(new MarkAssignmentPage(data[0]));
-                }
             else if (data[1] == ConstantValue.LABEL_EXAM_RESULT)
                 {
                     await this.Navigation.PushAsync(new ExamResultStatisticPage(data[0]));
@@ -256,13 +252,7 @@ namespace BrireRel.Pages
 
             MessagingCenter.Subscribe<ExamListCell, string[]>(this, ConstantValue.MSG_EXAM_ACTION_FOURTH, async (sender, data) =>
             {
-                if (data[1] == ConstantValue.LABEL_EXAM_EDIT)
-                {
-                    // The exam to edit is looked up in the items already loaded on this page.
-                    Exam exam = _viewModel.GetExamItemByExamId(data[0]);
-                    await this.Navigation.PushAsync(new CreateAssignmentPage(exam));
-                }
-else if (data[1] == ConstantValue.LABEL_EXAM_RESULT)
+                if (data[1] == ConstantValue.LABEL_EXAM_RESULT)
                 {
                     await this.Navigation.PushAsync(new ExamResultStatisticPage(data[0]));
                 

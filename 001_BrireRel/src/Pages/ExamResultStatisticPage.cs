@@ -203,7 +203,7 @@ namespace BrireRel.Pages
 					await DisplayAlert (
 						ConstantValue.ALERT_REMINDER,
 						ConstantValue.ALERT_REMINDER_NO_STUDENT_IN_CLASS,
-						ConstantValue.ALERT_CONFIRM);
+						ConstantValue.LABEL_CONFIRM);
 					return;
 				}
 				if(tclass == null)
@@ -216,8 +216,7 @@ namespace BrireRel.Pages
 				{
 					_viewmodel.ClassId = tclass.ClassId;
 				}
-				// The title is kept in a field so the details button later passes the label of the
-				// class now shown to ExamFinishStatusPage.
+				// The title field keeps the label of the class now shown.
 				title = labelname;
 				SetTitle (labelname + "的" + ConstantValue.LABEL_EXAM_RESULT);
 			
@@ -474,10 +473,6 @@ namespace BrireRel.Pages
 				HeightRequest = ConstantValue.BUTTON_HEIGHT,
 			};
 
-			detail_button.Clicked += async (object sender, EventArgs e) => {
-				await Navigation.PushAsync(new ExamFinishStatusPage(_viewmodel.ExamId, _viewmodel.ClassId, title));
-			};
-
 			var barChart_layout = new RelativeLayout {
                 HorizontalOptions = LayoutOptions.Center,
                 Padding = 0,
@@ -497,27 +492,24 @@ namespace BrireRel.Pages
 			// The slices are not pies of labels. Their colours match the bars below: theme for
 			// BjgNum, green for YxNum, blue for JgNum. Labels are turned off, so the numbers are
 			// shown only by the centre text and the bars.
-			series.Slices.Add (new PieSlice () {
+			series.Slices.Add (new PieSlice (ConstantValue.LABEL_EXAM_FAIL, _viewmodel.BjgNum) {
 				IsExploded = false,
-				Value = _viewmodel.BjgNum,
 				Fill = OxyColor.FromRgb (
 					Convert.ToByte (ConstantValue.TEXT_THEME_R), 
 					Convert.ToByte (ConstantValue.TEXT_THEME_G), 
 					Convert.ToByte (ConstantValue.TEXT_THEME_B)),
 			});
 
-			series.Slices.Add (new PieSlice () {
+			series.Slices.Add (new PieSlice (ConstantValue.LABEL_EXAM_DISTINCTION, _viewmodel.YxNum) {
 				IsExploded = false,
-				Value = _viewmodel.YxNum,
 				Fill = OxyColor.FromRgb (
 					Convert.ToByte (ConstantValue.TEXT_THEME_GREEN_R), 
 					Convert.ToByte (ConstantValue.TEXT_THEME_GREEN_G), 
 					Convert.ToByte (ConstantValue.TEXT_THEME_GREEN_B)),
 			});
 
-			series.Slices.Add (new PieSlice () {
+			series.Slices.Add (new PieSlice (ConstantValue.LABEL_EXAM_PASS, _viewmodel.JgNum) {
 				IsExploded = false,
-				Value = _viewmodel.JgNum,
 				Fill = OxyColor.FromRgb (
 					Convert.ToByte (ConstantValue.TEXT_THEME_BLUE_R), 
 					Convert.ToByte (ConstantValue.TEXT_THEME_BLUE_G), 

@@ -287,7 +287,7 @@ namespace BrireRel.Pages
             var class_num = new Label()
             {
                 TextColor = ConstantValue.TEXT_WHITE,
-                FontSize = ConstantValue.SIZE_EXTRAME_LARGE * Utility.ScreenHeightRatio
+                FontSize = ConstantValue.SIZE_EXTRA_LARGE * Utility.ScreenHeightRatio
             };
 
             class_num.SetBinding(Label.TextProperty, MyClassDetailViewModel.ClassNamePropertyName);
@@ -380,7 +380,7 @@ namespace BrireRel.Pages
 
                 var img_user = new CircleImage()
                 {
-                    BorderColor = ConstantValue.ICON_BORDER_GRAY,
+                    BorderColor = ConstantValue.BORDER_GRAY,
                     BorderThickness = ConstantValue.BORDER_SIZE_THIN,
                     HeightRequest = ConstantValue.USER_ICON_HEIGHT * Utility.ScreenHeightRatio,
                     WidthRequest = ConstantValue.USER_ICON_HEIGHT * Utility.ScreenHeightRatio,
@@ -392,7 +392,7 @@ namespace BrireRel.Pages
 
                 var request_info = new Label()
                 {
-                    Text = ConstantValue.LABEL_CLASS_MEMBER_REQUEST,
+                    Text = ConstantValue.LABEL_JOIN_REQUEST,
                     FontSize = ConstantValue.SIZE_LARGE * Utility.ScreenHeightRatio,
                     TextColor = ConstantValue.TEXT_PINK,
                     VerticalOptions = LayoutOptions.FillAndExpand,
@@ -606,7 +606,7 @@ namespace BrireRel.Pages
                         // create user icon
                         var img_user = new CircleImage()
                         {
-                            BorderColor = ConstantValue.ICON_BORDER_GRAY,
+                            BorderColor = ConstantValue.BORDER_GRAY,
                             BorderThickness = ConstantValue.BORDER_SIZE_THIN,
                             HeightRequest = ConstantValue.USER_ICON_HEIGHT * Utility.ScreenHeightRatio,
                             WidthRequest = ConstantValue.USER_ICON_HEIGHT * Utility.ScreenHeightRatio,
@@ -649,7 +649,7 @@ namespace BrireRel.Pages
                         tapGestureRecognizer.Tapped += (sender, e) =>
                         {
                             // show the kdb select popup
-                            _viewModel.NewKdbId = user.Id;
+                            _viewModel.NewKdbId = user.UserId;
                             _viewModel.NewKdbName = user.FullName;
                             // The popup is placed 50 units right of the tapped cell and 50 units
                             // below the row top, measured from the member section. X and Y are

@@ -102,7 +102,7 @@ namespace BrireRel.Pages
 			lbl_selected_num = new Label {Text = string.Format(ConstantValue.LABEL_FORMAT_TEXT_SELECTED_MEMBER, viewmodel.MemberIds.Count), HorizontalOptions = LayoutOptions.Center };
 			layout.Children.Add(lbl_selected_num);
 			layout.Children.Add(Utility.DrawLine(ConstantValue.GRAY_LINE, Utility.ScreenWidth, 1));
-			btn_ok = new Button { Style = (Style)Application.Current.Resources[ConstantValue.THEME_BUTTON_STYLE], WidthRequest = ConstantValue.BUTTON_WIDTH, HeightRequest = ConstantValue.BUTTON_HEIGHT, TextColor = ConstantValue.TEXT_WHITE, FontSize = ConstantValue.SIZE_EXTRA_MEDIUM, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.CenterAndExpand, Text = is_new_group ? ConstantValue.LABEL_GROUP_CREATE_BUTTON : ConstantValue.LABEL_GROUP_SAVE_BUTTON };
+			btn_ok = new Button { Style = (Style)Application.Current.Resources[ConstantValue.THEME_BUTTON_STYLE], WidthRequest = ConstantValue.BUTTON_WIDTH, HeightRequest = ConstantValue.BUTTON_HEIGHT, TextColor = ConstantValue.TEXT_WHITE, FontSize = ConstantValue.SIZE_EXTRA_MEDIUM, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.CenterAndExpand, Text = is_new_group ? ConstantValue.LABEL_GROUP_CREATE_BUTTON : ConstantValue.LABEL_SAVE };
 			// Binds to the save command by its name string, so renaming SaveCommand needs
 			// SaveCommandPropertyName changed too.
 			btn_ok.SetBinding (Button.CommandProperty, MyClassGroupViewModel.SaveCommandPropertyName);
@@ -159,10 +159,10 @@ namespace BrireRel.Pages
 						// A picked member shows a green tick with no border, an unpicked one a
 						// gray circle with a thin border; the tap handler must keep these same
 						// pairs.
-						var image_dot = new CircleImage { BorderColor = ConstantValue.ICON_BORDER_GRAY, BorderThickness = viewmodel.MemberIds.Contains(user.Id)? 0 : ConstantValue.BORDER_SIZE_THIN, HeightRequest = 20 * Utility.ScreenHeightRatio, WidthRequest = 20 * Utility.ScreenHeightRatio, Aspect = Aspect.AspectFill, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.CenterAndExpand, Source = viewmodel.MemberIds.Contains(user.Id)? "Images/icon_correct_green" : "Images/circle_gray" };
+						var image_dot = new CircleImage { BorderColor = ConstantValue.BORDER_GRAY, BorderThickness = viewmodel.MemberIds.Contains(user.UserId)? 0 : ConstantValue.BORDER_SIZE_THIN, HeightRequest = 20 * Utility.ScreenHeightRatio, WidthRequest = 20 * Utility.ScreenHeightRatio, Aspect = Aspect.AspectFill, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.CenterAndExpand, Source = viewmodel.MemberIds.Contains(user.UserId)? "Images/icon_correct_green" : "Images/circle_gray" };
 						// Avatar is a path joined to the server host; a null avatar falls back to
 						// a bundled image.
-						var image_icon = new CircleImage { BorderColor = ConstantValue.ICON_BORDER_GRAY, BorderThickness = ConstantValue.BORDER_SIZE_THIN, HeightRequest = ConstantValue.USER_ICON_HEIGHT * Utility.ScreenHeightRatio, WidthRequest = ConstantValue.USER_ICON_HEIGHT * Utility.ScreenHeightRatio, Aspect = Aspect.AspectFill, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.CenterAndExpand, Source = user.Avatar == null ? "Images/user_big" : ImageSource.FromUri(new Uri(ConstantValue.SERVER_HOST + user.Avatar))};
+						var image_icon = new CircleImage { BorderColor = ConstantValue.BORDER_GRAY, BorderThickness = ConstantValue.BORDER_SIZE_THIN, HeightRequest = ConstantValue.USER_ICON_HEIGHT * Utility.ScreenHeightRatio, WidthRequest = ConstantValue.USER_ICON_HEIGHT * Utility.ScreenHeightRatio, Aspect = Aspect.AspectFill, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.CenterAndExpand, Source = user.Avatar == null ? "Images/user_big" : ImageSource.FromUri(new Uri(ConstantValue.SERVER_HOST + user.Avatar))};
 						// The name label takes the row height left after the icon, scaled by
 						// screen ratio like the rest of the cell.
 						var lbl_name = new Label { Text = user.FullName ?? string.Empty, HorizontalOptions = LayoutOptions.CenterAndExpand, YAlign = TextAlignment.Center, XAlign = TextAlignment.Center, HeightRequest = (ConstantValue.USER_ICON_LIST_HEIGHT - ConstantValue.USER_ICON_HEIGHT) * Utility.ScreenHeightRatio, TextColor = ConstantValue.TEXT_DARK_GRAY, FontSize = ConstantValue.SIZE_EXTRA_MEDIUM * Utility.ScreenHeightRatio };
@@ -180,17 +180,17 @@ namespace BrireRel.Pages
 						// member. MemberIds.Contains decides the state, so the picture and list
 						// stay in step.
 						tap_profile.Tapped += (object sender, EventArgs e) => {
-							if (viewmodel.MemberIds.Contains(user.Id))
+							if (viewmodel.MemberIds.Contains(user.UserId))
 							{
 								image_dot.Source = "Images/circle_gray";
 								image_dot.BorderThickness = ConstantValue.BORDER_SIZE_THIN;
-								viewmodel.MemberIds.Remove(user.Id);
+								viewmodel.MemberIds.Remove(user.UserId);
 							}
 							else
 							{
 								image_dot.Source = "Images/icon_correct_green";
 								image_dot.BorderThickness = 0;
-								viewmodel.MemberIds.Add(user.Id);
+								viewmodel.MemberIds.Add(user.UserId);
 							}
 
 							// Recounts from the list rather than adding or subtracting one, so the

@@ -7,7 +7,7 @@ using BrireRel.Helpers;
 using BrireRel.ViewModels;
 using BrireRel.Model;
 using XLabs.Forms.Controls;
-using BrireRel.Controls;
+using BrireRel.CustomControls;
 
 namespace BrireRel.Pages
 {
@@ -124,7 +124,7 @@ namespace BrireRel.Pages
 			};
   			Label label_add = new Label()
 			{
-                Text = ConstantValue.LABEL_ADD_CLASS,
+                Text = ConstantValue.LABEL_JOIN_CLASS,
 				//样式
 				TextColor = ConstantValue.TEXT_DARK_GRAY,
 				FontSize = ConstantValue.SIZE_LARGE,
@@ -151,7 +151,7 @@ namespace BrireRel.Pages
 			{
                 // The new-class page opens with the school and grade taken from the stored
                 // settings.
-                await Navigation.PushAsync(new EditRegisterClassDetailPage(Settings.UserSchoolIdSettings, Settings.UserGradeIdSettings, true));
+                await Navigation.PushAsync(new EditRegisterClassDetailPage(Settings.UserSchoolIdSettings, Settings.UserGradeIdSettings));
 			};
             _block_layout.GestureRecognizers.Add(tapGestureRecognizer);
             // The icon is centred by offsetting half its size from the parent's midpoint; for
@@ -210,7 +210,7 @@ namespace BrireRel.Pages
                 XAlign = TextAlignment.Center,
                 YAlign = TextAlignment.Center
 			};
-            RoundedBoxView.Forms.Plugin.Abstractions.RoundedBoxView roundBoxView = new RoundedBoxView.Forms.Plugin.Abstractions.RoundedBoxView 
+            LocalRoundedBoxView roundBoxView = new LocalRoundedBoxView 
             {
                 HeightRequest = ConstantValue.ICON_HEIGHT,
                 WidthRequest = ConstantValue.ICON_HEIGHT,

@@ -11,7 +11,7 @@ using BrireRel.Model;
 using XLabs.Forms.Controls;
 using Autofac;
 using ImageCircle.Forms.Plugin.Abstractions;
-using RoundedBoxView.Forms.Plugin.Abstractions;
+using BrireRel.CustomControls;
 
 namespace BrireRel.Pages
 {
@@ -285,7 +285,7 @@ namespace BrireRel.Pages
         {
             var image_dot = new CircleImage
             {
-                BorderColor = ConstantValue.ICON_BORDER_GRAY,
+                BorderColor = ConstantValue.BORDER_GRAY,
                 BorderThickness = ConstantValue.BORDER_SIZE_THIN,
 
                 HeightRequest = 20 * Utility.ScreenHeightRatio,
@@ -342,7 +342,7 @@ namespace BrireRel.Pages
             };
 
 
-            RoundedBoxView.Forms.Plugin.Abstractions.RoundedBoxView message_circle = new RoundedBoxView.Forms.Plugin.Abstractions.RoundedBoxView
+            LocalRoundedBoxView message_circle = new LocalRoundedBoxView
             {
                 WidthRequest = ConstantValue.ICON_HEIGHT,
                 HeightRequest = ConstantValue.ICON_HEIGHT,
@@ -472,7 +472,7 @@ namespace BrireRel.Pages
         {
             var image_dot = new CircleImage
             {
-                BorderColor = ConstantValue.ICON_BORDER_GRAY,
+                BorderColor = ConstantValue.BORDER_GRAY,
                 BorderThickness = ConstantValue.BORDER_SIZE_THIN,
 
                 HeightRequest = 20 * Utility.ScreenHeightRatio,

@@ -7,7 +7,6 @@ using BrireRel.Model;
 using BrireRel.Helpers;
 using BrireRel.ViewModels;
 using Autofac;
-using BrireRel.Service;
 using Newtonsoft.Json;
 
 
@@ -28,7 +27,7 @@ namespace BrireRel.Pages
             _viewModel.ExamId = examId;
             this.BindingContext = _viewModel;
 
-            this.InitializeNavbar(ConstantValue.LABEL_ASSIGNMENT_SETUP_ANSWER);
+            this.InitializeNavbar(ConstantValue.LABEL_EXAM_SETUP_ANSWER);
             this.InitializeComponents();
             RegisterMessage();
         }
@@ -37,14 +36,14 @@ namespace BrireRel.Pages
         {
             // Answer views report changes through MessagingCenter. The answer is copied onto the
             // matching question in AllQuestions by ID, so SaveAnswers sees what was picked.
-            MessagingCenter.Subscribe<SingleSelectionListView, Question>(this, ConstantValue.MSG_SELECTION_RESULT, (sender, data) =>
+            MessagingCenter.Subscribe<SingleSelectionListView, Question>(this, ConstantValue.MSG_QUESTION_SINGLE_SELECTION, (sender, data) =>
             {
                 Question selectselect = data;
                 var question = _viewModel.AllQuestions.Where(e => e.ID == selectselect.ID).FirstOrDefault();
                 question.Answer = selectselect.Answer;
             });
 
-            MessagingCenter.Subscribe<TrueFalseListview, Question>(this, ConstantValue.MSG_TRUEFALSE_RESULT, (sender, data) =>
+            MessagingCenter.Subscribe<TrueFalseListview, Question>(this, ConstantValue.MSG_QUESTION_TRUEFALSE, (sender, data) =>
             {
                 Question selectselect = data;
                 var question = _viewModel.AllQuestions.Where(e => e.ID == selectselect.ID).FirstOrDefault();
@@ -91,7 +90,7 @@ namespace BrireRel.Pages
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        DisplayAlert(ConstantValue.ALERT_REMINDER, ConstantValue.ALERT_REMINDER_NO_SETUP_QUESTION_ANSWER, ConstantValue.ALERT_CONFIRM);
+                        DisplayAlert(ConstantValue.ALERT_REMINDER, ConstantValue.ALERT_REMINDER_NO_SETUP_QUESTION_ANSWER, ConstantValue.LABEL_CONFIRM);
                     });
                 }
                 else
@@ -154,7 +153,7 @@ namespace BrireRel.Pages
                     case EnumQuestionType.单选:
                         foreach (Question question in _viewModel.CurrentTypeQuestions)
                         {
-                            SingleSelectionListView selectselect = new SingleSelectionListView(question, true, ConstantValue.LIST_VIEW_CELL_HEIGHT, currentIndex);
+                            SingleSelectionListView selectselect = new SingleSelectionListView(question, true, ConstantValue.LIST_VIEW_CELL_HEIGHT, true, currentIndex);
                             // A question goes to the left column while its 1-based index is within
                             // count. After that the row restarts at 0 in the right column, which
                             // is why count is subtracted.
@@ -175,7 +174,7 @@ namespace BrireRel.Pages
                         {
                             // The false flag makes the same control handle multiple choice, where
                             // the single-choice case passes true.
-                            SingleSelectionListView selectmultiple = new SingleSelectionListView(question, false, ConstantValue.LIST_VIEW_CELL_HEIGHT, currentIndex);
+                            SingleSelectionListView selectmultiple = new SingleSelectionListView(question, false, ConstantValue.LIST_VIEW_CELL_HEIGHT, true, currentIndex);
                             if (currentIndex <= count)
                             {
                                 _grid_question.Children.Add(selectmultiple.AnswerView, 0, currentIndex - 1);
@@ -190,7 +189,7 @@ namespace BrireRel.Pages
                     case EnumQuestionType.判断:
                         foreach (Question question in _viewModel.CurrentTypeQuestions)
                         {
-                            TrueFalseListview tureorfalse = new TrueFalseListview(question, ConstantValue.LIST_VIEW_CELL_HEIGHT, currentIndex);
+                            TrueFalseListview tureorfalse = new TrueFalseListview(question, ConstantValue.LIST_VIEW_CELL_HEIGHT, true, currentIndex);
                             if (currentIndex <= count)
                             {
                                 _grid_question.Children.Add(tureorfalse.AnswerView, 0, currentIndex - 1);
@@ -336,11 +335,11 @@ namespace BrireRel.Pages
             base.OnDisappearing();
             // Both subscriptions are made only in the constructor, so once the page disappears,
             // answer messages no longer reach it.
-            MessagingCenter.Unsubscribe<SingleSelectionListView, Question>(this, ConstantValue.MSG_SELECTION_RESULT);
-            MessagingCenter.Unsubscribe<TrueFalseListview, Question>(this, ConstantValue.MSG_TRUEFALSE_RESULT);
+            MessagingCenter.Unsubscribe<SingleSelectionListView, Question>(this, ConstantValue.MSG_QUESTION_SINGLE_SELECTION);
+            MessagingCenter.Unsubscribe<TrueFalseListview, Question>(this, ConstantValue.MSG_QUESTION_TRUEFALSE);
         }
 
-        protected override async void OnBackClicked(object sender, EventArgs e)
+        protected override async void BackTap_Tapped(object sender, EventArgs e)
         {
             // Yes goes back to the exam list. No deletes the exam and leaves navigation as it is.
             bool result = await DisplayAlert(ConstantValue.ALERT_REMINDER, ConstantValue.ALERT_YESNO_MSG, ConstantValue.ALERT_YES, ConstantValue.ALERT_NO);

@@ -184,7 +184,7 @@ namespace BrireRel.Pages
       }
       else if (_studentAnswerItem.QuestionType == "单选" || _studentAnswerItem.QuestionType == "多选")
       {
-        var singleSelection = new SingleSelectionResult(_studentAnswerItem, ConstantValue.RESULT_SQUARE_HEIGHT_EXTRA_LARGE);
+        var singleSelection = new SingleSelectionResult(_studentAnswerItem, _studentAnswerItem.QuestionType == "单选", ConstantValue.RESULT_SQUARE_HEIGHT_EXTRA_LARGE);
         singleSelection.LoadAnswerView();
         return singleSelection.AnswerView;
       }

@@ -6,14 +6,12 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Autofac;
+using Toasts.Forms.Plugin.Abstractions;
 using BrireRel.Helpers;
-using BrireRel.Helpers.Analytics;
-using BrireRel.Helpers.Toast;
 using BrireRel.Model;
 using BrireRel.Network;
 using BrireRel.Pages;
 using BrireRel.Repository.Abstract;
-using BrireRel.Repository.Concreate;
 using Xamarin.Forms;
 
 namespace BrireRel.ViewModels
@@ -110,7 +108,7 @@ namespace BrireRel.ViewModels
                 ServiceResponse<IEnumerable<Exam>> exams;
                 exams = await _service.GetByPagination(PageNo, PAGE_SIZE);
 
-                if (exams == null || exams.Data == null || exams.Data.Count() == 0)
+                if (exams == null || exams.Value == null || exams.Value.Count() == 0)
                 {
                     this.IsLoadedAllItems = true;
                     return;
@@ -118,101 +116,46 @@ namespace BrireRel.ViewModels
 
                 // Sorting is per page only; order across pages depends on the order the service
                 // returns pages in.
-                foreach (var exam in exams.Data.OrderByDescending(e => e.CreatedOn))
+                foreach (var exam in exams.Value.OrderByDescending(e => e.Releasedate))
                     Exams.Add(exam);
             }
-            catch (WebException webEx)
+            catch (WebException)
             {
-                MobileServiceHelper.HandleWebException(webEx);
+                await DisplayNetworkError();
             }
-            catch (HttpRequestException httpEx)
+            catch (HttpRequestException)
             {
-                GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
-                ToastNotification.DisplayToast(httpEx.Message);
-            }
-        }
-
-        public async Task GetFreezeExam(string examId)
-        {
-            try
-            {
-                var response = await _service.Freeze(Int32.Parse(examId));
-                if (response.Status == Constants.MOBILE_SERVICE_RESPONSE_STATUS_OK)
-                {
-                    ToastNotification.DisplayToast(Repository.Concreate.Constants.MOBILE_SERVICE_RESPONSE_EXAM_FREEZE_SUCCESS_MESSAGE);
-                    // The list is cleared first so PageNo drops back to 1 and the reload starts
-                    // from the first page.
-                    this.Exams.Clear();
-                    await this.LoadExams();
-                }
-                else
-                {
-                    ToastNotification.DisplayToast(response.ErrorMessage);
-                }
-            }
-            catch (WebException webEx)
-            {
-                MobileServiceHelper.HandleWebException(webEx);
-            }
-            catch (HttpRequestException httpEx)
-            {
-                GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
-                ToastNotification.DisplayToast(httpEx.Message);
+                await DisplayNetworkError();
             }
         }
 
-        public async Task FinishExam(string examId)
+        public Task GetFreezeExam(string examId)
         {
-            try
-            {
-                var response = await _service.Finish(Int32.Parse(examId));
-                if (response.Status == Constants.MOBILE_SERVICE_RESPONSE_STATUS_OK)
-                {
-                    ToastNotification.DisplayToast(Repository.Concreate.Constants.MOBILE_SERVICE_RESPONSE_EXAM_FINISH_SUCCESS_MESSAGE);
-                    this.Exams.Clear();
-                    await this.LoadExams();
-                }
-                else
-                {
-                    ToastNotification.DisplayToast(response.ErrorMessage);
-                }
-            }
-            catch (WebException webEx)
-            {
-                MobileServiceHelper.HandleWebException(webEx);
-            }
-            catch (HttpRequestException httpEx)
-            {
-                GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
-                ToastNotification.DisplayToast(httpEx.Message);
-            }
+            return RunExamAction(() => _service.Freeze(Int32.Parse(examId)), ConstantValue.ALERT_INFO_EXAM_FREEZED);
         }
 
-        public async Task GetDeleteExam(string examId)
+        public Task FinishExam(string examId)
         {
-            try
-            {
-                var response = await _service.Delete(Int32.Parse(examId));
-                if (response.Status == Constants.MOBILE_SERVICE_RESPONSE_STATUS_OK)
-                {
-                    ToastNotification.DisplayToast(Repository.Concreate.Constants.MOBILE_SERVICE_RESPONSE_EXAM_DELETE_SUCCESS_MESSAGE);
-                    this.Exams.Clear();
-                    await this.LoadExams();
-                }
-                else
-                {
-                    ToastNotification.DisplayToast(response.ErrorMessage);
-                }
-            }
-            catch (WebException webEx)
-            {
-                MobileServiceHelper.HandleWebException(webEx);
-            }
-            catch (HttpRequestException httpEx)
-            {
-                GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
-                ToastNotification.DisplayToast(httpEx.Message);
-            }
+            return RunExamAction(() => _service.Finish(Int32.Parse(examId)), ConstantValue.ALERT_INFO_EXAM_FINISHED);
+        }
+
+        public Task GetDeleteExam(string examId)
+        {
+            return RunExamAction(() => _service.Delete(Int32.Parse(examId)), ConstantValue.ALERT_INFO_EXAM_DELETED);
+        }
+
+        /// <summary>
+        /// Runs one action on an exam; on success shows the message and reloads the list.
+        /// </summary>
+        private async Task RunExamAction(Func<Task<ServiceResponse<bool>>> action, string message)
+        {
+            if (await CallAsync(action) == null)
+                return;
+            await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_SUCCESS, message);
+            // The list is cleared first so PageNo drops back to 1 and the reload starts from the
+            // first page.
+            this.Exams.Clear();
+            await this.LoadExams();
         }
     }
 }

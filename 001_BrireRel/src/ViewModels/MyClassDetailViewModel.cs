@@ -265,18 +265,18 @@ namespace BrireRel.ViewModels
             }
         }
         /// <summary>
-        /// Fetches this user's class and fills every bound property; IsBusy is cleared in finally
-        /// on every path.
+        /// Fetches the class ClassId names and fills every bound property; IsLoading is cleared in
+        /// finally on every path.
         /// </summary>
         public async Task LoadClassDetail()
         {
             try
             {
-                this.IsBusy = true;
-                ServiceResponse<ClassDetail> response = await this._service.GetMyClassDetail();
-                if (response.Response != null)
+                this.IsLoading = true;
+                ServiceResponse<ClassDetail> response = await this._service.GetClassDetail(ClassId);
+                if (response.Error == null)
                 {
-                    ClassDetailInfo = response.Response;
+                    ClassDetailInfo = response.Value;
 
                     // NewKdbId is reset so no earlier handover choice carries into the freshly
                     // loaded class.
@@ -285,50 +285,21 @@ namespace BrireRel.ViewModels
                     this.ClassId = ClassDetailInfo.ClassId.ToString();
                     this.ClassName = ClassDetailInfo.ClassName.ToString();
                     this.SchoolName = ClassDetailInfo.SchoolName;
-                    this.KdbName = ClassDetailInfo.KdbProfile.Username;
-
-                    for (int i = 0; i < ClassDetailInfo.PendingProfiles.Count; i++)
-                    {
-                        // Pending requests with no image fall back to the student icon.
-                        if (ClassDetailInfo.PendingProfiles[i].ProfileImage == null ||
-                            ClassDetailInfo.PendingProfiles[i].ProfileImage.Length == 0)
-                            this.ClassDetailInfo.PendingProfiles[i].ProfileImageSourcePath = "student.png";
-                        else
-                            this.ClassDetailInfo.PendingProfiles[i].ProfileImageSourcePath = ClassDetailInfo.PendingProfiles[i].ProfileImage;
-                    }
+                    this.KdbName = ClassDetailInfo.KdbProfile.FullName;
 
                     var userList = this.ClassDetailInfo.MemberProfiles;
-                    // Counts members whose Position is "Teacher"; this decides whether the Kdb
+                    // Counts members whose Role is "Teacher"; this decides whether the Kdb
                     // profile is added to the member grid.
                     int teacherCount = (from n in userList 
-                                        where (n.Position.ToString() == "Teacher") 
+                                        where (n.Role == "Teacher") 
                                         select n).Count();
 
-                    for (int i = 0; i < ClassDetailInfo.MemberProfiles.Count; i++)
-                    {
-                        // Members with no image get an icon chosen by Position: teacher or
-                        // student.
-                        if (ClassDetailInfo.MemberProfiles[i].ProfileImage == null ||
-                            ClassDetailInfo.MemberProfiles[i].ProfileImage.Length == 0)
-                        {
-                            if (ClassDetailInfo.MemberProfiles[i].Position == "Teacher")
-                                this.ClassDetailInfo.MemberProfiles[i].ProfileImageSourcePath = "teacher.png";
-                            else
-                                this.ClassDetailInfo.MemberProfiles[i].ProfileImageSourcePath = "student.png";
-                        }
-                        else
-                            this.ClassDetailInfo.MemberProfiles[i].ProfileImageSourcePath = ClassDetailInfo.MemberProfiles[i].ProfileImage;
-                    }
                     // One slot larger than the members so the Kdb profile can sit first.
                     UserDetail[] newClassUserList = new UserDetail[ClassDetailInfo.MemberProfiles.Count + 1];
                     UserDetail kdbProfileUser = new UserDetail();
-                    kdbProfileUser.Username = KdbName;
+                    kdbProfileUser.FullName = KdbName;
                     kdbProfileUser.UserId = ClassDetailInfo.KdbProfile.UserId;
-                    if (ClassDetailInfo.KdbProfile.ProfileImage == null ||
-                       ClassDetailInfo.KdbProfile.ProfileImage.Length == 0)
-                        kdbProfileUser.ProfileImageSourcePath = "teacher.png";
-                    else
-                        kdbProfileUser.ProfileImageSourcePath = ClassDetailInfo.KdbProfile.ProfileImage;
+                    kdbProfileUser.Avatar = ClassDetailInfo.KdbProfile.Avatar;
                     // With fewer than two teachers the Kdb user is placed at index 0 ahead of the
                     // members; otherwise only the members are shown.
                     if(teacherCount <2)
@@ -363,15 +334,6 @@ namespace BrireRel.ViewModels
                 }
                 else
                 {
-                    // A not_logged_in error triggers the relogin callback, if set, instead of a
-                    // toast.
-                    if (response.Error.ErrorMessage.Contains("not_logged_in"))
-                    {
-                        if (this.RequireRelogin != null)
-                            this.RequireRelogin();
-
-                        return;
-                    }
                     await DisplayApiExceptionToast(response.Error.Errors);
                 }
             }
@@ -387,7 +349,7 @@ namespace BrireRel.ViewModels
             }
             finally
             {
-                this.IsBusy = false;
+                this.IsLoading = false;
             }
         }
     }

@@ -18,6 +18,7 @@ namespace BrireRel.ViewModels
 	public class MyClassGroupViewModel : ViewModelBase
 	{
 		readonly IGroupService _service;
+		readonly INavigation _navigation;
 
 		public static string GroupNamePropertyName = "GroupName";
 		string _group_name;
@@ -133,60 +134,23 @@ namespace BrireRel.ViewModels
 
 		public async Task ExecutePostGroupInfoCommand ()
 		{
-			ServiceResponse<bool> response = null;
-			try
-			{
-				// Ids are sent as one comma-joined string, such as "3,7,12"; the group id is the
-				// one held in Group, from the existing group or a new Group.
-				Group group = new Group {
-					ClassId = ClassId,
-					MemberIds = string.Join (",", MemberIds.Select (p => p.ToString ()).ToArray()),
-					IsDefault = false,
-					GroupName = GroupName,
-					GroupId = this.Group.GroupId
-				};					
-				response = await _service.InsertGroup(group);
-				Debug.WriteLine ("The request is {0}", JsonConvert.SerializeObject (group));
-				// Only an OK status whose data is true counts as saved and leaves the page; any
-				// other result stays here and shows a message.
-				if (response != null && response.StatusCode == HttpStatusCode.OK && response.Data) 
-				{
-					SafeExecute (async () => {
-						await Navigation.PopAsync ();
-					});
-					return;
-				} 
-				else if (response != null && response.StatusCode == HttpStatusCode.BadRequest) 
-				{
-					Toast.MakeText (ConstantValue.MSG_BAD_REQUEST, ToastLength.Short);
-				}
-				else if (response != null &&response.StatusCode == HttpStatusCode.Unauthorized) 
-				{
-
-					Toast.MakeText (ConstantValue.MSG_UNAUTHORIZED, ToastLength.Short);
-				}
-				else
-				{
-					Toast.MakeText (ConstantValue.MSG_SERVER_ERROR, ToastLength.Short);
-				}
-			}
-			catch(WebException)
-			{
-				Console.WriteLine ("catch exception at: {0}", "ExecutePostGroupInfoCommand()");
-				Toast.MakeText (ConstantValue.MSG_CANNOT_CONNECT, ToastLength.Short);
-			}
-			catch(HttpRequestException)
-			{
-				Console.WriteLine ("catch exception at: {0}", "ExecutePostGroupInfoCommand()");
-				Toast.MakeText (ConstantValue.MSG_CANNOT_CONNECT2, ToastLength.Short);
-			}
-			catch(Exception exc)
-			{
-				Console.WriteLine ("catch exception at: {0}", "ExecutePostGroupInfoCommand()");
-				Toast.MakeText (ConstantValue.MSG_OPERATION_FAILED, ToastLength.Short);
-				// Rethrown after the message, but SaveCommand catches it.
-				throw exc;
-			}	
+			// The group id is the one held in Group, from the existing group or a new Group.
+			Group group = new Group {
+				ClassId = int.Parse (ClassId),
+				MemberIds = MemberIds,
+				GroupName = GroupName,
+				GroupId = this.Group.GroupId
+			};
+			Debug.WriteLine ("The request is {0}", JsonConvert.SerializeObject (group));
+			var response = await CallAsync (() => _service.PostGroupInfo (group));
+			// Only a reply of true counts as saved and leaves the page; an error was shown by
+			// CallAsync, a false reply shows a server error.
+			if (response == null)
+				return;
+			if (response.Value)
+				await _navigation.PopAsync ();
+			else
+				await DisplayServerError ();
 		}
 
 		public static string SaveCommandPropertyName = "SaveCommand";
@@ -199,6 +163,7 @@ namespace BrireRel.ViewModels
 			{
 				_service = AppContainer.Container.Resolve<IGroupService>();
 			}
+			_navigation = navigation;
 
 			// MemberIds and Group start non-null, which the page relies on before it adds ids or
 			// reads Group.

@@ -10,7 +10,6 @@ using BrireRel.Pages;
 using BrireRel.Repository.Abstract;
 using Xamarin.Forms;
 using System.Net.Http;
-using BrireRel.ViewModels.Base;
 
 namespace BrireRel.ViewModels
 {

@@ -5,15 +5,14 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Autofac;
-using BrireRel.Helpers.Analytics;
-using BrireRel.Helpers.Toast;
 using BrireRel.Model;
 using BrireRel.Network;
 using BrireRel.Pages;
 using BrireRel.Repository.Abstract;
-using BrireRel.Repository.Concreate;
 using Refractored.Xam.Settings;
 using Xamarin.Forms;
+using BrireRel.Helpers;
+using Toasts.Forms.Plugin.Abstractions;
 
 namespace BrireRel.ViewModels
 {
@@ -173,10 +172,7 @@ namespace BrireRel.ViewModels
             // Nothing is sent to the service when any answer is missing; only a toast is shown.
             if (!IsAllQuestionSetAnswer())
             {
-                var response = new ServiceResponse<bool>();
-                response.Status = Constants.MOBILE_SERVICE_RESPONSE_STATUS_ERROR;
-                response.ErrorMessage = Repository.Concreate.Constants.MOBILE_SERVICE_RESPONSE_EXAM_SET_ANSWER_INVALID_MESSAGE;
-                ToastNotification.DisplayToast(response.ErrorMessage);
+                await DisplayToast(ToastNotificationType.Error, ConstantValue.ALERT_ERROR, ConstantValue.ALERT_REMINDER_NO_SETUP_QUESTION_ANSWER);
             }
             else
             {
@@ -189,10 +185,9 @@ namespace BrireRel.ViewModels
                     // A failed parse of ExamId throws outside the web and HTTP catch blocks and is
                     // not handled here.
                     ServiceResponse<bool> updateAnswerResponse = await _service.UpdateAnswer(answerObj);
-                    if (updateAnswerResponse.Status == Constants.MOBILE_SERVICE_RESPONSE_STATUS_OK)
+                    if (updateAnswerResponse.Error == null)
                     {
-                        // The success toast shows the ErrorMessage field of the response.
-                        ToastNotification.DisplayToast(updateAnswerResponse.ErrorMessage);
+                        await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_SUCCESS, ConstantValue.ALERT_INFO_EXAM_ANSWER_SAVED);
 
                         //Move to list page
                         var pagesInStack = _navigation.NavigationStack.ToList();
@@ -210,18 +205,17 @@ namespace BrireRel.ViewModels
                     }
                     else
                     {
-                        ToastNotification.DisplayToast(updateAnswerResponse.ErrorMessage);
+                        await DisplayApiExceptionToast(updateAnswerResponse.Error.Errors);
                     }
 
                 }
-                catch (WebException webEx)
+                catch (WebException)
                 {
-                    MobileServiceHelper.HandleWebException(webEx);
+                    await DisplayNetworkError();
                 }
-                catch (HttpRequestException httpEx)
+                catch (HttpRequestException)
                 {
-                    GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
-                    ToastNotification.DisplayToast(httpEx.Message);
+                    await DisplayNetworkError();
                 }
             }
         }
@@ -235,9 +229,9 @@ namespace BrireRel.ViewModels
             try
             {
                 ServiceResponse<bool> deleteResponse = await _service.Delete(Int32.Parse(ExamId));
-                if (deleteResponse.Status == Constants.MOBILE_SERVICE_RESPONSE_STATUS_OK)
+                if (deleteResponse.Error == null)
                 {
-                    ToastNotification.DisplayToast(deleteResponse.ErrorMessage);
+                    await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_SUCCESS, ConstantValue.ALERT_INFO_EXAM_DELETED);
 
                     //Move to list page
                     var pagesInStack = _navigation.NavigationStack.ToList();
@@ -254,18 +248,17 @@ namespace BrireRel.ViewModels
                 }
                 else
                 {
-                    ToastNotification.DisplayToast(deleteResponse.ErrorMessage);
+                    await DisplayApiExceptionToast(deleteResponse.Error.Errors);
                 }
 
             }
-            catch (WebException webEx)
+            catch (WebException)
             {
-                MobileServiceHelper.HandleWebException(webEx);
+                await DisplayNetworkError();
             }
-            catch (HttpRequestException httpEx)
+            catch (HttpRequestException)
             {
-                GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
-                ToastNotification.DisplayToast(httpEx.Message);
+                await DisplayNetworkError();
             }
         }
 
@@ -298,19 +291,18 @@ namespace BrireRel.ViewModels
         {
             try
             {
-                var response = await _service.GetDetail(Int32.Parse(this.ExamId));
+                var response = await _service.GetQuestionList(this.ExamId);
 
-                // A null response or null Data throws here, outside the caught exception types.
-                this.AllQuestions = response.Data.Questions;
+                // An error reply has no Value and throws here, outside the caught exception types.
+                this.AllQuestions = response.Value.Questions;
             }
-            catch (WebException webEx)
+            catch (WebException)
             {
-                MobileServiceHelper.HandleWebException(webEx);
+                await DisplayNetworkError();
             }
-            catch (HttpRequestException httpEx)
+            catch (HttpRequestException)
             {
-                GoogleAnalyticHelper.TrackErrorCode(httpEx.Message);
-                ToastNotification.DisplayToast(httpEx.Message);
+                await DisplayNetworkError();
             }
         }
     }

@@ -51,5 +51,25 @@ namespace BrireRel.Repository.Abstract
         /// </summary>
         Task<ServiceResponse<IEnumerable<double>>> GetScoreList(string subjectId);
         Task<ServiceResponse<bool>> SaveAnswerTime(string answerId, string seconds);
+
+        /// <summary>
+        /// The teacher's exams, pageNo from 1.
+        /// </summary>
+        Task<ServiceResponse<IEnumerable<Exam>>> GetByPagination(int pageNo, int pageSize);
+        /// <summary>
+        /// 收卷: the exam takes no more answers.
+        /// </summary>
+        Task<ServiceResponse<bool>> Freeze(int examId);
+        /// <summary>
+        /// 完成批改: the marking is done and the results go out.
+        /// </summary>
+        Task<ServiceResponse<bool>> Finish(int examId);
+        Task<ServiceResponse<bool>> Delete(int examId);
+        Task<ServiceResponse<bool>> UpdateAnswer(ExamSetAnswer examSetAnswer);
+        Task<ServiceResponse<bool>> PublishExam(PublishExam publishExam);
+        /// <summary>
+        /// The exam's statistics over one of the teacher's classes.
+        /// </summary>
+        Task<ServiceResponse<ExamStatistic>> GetClassExamStatistics(string examId, int classId);
     }
 }

@@ -23,5 +23,13 @@ namespace BrireRel.Repository.Abstract
         Task<ServiceResponse<UserDetail>> GetUser(string userId);
         Task<ServiceResponse<bool>> GetChangeCellCode(string cellNumber);
         Task<ServiceResponse<bool>> PostPhoneNumber(VerifyPhoneNumber phoneNumber);
+
+        /// <summary>
+        /// The homeroom teacher's class calls: hand the class representative (KDB) role from one
+        /// member to another, accept or refuse a student's request to join the class.
+        /// </summary>
+        Task<ServiceResponse<bool>> SetKdb(string newKdbId, string oldKdbId);
+        Task<ServiceResponse<bool>> SetMemberRequest(string userId);
+        Task<ServiceResponse<bool>> SetMemberRefuse(string userId);
     }
 }

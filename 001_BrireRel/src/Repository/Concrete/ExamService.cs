@@ -12,6 +12,11 @@ namespace BrireRel.Repository.Concrete
     /// Each call builds its own HttpClient around a fresh, empty CookieContainer, so no cookies
     /// carry over from one request to the next. Anything the service needs for a request must
     /// travel with that request.
+    /// The teacher's paths (chosen once; session cookie sent):
+    /// GET /Exam/GetTeacherExamList?pageno=&amp;pagesize= -> Exam[]
+    /// GET /Exam/FreezeExam/{examId}, /Exam/FinishMarkExam/{examId}, /Exam/DeleteExam/{examId} -> bool
+    /// POST /Exam/SetAnswers (ExamSetAnswer), /Exam/PublishExam (PublishExam) -> bool
+    /// GET /Exam/ClassExamStatistics?examId=&amp;classId= -> ExamStatistic
     /// </summary>
     public class ExamService : IExamService
     {
@@ -59,6 +64,17 @@ namespace BrireRel.Repository.Concrete
         /// 保存考试的答题时间
         /// </summary>
         private const string SERVICE_SAVE_ANSWER_TIME = "/Answer/SaveAnswerTime";
+
+        private const string SERVICE_TEACHER_EXAM_LIST = "/Exam/GetTeacherExamList";
+        // 收卷
+        private const string SERVICE_FREEZE_EXAM = "/Exam/FreezeExam";
+        // 完成批改
+        private const string SERVICE_FINISH_EXAM = "/Exam/FinishMarkExam";
+        private const string SERVICE_DELETE_EXAM = "/Exam/DeleteExam";
+        // 设置答案
+        private const string SERVICE_SET_ANSWERS = "/Exam/SetAnswers";
+        private const string SERVICE_PUBLISH_EXAM = "/Exam/PublishExam";
+        private const string SERVICE_CLASS_EXAM_STATISTICS = "/Exam/ClassExamStatistics";
 
         // 获取考试数量
         public async Task<ServiceResponse<ExamCount>> GetExamCount()
@@ -282,6 +298,56 @@ namespace BrireRel.Repository.Concrete
             httpClient.Dispose();
 
             return response;
+        }
+    
+
+        public Task<ServiceResponse<IEnumerable<Exam>>> GetByPagination(int pageNo, int pageSize)
+        {
+            return Get<IEnumerable<Exam>>(SERVICE_TEACHER_EXAM_LIST + "?pageno=" + pageNo + "&pagesize=" + pageSize);
+        }
+
+        public Task<ServiceResponse<bool>> Freeze(int examId)
+        {
+            return Get<bool>(SERVICE_FREEZE_EXAM + "/" + examId);
+        }
+
+        public Task<ServiceResponse<bool>> Finish(int examId)
+        {
+            return Get<bool>(SERVICE_FINISH_EXAM + "/" + examId);
+        }
+
+        public Task<ServiceResponse<bool>> Delete(int examId)
+        {
+            return Get<bool>(SERVICE_DELETE_EXAM + "/" + examId);
+        }
+
+        public async Task<ServiceResponse<bool>> UpdateAnswer(ExamSetAnswer examSetAnswer)
+        {
+            using (var httpClient = new HttpClient())
+            {
+                return await httpClient.PostHttpContentWithToken<ServiceResponse<bool>>(SERVICE_SET_ANSWERS, examSetAnswer);
+            }
+        }
+
+        public async Task<ServiceResponse<bool>> PublishExam(PublishExam publishExam)
+        {
+            using (var httpClient = new HttpClient())
+            {
+                return await httpClient.PostHttpContentWithToken<ServiceResponse<bool>>(SERVICE_PUBLISH_EXAM, publishExam);
+            }
+        }
+
+        public Task<ServiceResponse<ExamStatistic>> GetClassExamStatistics(string examId, int classId)
+        {
+            return Get<ExamStatistic>(SERVICE_CLASS_EXAM_STATISTICS + "?examId=" + RegisterService.EscapeQueryValue(examId) + "&classId=" + classId);
+        }
+
+        private static async Task<ServiceResponse<T>> Get<T>(string path)
+        {
+            using (var httpClient = new HttpClient())
+            {
+                return await httpClient.GetHttpContentWithToken<ServiceResponse<T>>(path);
+            }
         }
     }
 }

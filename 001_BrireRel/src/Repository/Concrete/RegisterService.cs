@@ -16,6 +16,9 @@ namespace BrireRel.Repository.Concrete
     /// calls except the session value kept in Settings.ApplicationCookieSettings. That value is
     /// copied into the container before a request and read back after the calls that can refresh
     /// it. Error is set only on failure.
+    /// The homeroom teacher's paths (chosen once; POST, session cookie sent, bool reply):
+    /// /ApiAccount/SetKdb?newKdbId=&amp;oldKdbId=, /ApiAccount/AcceptMember?userId=,
+    /// /ApiAccount/RefuseMember?userId=
     /// </summary>
     public class RegisterService : IRegisterService
 	{
@@ -31,6 +34,9 @@ namespace BrireRel.Repository.Concrete
 		private const string SERVICE_ADDRESS_GET_USER = "/ApiAccount/GetUserProfile";
 		private const string SERVICE_ADDRESS_GET_VERIFY_CODE = "/ApiAccount/SendChangePhonenumberCode";
 		private const string SERVICE_ADDRESS_POST_PHONE = "/ApiAccount/VerifyPhoneNumber";
+		private const string SERVICE_ADDRESS_SET_KDB = "/ApiAccount/SetKdb";
+		private const string SERVICE_ADDRESS_ACCEPT_MEMBER = "/ApiAccount/AcceptMember";
+		private const string SERVICE_ADDRESS_REFUSE_MEMBER = "/ApiAccount/RefuseMember";
 		#endregion
 
 		#region Constructors
@@ -598,9 +604,32 @@ namespace BrireRel.Repository.Concrete
 			return serviceResponse;
 		}
 
+
+		public Task<ServiceResponse<bool>> SetKdb(string newKdbId, string oldKdbId)
+		{
+			return PostWithCookie(SERVICE_ADDRESS_SET_KDB + "?newKdbId=" + EscapeQueryValue(newKdbId) + "&oldKdbId=" + EscapeQueryValue(oldKdbId));
+		}
+
+		public Task<ServiceResponse<bool>> SetMemberRequest(string userId)
+		{
+			return PostWithCookie(SERVICE_ADDRESS_ACCEPT_MEMBER + "?userId=" + EscapeQueryValue(userId));
+		}
+
+		public Task<ServiceResponse<bool>> SetMemberRefuse(string userId)
+		{
+			return PostWithCookie(SERVICE_ADDRESS_REFUSE_MEMBER + "?userId=" + EscapeQueryValue(userId));
+		}
 		#endregion
 
 		#region Helpers
+		private static async Task<ServiceResponse<bool>> PostWithCookie(string url)
+		{
+			using (var client = new HttpClient())
+			{
+				return await client.PostHttpContentWithToken<ServiceResponse<bool>>(url, "");
+			}
+		}
+
 		/// <summary>
 		/// Copies the signed-in user's profile into the settings the pages read; the avatar is kept
 		/// as a full URL.
