@@ -214,6 +214,28 @@ namespace BrireRel.Network
 		}
 
 		/// <summary>
+		/// GetHttpContentWithToken on a client of its own, disposed after the reply.
+		/// </summary>
+		public static async Task<ServiceResponse<T>> GetWithToken<T>(string url)
+		{
+			using (var client = new HttpClient())
+			{
+				return await client.GetHttpContentWithToken<ServiceResponse<T>>(url);
+			}
+		}
+
+		/// <summary>
+		/// PostHttpContentWithToken on a client of its own, disposed after the reply.
+		/// </summary>
+		public static async Task<ServiceResponse<T>> PostWithToken<T>(string url, object dto)
+		{
+			using (var client = new HttpClient())
+			{
+				return await client.PostHttpContentWithToken<ServiceResponse<T>>(url, dto);
+			}
+		}
+
+		/// <summary>
 		/// A success reply's json is parsed into Value; any other status gives Error.
 		/// </summary>
 		static async Task<T> SendWithToken<T>(this HttpClient client, HttpRequestMessage msg) where T : IServiceResponse, new()

@@ -299,55 +299,40 @@ namespace BrireRel.Repository.Concrete
 
             return response;
         }
-    
 
         public Task<ServiceResponse<IEnumerable<Exam>>> GetByPagination(int pageNo, int pageSize)
         {
-            return Get<IEnumerable<Exam>>(SERVICE_TEACHER_EXAM_LIST + "?pageno=" + pageNo + "&pagesize=" + pageSize);
+            return Network.HttpClientExtensions.GetWithToken<IEnumerable<Exam>>(SERVICE_TEACHER_EXAM_LIST + "?pageno=" + pageNo + "&pagesize=" + pageSize);
         }
 
         public Task<ServiceResponse<bool>> Freeze(int examId)
         {
-            return Get<bool>(SERVICE_FREEZE_EXAM + "/" + examId);
+            return Network.HttpClientExtensions.GetWithToken<bool>(SERVICE_FREEZE_EXAM + "/" + examId);
         }
 
         public Task<ServiceResponse<bool>> Finish(int examId)
         {
-            return Get<bool>(SERVICE_FINISH_EXAM + "/" + examId);
+            return Network.HttpClientExtensions.GetWithToken<bool>(SERVICE_FINISH_EXAM + "/" + examId);
         }
 
         public Task<ServiceResponse<bool>> Delete(int examId)
         {
-            return Get<bool>(SERVICE_DELETE_EXAM + "/" + examId);
+            return Network.HttpClientExtensions.GetWithToken<bool>(SERVICE_DELETE_EXAM + "/" + examId);
         }
 
-        public async Task<ServiceResponse<bool>> UpdateAnswer(ExamSetAnswer examSetAnswer)
+        public Task<ServiceResponse<bool>> UpdateAnswer(ExamSetAnswer examSetAnswer)
         {
-            using (var httpClient = new HttpClient())
-            {
-                return await httpClient.PostHttpContentWithToken<ServiceResponse<bool>>(SERVICE_SET_ANSWERS, examSetAnswer);
-            }
+            return Network.HttpClientExtensions.PostWithToken<bool>(SERVICE_SET_ANSWERS, examSetAnswer);
         }
 
-        public async Task<ServiceResponse<bool>> PublishExam(PublishExam publishExam)
+        public Task<ServiceResponse<bool>> PublishExam(PublishExam publishExam)
         {
-            using (var httpClient = new HttpClient())
-            {
-                return await httpClient.PostHttpContentWithToken<ServiceResponse<bool>>(SERVICE_PUBLISH_EXAM, publishExam);
-            }
+            return Network.HttpClientExtensions.PostWithToken<bool>(SERVICE_PUBLISH_EXAM, publishExam);
         }
 
         public Task<ServiceResponse<ExamStatistic>> GetClassExamStatistics(string examId, int classId)
         {
-            return Get<ExamStatistic>(SERVICE_CLASS_EXAM_STATISTICS + "?examId=" + RegisterService.EscapeQueryValue(examId) + "&classId=" + classId);
-        }
-
-        private static async Task<ServiceResponse<T>> Get<T>(string path)
-        {
-            using (var httpClient = new HttpClient())
-            {
-                return await httpClient.GetHttpContentWithToken<ServiceResponse<T>>(path);
-            }
+            return Network.HttpClientExtensions.GetWithToken<ExamStatistic>(SERVICE_CLASS_EXAM_STATISTICS + "?examId=" + RegisterService.EscapeQueryValue(examId) + "&classId=" + classId);
         }
     }
 }

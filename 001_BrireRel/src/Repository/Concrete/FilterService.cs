@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net.Http;
 using System.Threading.Tasks;
 using BrireRel.Model;
 using BrireRel.Network;
@@ -28,55 +27,47 @@ namespace BrireRel.Repository.Concrete
 
         public Task<ServiceResponse<IEnumerable<Gender>>> Genders()
         {
-            return Get<IEnumerable<Gender>>(SERVICE_GENDERS);
+            return HttpClientExtensions.GetWithToken<IEnumerable<Gender>>(SERVICE_GENDERS);
         }
 
         public Task<ServiceResponse<IEnumerable<Province>>> Provinces()
         {
-            return Get<IEnumerable<Province>>(SERVICE_PROVINCES);
+            return HttpClientExtensions.GetWithToken<IEnumerable<Province>>(SERVICE_PROVINCES);
         }
 
         public Task<ServiceResponse<IEnumerable<City>>> Cities(string province)
         {
-            return Get<IEnumerable<City>>(SERVICE_CITIES + "?province=" + RegisterService.EscapeQueryValue(province));
+            return HttpClientExtensions.GetWithToken<IEnumerable<City>>(SERVICE_CITIES + "?province=" + RegisterService.EscapeQueryValue(province));
         }
 
         public Task<ServiceResponse<IEnumerable<District>>> Districts(string city)
         {
-            return Get<IEnumerable<District>>(SERVICE_DISTRICTS + "?city=" + RegisterService.EscapeQueryValue(city));
+            return HttpClientExtensions.GetWithToken<IEnumerable<District>>(SERVICE_DISTRICTS + "?city=" + RegisterService.EscapeQueryValue(city));
         }
 
         public Task<ServiceResponse<IEnumerable<School>>> Schools(string city, string district)
         {
-            return Get<IEnumerable<School>>(SERVICE_SCHOOLS + "?city=" + RegisterService.EscapeQueryValue(city) + "&district=" + RegisterService.EscapeQueryValue(district));
+            return HttpClientExtensions.GetWithToken<IEnumerable<School>>(SERVICE_SCHOOLS + "?city=" + RegisterService.EscapeQueryValue(city) + "&district=" + RegisterService.EscapeQueryValue(district));
         }
 
         public Task<ServiceResponse<IEnumerable<Grade>>> Grades(string school, string gradeParameter)
         {
-            return Get<IEnumerable<Grade>>(SERVICE_GRADES + "?schoolId=" + RegisterService.EscapeQueryValue(school) + "&metaType=" + RegisterService.EscapeQueryValue(gradeParameter));
+            return HttpClientExtensions.GetWithToken<IEnumerable<Grade>>(SERVICE_GRADES + "?schoolId=" + RegisterService.EscapeQueryValue(school) + "&metaType=" + RegisterService.EscapeQueryValue(gradeParameter));
         }
 
         public Task<ServiceResponse<IEnumerable<Class>>> Classes(string schoolId, string gradeId)
         {
-            return Get<IEnumerable<Class>>(SERVICE_CLASSES + "?schoolId=" + RegisterService.EscapeQueryValue(schoolId) + "&gradeId=" + RegisterService.EscapeQueryValue(gradeId));
+            return HttpClientExtensions.GetWithToken<IEnumerable<Class>>(SERVICE_CLASSES + "?schoolId=" + RegisterService.EscapeQueryValue(schoolId) + "&gradeId=" + RegisterService.EscapeQueryValue(gradeId));
         }
 
         public Task<ServiceResponse<IEnumerable<SubjectFilter>>> Subjects(string schoolId, string metaType)
         {
-            return Get<IEnumerable<SubjectFilter>>(SERVICE_SUBJECTS + "?schoolId=" + RegisterService.EscapeQueryValue(schoolId) + "&metaType=" + RegisterService.EscapeQueryValue(metaType));
+            return HttpClientExtensions.GetWithToken<IEnumerable<SubjectFilter>>(SERVICE_SUBJECTS + "?schoolId=" + RegisterService.EscapeQueryValue(schoolId) + "&metaType=" + RegisterService.EscapeQueryValue(metaType));
         }
 
         public Task<ServiceResponse<IEnumerable<KnowledgeGroup>>> KnowledgeGroups(string schoolId, string metaType)
         {
-            return Get<IEnumerable<KnowledgeGroup>>(SERVICE_KNOWLEDGE_GROUPS + "?schoolId=" + RegisterService.EscapeQueryValue(schoolId) + "&metaType=" + RegisterService.EscapeQueryValue(metaType));
-        }
-
-        private static async Task<ServiceResponse<T>> Get<T>(string path)
-        {
-            using (var httpClient = new HttpClient())
-            {
-                return await httpClient.GetHttpContentWithToken<ServiceResponse<T>>(path);
-            }
+            return HttpClientExtensions.GetWithToken<IEnumerable<KnowledgeGroup>>(SERVICE_KNOWLEDGE_GROUPS + "?schoolId=" + RegisterService.EscapeQueryValue(schoolId) + "&metaType=" + RegisterService.EscapeQueryValue(metaType));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Threading.Tasks;
 using BrireRel.Model;
 using BrireRel.Network;
@@ -14,12 +13,9 @@ namespace BrireRel.Repository.Concrete
     {
         private const string SERVICE_GET_LOCATION = "/Location/GetLocation";
 
-        public async Task<ServiceResponse<GPSReturnAddress>> GetLocation(string lat, string lon)
+        public Task<ServiceResponse<GPSReturnAddress>> GetLocation(string lat, string lon)
         {
-            using (var httpClient = new HttpClient())
-            {
-                return await httpClient.GetHttpContentWithToken<ServiceResponse<GPSReturnAddress>>(SERVICE_GET_LOCATION + "?lat=" + RegisterService.EscapeQueryValue(lat) + "&lon=" + RegisterService.EscapeQueryValue(lon));
-            }
+            return HttpClientExtensions.GetWithToken<GPSReturnAddress>(SERVICE_GET_LOCATION + "?lat=" + RegisterService.EscapeQueryValue(lat) + "&lon=" + RegisterService.EscapeQueryValue(lon));
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Net.Http;
 using System.Threading.Tasks;
 using BrireRel.Model;
 using BrireRel.Network;
@@ -13,12 +12,9 @@ namespace BrireRel.Repository.Concrete
     {
         private const string SERVICE_ADD_LOG = "/Log/Add";
 
-        public async Task<ServiceResponse<bool>> PostLog(Log log)
+        public Task<ServiceResponse<bool>> PostLog(Log log)
         {
-            using (var httpClient = new HttpClient())
-            {
-                return await httpClient.PostHttpContentWithToken<ServiceResponse<bool>>(SERVICE_ADD_LOG, log);
-            }
+            return HttpClientExtensions.PostWithToken<bool>(SERVICE_ADD_LOG, log);
         }
     }
 }

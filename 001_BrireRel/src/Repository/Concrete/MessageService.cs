@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net.Http;
 using System.Threading.Tasks;
 using BrireRel.Model;
 using BrireRel.Network;
@@ -17,20 +16,14 @@ namespace BrireRel.Repository.Concrete
         private const string SERVICE_GET_MESSAGES = "/Message/GetMessages";
         private const string SERVICE_UPDATE_MESSAGE = "/Message/UpdateMessage";
 
-        public async Task<ServiceResponse<IEnumerable<Message>>> GetMessages(string status, string type)
+        public Task<ServiceResponse<IEnumerable<Message>>> GetMessages(string status, string type)
         {
-            using (var httpClient = new HttpClient())
-            {
-                return await httpClient.GetHttpContentWithToken<ServiceResponse<IEnumerable<Message>>>(SERVICE_GET_MESSAGES + "?status=" + RegisterService.EscapeQueryValue(status) + "&type=" + RegisterService.EscapeQueryValue(type));
-            }
+            return HttpClientExtensions.GetWithToken<IEnumerable<Message>>(SERVICE_GET_MESSAGES + "?status=" + RegisterService.EscapeQueryValue(status) + "&type=" + RegisterService.EscapeQueryValue(type));
         }
 
-        public async Task<ServiceResponse<bool>> UpdateMessage(int id, string status)
+        public Task<ServiceResponse<bool>> UpdateMessage(int id, string status)
         {
-            using (var httpClient = new HttpClient())
-            {
-                return await httpClient.GetHttpContentWithToken<ServiceResponse<bool>>(SERVICE_UPDATE_MESSAGE + "?id=" + id + "&status=" + RegisterService.EscapeQueryValue(status));
-            }
+            return HttpClientExtensions.GetWithToken<bool>(SERVICE_UPDATE_MESSAGE + "?id=" + id + "&status=" + RegisterService.EscapeQueryValue(status));
         }
     }
 }

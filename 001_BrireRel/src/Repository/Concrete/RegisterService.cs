@@ -607,29 +607,21 @@ namespace BrireRel.Repository.Concrete
 
 		public Task<ServiceResponse<bool>> SetKdb(string newKdbId, string oldKdbId)
 		{
-			return PostWithCookie(SERVICE_ADDRESS_SET_KDB + "?newKdbId=" + EscapeQueryValue(newKdbId) + "&oldKdbId=" + EscapeQueryValue(oldKdbId));
+			return Network.HttpClientExtensions.PostWithToken<bool>(SERVICE_ADDRESS_SET_KDB + "?newKdbId=" + EscapeQueryValue(newKdbId) + "&oldKdbId=" + EscapeQueryValue(oldKdbId), "");
 		}
 
 		public Task<ServiceResponse<bool>> SetMemberRequest(string userId)
 		{
-			return PostWithCookie(SERVICE_ADDRESS_ACCEPT_MEMBER + "?userId=" + EscapeQueryValue(userId));
+			return Network.HttpClientExtensions.PostWithToken<bool>(SERVICE_ADDRESS_ACCEPT_MEMBER + "?userId=" + EscapeQueryValue(userId), "");
 		}
 
 		public Task<ServiceResponse<bool>> SetMemberRefuse(string userId)
 		{
-			return PostWithCookie(SERVICE_ADDRESS_REFUSE_MEMBER + "?userId=" + EscapeQueryValue(userId));
+			return Network.HttpClientExtensions.PostWithToken<bool>(SERVICE_ADDRESS_REFUSE_MEMBER + "?userId=" + EscapeQueryValue(userId), "");
 		}
 		#endregion
 
 		#region Helpers
-		private static async Task<ServiceResponse<bool>> PostWithCookie(string url)
-		{
-			using (var client = new HttpClient())
-			{
-				return await client.PostHttpContentWithToken<ServiceResponse<bool>>(url, "");
-			}
-		}
-
 		/// <summary>
 		/// Copies the signed-in user's profile into the settings the pages read; the avatar is kept
 		/// as a full URL.
