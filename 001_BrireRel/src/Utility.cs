@@ -93,7 +93,7 @@ namespace BrireRel
             var random = new Random();
             for (int i = 0; i < length; i++)
             {
-                result += random.Next(0, 9);
+                result += random.Next(0, 10);
             }
             return result;
         }

@@ -102,6 +102,11 @@ public class AccountTests : AppTest
         Assert.Contains("用户名已被注册", Register("student1", "13900000008"));
         Assert.StartsWith("RegisterPage", Phone.Show());
         Assert.Equal("", Settings.ApplicationCookieSettings);
+
+        // With the service out of reach, 下一步 shows the network error instead of crashing.
+        Server.StopAsync().Wait();
+        Assert.Contains("不能连接到网络服务器", Run("tap 下一步"));
+        Assert.Empty(Phone.Crashes);
     }
 
     [Fact]

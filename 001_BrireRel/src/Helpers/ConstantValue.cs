@@ -35,7 +35,7 @@ namespace BrireRel.Helpers
 		/// </summary>
 		public static string APP_COOKIE_NAME = ".AspNet.ApplicationCookie";
 
-		public static string EMAIL_PATTERN = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+		public static string EMAIL_PATTERN = @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$";
 		public static int VERIFY_CODE_LENGTH = 6;
 		/// <summary>
 		/// This is a month suffix: the number 3 followed by it reads "3月".

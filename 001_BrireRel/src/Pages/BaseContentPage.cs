@@ -628,15 +628,17 @@ namespace BrireRel.Pages
 			return relative;
 		}
 
-		protected override void OnAppearing()
+		protected override async void OnAppearing()
 		{
 			base.OnAppearing();
-			// An empty cookie setting is treated as having no session. Neither call is awaited, so
-			// the push starts while the pop is still under way.
+			// An empty cookie setting is treated as having no session. Below the root, popping to
+			// it lets the root's own gate push the login page; pushing here as well would stack two.
 			if (string.IsNullOrEmpty(Settings.ApplicationCookieSettings))
 			{
-				this.Navigation.PopToRootAsync();
-				this.Navigation.PushAsync(new LoginPage());
+				if (this.Navigation.NavigationStack.Count > 1)
+					await this.Navigation.PopToRootAsync();
+				else
+					await this.Navigation.PushAsync(new LoginPage());
 			}
 		}
 	}

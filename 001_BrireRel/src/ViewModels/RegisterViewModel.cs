@@ -140,19 +140,35 @@ namespace BrireRel.ViewModels
         {
             if (!await IsInputValid()) return;
 
-            var response = await _service.Register(new User { AccountName = Email, Password = Password, ConfirmPassword = Password, PhoneNumber = Telephone, Type = Type, Code = VerifyCode });
-            if (response.Error != null)
+            try
             {
-                await DisplayApiExceptionToast(response.Error.Errors);
-                return;
-            }
-            Settings.UserNameSettings = Email;
-            Settings.UserIDSettings = response.Value.UserId;
-            Settings.UserPhoneSettings = Telephone;
+                var response = await _service.Register(new User { AccountName = Email, Password = Password, ConfirmPassword = Password, PhoneNumber = Telephone, Type = Type, Code = VerifyCode });
+                if (response.Error != null)
+                {
+                    await DisplayApiExceptionToast(response.Error.Errors);
+                    return;
+                }
+                Settings.UserNameSettings = Email;
+                Settings.UserIDSettings = response.Value.UserId;
+                Settings.UserPhoneSettings = Telephone;
 
-            // display message
-            await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_SUCCESS, ConstantValue.ALERT_SUCCESS_REGISTER);
-            await _navigation.PushAsync(new PhotoUploadPage());
+                // display message
+                await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_SUCCESS, ConstantValue.ALERT_SUCCESS_REGISTER);
+                await _navigation.PushAsync(new PhotoUploadPage());
+            }
+            catch (WebException exp)
+            {
+                await DisplayNetworkError();
+            }
+            catch (HttpRequestException exp)
+            {
+                await DisplayNetworkError();
+            }
+            catch (Exception exp)
+            {
+                await DisplayServerError();
+                LogMessage.Log(exp.Message);
+            }
         }
 
         private async Task<bool> IsInputValid()
@@ -250,7 +266,6 @@ namespace BrireRel.ViewModels
             {
                 if (!await IsTelphoneValid())
                 {
-                    await DisplayToast(ToastNotificationType.Error, ConstantValue.ALERT_ERROR, ConstantValue.ALERT_ERROR_ENTER_CELL_NUMBER);
                     return;
                 }
 
@@ -287,6 +302,7 @@ namespace BrireRel.ViewModels
             try
             {
                 if (!this.EnableFetchCode) return;
+                EnableFetchCode = false;
                 int count = 60;
                 Device.StartTimer(TimeSpan.FromSeconds(1), () => {
                     EnableFetchCode = false;

@@ -220,11 +220,11 @@ namespace BrireRel.ViewModels
                 // "1". Tick 60, after about 60 seconds, clears the text, re-enables the button and
                 // returns false to stop the timer.
                 int count = 60;
+                // Disabled at once, so a second tap cannot start a second countdown and request.
+                this.RetrieveButtonEnabled = false;
 
                 Device.StartTimer(TimeSpan.FromSeconds(1.0), () =>
                 {
-                    // The button is disabled on the first tick, one second after the start, not at
-                    // the moment the timer is started.
                     this.RetrieveButtonEnabled = false;
                     count--;
                     Time = count + string.Empty;
@@ -348,6 +348,7 @@ namespace BrireRel.ViewModels
             }
             catch (Exception exp)
             {
+                await DisplayServerError();
                 LogMessage.Log(exp.Message);
             }
         }
