@@ -1,3 +1,4 @@
+using BrireRel.Helpers;
 using System.Text.Json;
 using Xunit;
 
@@ -47,6 +48,19 @@ public class ProfileTests : AppTest
         // The class did not change: still approved. Home and the side panel show the new name.
         Assert.Equal("Approved", Str(saved, "Status"));
         Assert.Contains("王小明(20269999)", Run("back", "tap 1", "show"));
+    }
+
+    [Fact]
+    public void SavingAfterTheSessionEndedShowsTheServiceMessage()
+    {
+        OpenProfile();
+        // The session ends on the server: a log off with the phone's session cookie.
+        using var http = new HttpClient { BaseAddress = new Uri(ServerUrl) };
+        http.DefaultRequestHeaders.Add("Cookie", SchoolService.SchoolServer.CookieName + "=" + Settings.ApplicationCookieSettings);
+        http.PostAsync("/ApiAccount/Logoff", null).Result.EnsureSuccessStatusCode();
+
+        Assert.Contains("[toast] Error: 错误: 未登录", Run("tap 保存"));
+        Assert.StartsWith("RegisterDetailPage", Phone.Show());
     }
 
     [Fact]

@@ -175,10 +175,10 @@ namespace BrireRel.Network
 			ServiceResponse<byte[]> result = new ServiceResponse<byte[]>();
 
 			var msg = new HttpRequestMessage(HttpMethod.Get, url);
-			var response = client.SendAsync(msg).Result;
+			var response = await client.SendAsync(msg);
             if (response.IsSuccessStatusCode)
             {
-                var imageStream = response.Content.ReadAsStreamAsync().Result;
+                var imageStream = await response.Content.ReadAsStreamAsync();
                 using (var memoryStream = new MemoryStream())
                 {
                     imageStream.CopyTo(memoryStream);
@@ -191,6 +191,7 @@ namespace BrireRel.Network
                 var exp = NetworkUtility.CreateApiException(response);
                 result.Error = exp;
             }
+            response.Dispose();
 
 			return result;
 		}
@@ -275,7 +276,7 @@ namespace BrireRel.Network
 		public static async Task<string> GetStringAsync(this HttpClient client, string url)
 		{
 			var msg = new HttpRequestMessage(HttpMethod.Get, url);
-			var response = client.SendAsync(msg).Result;
+			var response = await client.SendAsync(msg);
 
 			// HttpClient has its own instance GetStringAsync(string), and C# binds
 			// client.GetStringAsync(url) to that instance method, so this one runs only when
