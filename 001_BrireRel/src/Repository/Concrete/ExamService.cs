@@ -83,6 +83,7 @@ namespace BrireRel.Repository.Concrete
             var handler1 = new HttpClientHandler { CookieContainer = cookies };
             var httpClient = new HttpClient(handler1);
             var response = await httpClient.GetHttpContentWithToken<ServiceResponse<ExamCount>>(SERVICE_EXAM_COUNT);
+            httpClient.Dispose();
 
             return response;
         }
@@ -98,6 +99,7 @@ namespace BrireRel.Repository.Concrete
             // The id becomes a path segment as it stands. A null subjectId concatenates as empty
             // and yields "/Exam/GetExamListBySubjectId/".
             var response = await httpClient.GetHttpContentWithToken<ServiceResponse<IEnumerable<Exam>>>(SERVICE_EXAM_LIST + "/" + subjectId);
+            httpClient.Dispose();
             return response;
         }
 
@@ -112,6 +114,7 @@ namespace BrireRel.Repository.Concrete
             // Example: ("a", "b", 2, 20) gives
             // "/Exam/GetExamListByType?type=a&status=b&pageno=2&pagesize=20".
             var response = await httpClient.GetHttpContentWithToken<ServiceResponse<IEnumerable<Exam>>>(SERVICE_EXAM_LIST_BY_TYPE + "?" + "type=" + type + "&status=" + status + "&pageno=" + pageNo + "&pagesize=" + pageSize);
+            httpClient.Dispose();
             return response;
         }
 
@@ -123,6 +126,7 @@ namespace BrireRel.Repository.Concrete
             var handler1 = new HttpClientHandler { CookieContainer = cookies };
             var httpClient = new HttpClient(handler1);
             var response = await httpClient.GetHttpContentWithToken<ServiceResponse<ExamQuestion>>(SERVICE_QUESTION_LIST + "/" + examId);
+            httpClient.Dispose();
             // Stamps the requested id onto the result so callers get it back alongside the
             // questions; a failed reply has no Value and carries its Error instead.
             if (response.Value != null)
@@ -262,6 +266,7 @@ namespace BrireRel.Repository.Concrete
             var handler1 = new HttpClientHandler { CookieContainer = cookies };
             var httpClient = new HttpClient(handler1);
             var response = await httpClient.GetHttpContentWithToken<ServiceResponse<bool>>(SERVICE_SEND_EXAM_TO_TEACHER + "/" + examId);
+            httpClient.Dispose();
             return response;
         }
 
@@ -283,6 +288,7 @@ namespace BrireRel.Repository.Concrete
             var handler1 = new HttpClientHandler { CookieContainer = cookies };
             var httpClient = new HttpClient(handler1);
             var response = await httpClient.GetHttpContentWithToken<ServiceResponse<IEnumerable<double>>>(SERVICE_EXAM_SCORE_LIST + "/" + subjectId);
+            httpClient.Dispose();
             return response;
         }
 

@@ -33,6 +33,7 @@ namespace BrireRel.Repository.Concrete
             // Posts a null body; the service replies with the teacher's classes.
             var result = await client.PostHttpContentWithToken<ServiceResponse<IEnumerable<TeacherClass>>>(
                 SERVICE_TEACHER_CLASSES, null);
+            client.Dispose();
 
             return result;
         }
@@ -50,6 +51,7 @@ namespace BrireRel.Repository.Concrete
                 {
                     ClassId = classId
                 });
+            client.Dispose();
 
             return result;
         }
@@ -65,6 +67,7 @@ namespace BrireRel.Repository.Concrete
             var result = await client.PostHttpContentWithToken<ServiceResponse<bool>>(
                    SERVICE_POST_GROUP_INFO,
                    group);
+            client.Dispose();
 
             return result;
         }

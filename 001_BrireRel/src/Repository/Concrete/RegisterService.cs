@@ -78,13 +78,13 @@ namespace BrireRel.Repository.Concrete
 					}
 				}
 				serviceResponse.Value = JsonConvert.DeserializeObject<User>(responseContent);
-				client.Dispose ();
 			}
 			else
 			{
 				// if error, parse the returned details
 				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
+			client.Dispose ();
 
 			serviceResponse.StatusCode = response.StatusCode;
 			serviceResponse.Content = responseContent;
@@ -131,13 +131,13 @@ namespace BrireRel.Repository.Concrete
 						break;
 					}
 				}
-				client.Dispose ();
 			}
 			else
 			{
 				// if error, parse the returned details
 				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
+			client.Dispose ();
 
 			serviceResponse.StatusCode = response.StatusCode;
 			serviceResponse.Content = responseContent;
@@ -179,13 +179,13 @@ namespace BrireRel.Repository.Concrete
 				// Saved before returning so the signed-in user can be read from Settings without
 				// another request.
 				SaveUserSettings(serviceResponse.Value);
-				client.Dispose ();
 			}
 			else
 			{
 				// if error, parse the returned details
 				serviceResponse.Error = NetworkUtility.CreateApiException(response);
 			}
+			client.Dispose ();
 
 			serviceResponse.StatusCode = response.StatusCode;
 			serviceResponse.Content = responseContent;
@@ -332,6 +332,7 @@ namespace BrireRel.Repository.Concrete
 			// cookie. The early result carries no Content.
 			if (string.IsNullOrEmpty(cookieValue))
 			{
+				client.Dispose ();
 				return new ServiceResponse<bool>();
 			}
 			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
@@ -380,6 +381,7 @@ namespace BrireRel.Repository.Concrete
 			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
+				client.Dispose ();
 				return new ServiceResponse<bool>();
 			}
 			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
@@ -430,6 +432,7 @@ namespace BrireRel.Repository.Concrete
 			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
+				client.Dispose ();
 				return new ServiceResponse<bool>();
 			}
 			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
@@ -478,6 +481,7 @@ namespace BrireRel.Repository.Concrete
 			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
+				client.Dispose ();
 				return new ServiceResponse<UserDetail>();
 			}
 			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
@@ -525,6 +529,7 @@ namespace BrireRel.Repository.Concrete
 			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
+				client.Dispose ();
 				return new ServiceResponse<bool>();
 			}
 			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
@@ -573,6 +578,7 @@ namespace BrireRel.Repository.Concrete
 			var cookieValue = Settings.ApplicationCookieSettings;
 			if (string.IsNullOrEmpty(cookieValue))
 			{
+				client.Dispose ();
 				return new ServiceResponse<bool>();
 			}
 			Cookie cookie = new Cookie (ConstantValue.APP_COOKIE_NAME, cookieValue);
