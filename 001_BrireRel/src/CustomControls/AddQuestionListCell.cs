@@ -117,9 +117,11 @@ namespace BrireRel.CustomControls
 				Command = new Command (() => {
 					// The new value is written to the entry first and then read back for the
 					// message, so the message carries the value the entry shows. With "3" the
-					// entry becomes "4" and the message is [UniqueID, "4"]. The entry text must
-					// parse as an integer, or int.Parse throws.
-					entry_question_quantity.Text=(int.Parse(entry_question_quantity.Text)+1).ToString();
+					// entry becomes "4" and the message is [UniqueID, "4"]. Text that is not a
+					// whole number (cleared, "2.5") counts as 0, so the entry becomes "1".
+					int count;
+					int.TryParse(entry_question_quantity.Text, out count);
+					entry_question_quantity.Text=(count+1).ToString();
 					// The payload is a two-item list: the row's UniqueID, then the new count as a
 					// string. Any subscriber depends on this order.
 					MessagingCenter.Send<AddQuestionListCell,List<string>>(this,ConstantValue.MSG_CHANGE_QUESTION_COUNT,new List<string>{label_id.Text,int.Parse(entry_question_quantity.Text).ToString()});
@@ -128,10 +130,11 @@ namespace BrireRel.CustomControls
 
 			image_question_quantity_reduce.GestureRecognizers.Add(new TapGestureRecognizer {
 				Command = new Command (() => {
-					// The count is never decremented below zero; at 0 the tap changes nothing and
-					// sends no message.
-					if(int.Parse(entry_question_quantity.Text)>0){
-						entry_question_quantity.Text=(int.Parse(entry_question_quantity.Text)-1).ToString();
+					// The count is never decremented below zero; at 0, or with text that is not a
+					// whole number, the tap changes nothing and sends no message.
+					int count;
+					if(int.TryParse(entry_question_quantity.Text, out count) && count>0){
+						entry_question_quantity.Text=(count-1).ToString();
 						MessagingCenter.Send<AddQuestionListCell,List<string>>(this,ConstantValue.MSG_CHANGE_QUESTION_COUNT,new List<string>{label_id.Text,int.Parse(entry_question_quantity.Text).ToString()});
 					}
 				})
@@ -167,7 +170,9 @@ namespace BrireRel.CustomControls
 				Command = new Command (() => {
 					// This works the same way as the count buttons but sends
 					// MSG_CHANGE_QUESTION_SCORE, so a receiver can tell which field changed.
-					entry_question_value.Text=(int.Parse(entry_question_value.Text)+1).ToString();
+					int score;
+					int.TryParse(entry_question_value.Text, out score);
+					entry_question_value.Text=(score+1).ToString();
 					MessagingCenter.Send<AddQuestionListCell,List<string>>(this,ConstantValue.MSG_CHANGE_QUESTION_SCORE,new List<string>{label_id.Text,int.Parse(entry_question_value.Text).ToString()});
 				})
 			});
@@ -175,8 +180,9 @@ namespace BrireRel.CustomControls
 			image_question_value_reduce.GestureRecognizers.Add (new TapGestureRecognizer {
 				Command = new Command (() => {
 					// The per-question score has a floor of zero, just like the count.
-					if(int.Parse(entry_question_value.Text)>0){
-						entry_question_value.Text=(int.Parse(entry_question_value.Text)-1).ToString();
+					int score;
+					if(int.TryParse(entry_question_value.Text, out score) && score>0){
+						entry_question_value.Text=(score-1).ToString();
 						MessagingCenter.Send<AddQuestionListCell,List<string>>(this,ConstantValue.MSG_CHANGE_QUESTION_SCORE,new List<string>{label_id.Text,int.Parse(entry_question_value.Text).ToString()});
 					}
 				})

@@ -265,9 +265,9 @@ namespace BrireRel.Pages
                 Navigation.PushAsync(new LoginPage());
              
             // Each time the page appears the list is cleared and reloaded, so changes made on
-            // pushed pages show up on return. This runs on a task, so OnAppearing returns without
-            // waiting for the load.
-            System.Threading.Tasks.Task.Factory.StartNew(async () =>
+            // pushed pages show up on return. This runs on the main thread, where the list binds
+            // to Exams, after OnAppearing returns.
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 _viewModel.Exams.Clear();
                 await _viewModel.LoadExams();

@@ -575,6 +575,12 @@ namespace BrireRel.Pages
                 Padding = new Thickness(ConstantValue.PADDING_VALUE, 0, ConstantValue.PADDING_VALUE, 0)
             };
 
+            var scrollView = new ScrollView()
+            {
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+            };
+
             // create member table
             for (int i = 0; i < _viewModel.UserRowCount; i++)
             {
@@ -652,12 +658,13 @@ namespace BrireRel.Pages
                             _viewModel.NewKdbId = user.UserId;
                             _viewModel.NewKdbName = user.FullName;
                             // The popup is placed 50 units right of the tapped cell and 50 units
-                            // below the row top, measured from the member section. X and Y are
+                            // below the row top as shown: below the pending strip, title and line
+                            // above the scroll view, less how far it is scrolled. X and Y are
                             // read at tap time, after layout, so they reflect actual positions.
                             _popupLayout.ShowPopup(
                                 _popup_content,
                                 Constraint.Constant(stack_user.X + 50),
-                                Constraint.Constant(_layout_class_members.Y + stackRow.Y + 50));
+                                Constraint.Constant(_layout_class_members.Y + scrollView.Y + stackRow.Y - scrollView.ScrollY + 50));
                         };
 
                         stack_user.GestureRecognizers.Add(tapGestureRecognizer);
@@ -668,12 +675,6 @@ namespace BrireRel.Pages
 
                 class_member_layout.Children.Add(stackRow);
             }
-
-            var scrollView = new ScrollView()
-            {
-                VerticalOptions = LayoutOptions.FillAndExpand,
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-            };
 
             scrollView.Content = class_member_layout;
 

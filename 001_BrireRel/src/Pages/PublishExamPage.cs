@@ -91,7 +91,7 @@ namespace BrireRel.Pages
                 , Constraint.Constant(0)
                 , Constraint.Constant(ConstantValue.NAV_BAR_HEIGHT * 1.1)
                 , Constraint.RelativeToParent((parent) => { return parent.Width; }) //获取父控件的宽度
-                , Constraint.RelativeToParent((parent) => { return parent.Height - ConstantValue.NAV_BAR_HEIGHT; }) //获取父控件的高度
+                , Constraint.RelativeToParent((parent) => { return parent.Height - ConstantValue.NAV_BAR_HEIGHT * 1.1; }) //获取父控件的高度
             );
 
             this._page_layout.BackgroundColor = ConstantValue.BG_WHITE;
@@ -257,8 +257,8 @@ namespace BrireRel.Pages
             class_grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
             class_grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-            // The group grid takes its row count from ClassRowCount, not from the group count.
-            for (int i = 0; i < this._viewmodel.ClassRowCount; ++i)
+            // The group grid takes its row count from the group count, four tiles a row.
+            for (int i = 0; i < Math.Ceiling(allClassCount / 4d); ++i)
             {
                 class_grid.RowDefinitions.Add(new RowDefinition
                 {

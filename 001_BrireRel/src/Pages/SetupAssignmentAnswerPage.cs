@@ -135,10 +135,10 @@ namespace BrireRel.Pages
             // count is odd. For example, 5 questions give count 3: questions 1–3 go to column 0,
             // rows 0–2, and questions 4–5 go to column 1, rows 0–1.
             int count = (int)Math.Ceiling(_viewModel.CurrentTypeQuestions.Count / 2.0);
+            // The rows of the type shown before are removed, so the grid has one row per pair.
+            _grid_question.RowDefinitions.Clear();
             for (int i = 0; i < count; i++)
             {
-                // Row definitions are appended on every call and never removed here, so rows from
-                // earlier question types stay in the grid.
                 _grid_question.RowDefinitions.Add(new RowDefinition { Height = new GridLength(ConstantValue.LIST_VIEW_CELL_HEIGHT) });
             }
 
@@ -207,10 +207,11 @@ namespace BrireRel.Pages
 
         /// <summary>
         /// Adds the left column's header, type list and buttons to _grid. It is called on every
-        /// refresh and adds new children each time.
+        /// refresh and replaces the children of the refresh before.
         /// </summary>
         void BuildLeft()
         {
+            _grid.Children.Clear();
             _grid.Children.Add(new Label { TextColor = ConstantValue.THEME_COLOR, FontSize = ConstantValue.SIZE_LARGE, VerticalOptions = LayoutOptions.FillAndExpand, YAlign = TextAlignment.Center, Text = ConstantValue.LABEL_ASSIGNMENT_QUESTION_TYPE }, 0, 0);
 
             var scroll = new StackLayout { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Start, Orientation = StackOrientation.Vertical, Spacing = 0, Padding = new Thickness(4, 0, 4, 0) };

@@ -69,8 +69,8 @@ namespace BrireRel.ViewModels
                 if (Exams == null)
                     return 1;
 
-                // A short last page keeps the count off a multiple of 30, so the same page is
-                // asked for again on the next load.
+                // A short last page marks the list as fully loaded, so no page is asked for
+                // after it.
                 return Exams.Count / PAGE_SIZE + 1;
             }
         }
@@ -99,14 +99,22 @@ namespace BrireRel.ViewModels
         }
         /// <summary>
         /// Appends the next page to Exams. An empty or missing result marks the list as fully
-        /// loaded and adds nothing.
+        /// loaded and adds nothing; a page shorter than PAGE_SIZE marks it after adding.
         /// </summary>
         public async Task LoadExams()
         {
             try
             {
+                // Raised while the page is fetched, so the list asks for no second page meanwhile.
+                IsLoading = true;
                 ServiceResponse<IEnumerable<Exam>> exams;
                 exams = await _service.GetByPagination(PageNo, PAGE_SIZE);
+
+                if (exams != null && exams.Error != null)
+                {
+                    await DisplayApiExceptionToast(exams.Error.Errors);
+                    return;
+                }
 
                 if (exams == null || exams.Value == null || exams.Value.Count() == 0)
                 {
@@ -118,6 +126,7 @@ namespace BrireRel.ViewModels
                 // returns pages in.
                 foreach (var exam in exams.Value.OrderByDescending(e => e.Releasedate))
                     Exams.Add(exam);
+                this.IsLoadedAllItems = exams.Value.Count() < PAGE_SIZE;
             }
             catch (WebException)
             {
@@ -126,6 +135,15 @@ namespace BrireRel.ViewModels
             catch (HttpRequestException)
             {
                 await DisplayNetworkError();
+            }
+            catch (Exception exp)
+            {
+                await DisplayServerError();
+                LogMessage.Log(exp.Message);
+            }
+            finally
+            {
+                IsLoading = false;
             }
         }
 

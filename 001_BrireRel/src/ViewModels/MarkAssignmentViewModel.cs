@@ -587,6 +587,7 @@ namespace BrireRel.ViewModels
             catch (Exception ex)
             {
                 LogMessage.Log(ex.Message);
+                await DisplayServerError();
             }
         }
 
@@ -608,10 +609,10 @@ namespace BrireRel.ViewModels
                     // 初始化 Collection Items
 
                     var markList = detail.AnswerDetails.Where(m => m.Status == EnumMarkSatus.Draft.ToString()).ToArray();
-                    // Only rows whose Status is Marked end up in MarkQuestionList. The Draft rows
-                    // are collected into markList, which is never used afterwards, so
-                    // CalculateScore and AllStudentsMarked see only marked rows after a load.
-                    MarkQuestionList = detail.AnswerDetails.Where(q => q.Status == EnumMarkSatus.Marked.ToString()).ToArray();
+                    // The Draft rows still to be marked come first, then the Marked rows, so
+                    // SaveAllQuestions and AllStudentsMarked see the Draft rows and CalculateScore
+                    // counts every scored row.
+                    MarkQuestionList = markList.Concat(detail.AnswerDetails.Where(q => q.Status == EnumMarkSatus.Marked.ToString())).ToArray();
                     
                     QuestionType = detail.QuestionType;
                     // QuestionValue is assigned before CalculateScore below, because the

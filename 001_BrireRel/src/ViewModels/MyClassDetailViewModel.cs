@@ -225,9 +225,11 @@ namespace BrireRel.ViewModels
             }
             catch (WebException ex)
             {
+                await DisplayNetworkError();
             }
             catch (HttpRequestException ex)
             {
+                await DisplayNetworkError();
             }
         }
         /// <summary>
@@ -339,9 +341,11 @@ namespace BrireRel.ViewModels
             }
             catch (WebException ex)
             {
+                await DisplayNetworkError();
             }
             catch (HttpRequestException ex)
             {
+                await DisplayNetworkError();
             }
             catch (Exception ex)
             {

@@ -141,7 +141,7 @@ namespace BrireRel.ViewModels
 				GroupName = GroupName,
 				GroupId = this.Group.GroupId
 			};
-			Debug.WriteLine ("The request is {0}", JsonConvert.SerializeObject (group));
+			Debug.WriteLine ("The request is " + JsonConvert.SerializeObject (group));
 			var response = await CallAsync (() => _service.PostGroupInfo (group));
 			// Only a reply of true counts as saved and leaves the page; an error was shown by
 			// CallAsync, a false reply shows a server error.

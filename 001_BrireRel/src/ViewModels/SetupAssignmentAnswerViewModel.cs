@@ -293,7 +293,7 @@ namespace BrireRel.ViewModels
             {
                 var response = await _service.GetQuestionList(this.ExamId);
 
-                // An error reply has no Value and throws here, outside the caught exception types.
+                // An error reply has no Value and throws here; it is shown as a server error.
                 this.AllQuestions = response.Value.Questions;
             }
             catch (WebException)
@@ -303,6 +303,11 @@ namespace BrireRel.ViewModels
             catch (HttpRequestException)
             {
                 await DisplayNetworkError();
+            }
+            catch (Exception exp)
+            {
+                await DisplayServerError();
+                LogMessage.Log(exp.Message);
             }
         }
     }
