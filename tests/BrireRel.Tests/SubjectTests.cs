@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using BrireRel.Helpers;
 using BrireRel.ViewModels;
+using Xamarin.Forms;
 using Xunit;
 
 namespace BrireRel.Tests;
@@ -53,6 +54,19 @@ public class SubjectTests : AppTest
         screen = Phone.Show();
         Assert.Contains("10月 | 12 | 语法小测 | 周一 09:00 | 已收卷", screen);
         Assert.DoesNotContain("新建答题卡", screen);
+    }
+
+    [Fact]
+    public void AThirdGroupOfSubjectTilesStartsBelowTheSecond()
+    {
+        // student4's school has 13 subjects: two full groups of six and one tile of a third.
+        StartApp();
+        LogIn("student4");
+        Run("tap 个人成绩学期统计");
+        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(e.LogicalChildren.SelectMany(All));
+        var tiles = All(Phone.CurrentPage).OfType<Frame>().Where(f => All(f).OfType<Label>().Any()).ToList();
+        Assert.Equal(13, tiles.Count);
+        Assert.True(tiles[12].Y > tiles.Take(12).Max(f => f.Bounds.Bottom));
     }
 
     [Fact]

@@ -112,21 +112,21 @@ namespace BrireRel.Pages
             TapGestureRecognizer tap_gesture_recognizer = new TapGestureRecognizer ();
             // The handler captures blockNumber after the remap above, and captures frame by
             // reference. Frame is still null here, but the switch assigns it before any tap can
-            // occur. For position 1, frame stays null and the handler dims whatever _first_frame
-            // holds when the tap happens.
+            // occur. For position 1, frame stays null and the handler dims the tapped tile, the
+            // sender (_first_frame holds the last group's first tile by then).
             tap_gesture_recognizer.Tapped += async (sender, e) => {
                 // The Tapped flag drops taps while the dim delay and navigation are running. It is
                 // cleared only after PushAsync completes.
                 if (!_viewModel.Tapped) {
                     _viewModel.Tapped = true;
                     if (blockNumber == 1) {
-                        _first_frame.Opacity = 0.6;
+                        ((Frame)sender).Opacity = 0.6;
                     } else {
                         frame.Opacity = 0.6;
                     }
                     await Task.Delay (ConstantValue.TASK_DELAY_MILLISECOND);
                     if (blockNumber == 1) {
-                        _first_frame.Opacity = 1;
+                        ((Frame)sender).Opacity = 1;
                     } else {
                         frame.Opacity = 1;
                     }
@@ -167,13 +167,13 @@ namespace BrireRel.Pages
                     Content = layout_absolute
                 };
                 this._first_frame.GestureRecognizers.Add (tap_gesture_recognizer);
-                // The top edge for row 0 is p. For a later row it is ScreenHeight - NAV_BAR_HEIGHT
-                // * totalRow, which equals one contentHeight when totalRow is 1.
+                // The top edge for row 0 is p. For a later row it is contentHeight * totalRow: each
+                // group fills one screen of content.
                 _layout.Children.Add (
                 _first_frame,
                     Constraint.Constant (ConstantValue.PADDING_VALUE_SMALL), 
                     Constraint.Constant (totalRow == 0 ? ConstantValue.PADDING_VALUE_SMALL 
-                        : Utility.ScreenHeight - ConstantValue.NAV_BAR_HEIGHT * totalRow), 
+                        : contentHeight * totalRow), 
                     Constraint.RelativeToParent ((parent) => {
                         // There are two columns across three paddings, so each column is (W - 3p)
                         // / 2 wide. Positions 2, 3, 5 and 6 copy this width from the first tile.
@@ -188,7 +188,7 @@ namespace BrireRel.Pages
                     this._layout.Children.Add (icon_dot, Constraint.Constant (ConstantValue.PADDING_VALUE_SMALL 
                         + ConstantValue.PADDING_VALUE_SMALL),
                         Constraint.Constant (totalRow == 0 ? ConstantValue.PADDING_VALUE_SMALL + ConstantValue.PADDING_VALUE_SMALL 
-                            : Utility.ScreenHeight - ConstantValue.NAV_BAR_HEIGHT * totalRow + ConstantValue.PADDING_VALUE_SMALL));
+                            : contentHeight * totalRow + ConstantValue.PADDING_VALUE_SMALL));
                 }
                 break;
             case 2:

@@ -247,7 +247,9 @@ namespace BrireRel.ViewModels
                 else
                     await DisplayApiExceptionToast(getScoreListResponse.Error.Errors);
             }
-            catch { }
+            catch (WebException) { await DisplayNetworkError(); }
+            catch (HttpRequestException) { await DisplayNetworkError(); }
+            catch (Exception exp) { await DisplayServerError(); LogMessage.Log(exp.Message); }
         }
 
         /// <summary>
@@ -449,12 +451,16 @@ namespace BrireRel.ViewModels
             }
             catch (WebException)
             {
+                await DisplayNetworkError();
             }
             catch (HttpRequestException)
             {
+                await DisplayNetworkError();
             }
-            catch (Exception)
+            catch (Exception exp)
             {
+                await DisplayServerError();
+                LogMessage.Log(exp.Message);
             }
             finally
             {
