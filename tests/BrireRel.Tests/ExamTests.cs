@@ -127,6 +127,20 @@ public class ExamTests : AppTest
     }
 
     [Fact]
+    public void PhotosPickedWhileTheThumbnailsLoadAreEachShownOnce()
+    {
+        // Saved pictures the phone fetches from the service, so the thumbnails load a while.
+        Save((609, new[] { "angle", "triangle", "cat", "numberline", "rectangle", "school" }.Select(n => "/Files/" + n + ".png").ToArray()));
+        OpenMidterm();
+        Run("tap 后一题", "tap 后一题", "tap 后一题", "tap 后一题");
+        // 选择图片 tapped twice: the second photo comes while the first one's thumbnails load.
+        var pick = (Xamarin.Forms.IButtonController)Phone.CurrentPage.Descendants().OfType<Xamarin.Forms.Button>().First(b => b.Text == "选择图片");
+        Phone.Loop.Post(() => { pick.SendClicked(); pick.SendClicked(); });
+        Assert.DoesNotContain("[crash]", Phone.RunUntilIdle());
+        Assert.Equal(8, Phone.Show().Split('\n').Count(l => l.Contains("StreamImageSource")));
+    }
+
+    [Fact]
     public void AnswerSheetMarksAnsweredAndGoesBackToTheQuestion()
     {
         OpenMidterm();

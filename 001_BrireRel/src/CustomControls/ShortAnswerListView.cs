@@ -34,6 +34,7 @@ namespace BrireRel.CustomControls
         private const int BUTTON_HEIGHT = 40;
         private const int LABEL_WIDTH = 30;
         private IDevice _device;
+        private int _loads;
 
         public ShortAnswerListView(Question question, double height, INavigation navigation, bool enabled,int sequence = 0)
         {
@@ -186,16 +187,21 @@ namespace BrireRel.CustomControls
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    var load = ++_loads;
                     _image_layout.Children.Clear();
                     var list = CurrentQuestion.Answer;
 
                     if (list != null)
                     {
-                        foreach (var path in list)
+                        // A copy: a photo pick adds to the answer from another thread meanwhile.
+                        foreach (var path in list.ToList())
                         {                           
                             // A path whose picture cannot be loaded still gets a tappable image
                             // with no source.
                             byte[] bytes = await DependencyService.Get<IPicture>().FetchPictureFromDiskAsync(path) ?? await Utility.FetchImageAsync(ConstantValue.SERVER_HOST + path);
+                            // A later reload has cleared the strip and fills it itself.
+                            if (load != _loads)
+                                return;
 
                             var image = new Image
                             {

@@ -280,8 +280,8 @@ namespace BrireRel.Pages
 						}						
 
 					}							
-				});
 					_viewModel.IsLoading = false;					
+				});
 			});			
 		}
 

@@ -235,11 +235,13 @@ namespace BrireRel.Pages
 
         /// <summary>
         /// Shows the current question's answer images, fetched by their server paths. The image
-        /// row is cleared first so drawings from the previous question are dropped.
+        /// row is cleared first so drawings from the previous question are dropped; a move to
+        /// another question meanwhile leaves the new row to its own refresh.
         /// </summary>
         async void RefreshDrawings ()
         {
-            _layout_images.Children.Clear ();
+            var layout = _layout_images;
+            layout.Children.Clear ();
             var answer = _viewModel.Questions[_viewModel.CurrentCount].Answer;
             if ( answer == null )
                 return;
@@ -261,7 +263,7 @@ namespace BrireRel.Pages
                     await Navigation.PushModalAsync (new DrawingPadPage (new DrawingPadViewModel() { Url = path,Submitted = true,Bytes = bytes,Question = _viewModel.ConvertToQuestion()} ));
                 };
                 image.GestureRecognizers.Add(viewTapped);
-                _layout_images.Children.Add (image);
+                layout.Children.Add (image);
             }
         }
 

@@ -357,15 +357,16 @@ namespace BrireRel.ViewModels
 			}
 		}
 
+		int _page_size = PAGE_SIZE;
 		public new int PageSize
 		{
-			// Always returns PAGE_SIZE (5), which the page display depends on.
-			get { return PAGE_SIZE; }
+			// Starts at PAGE_SIZE (5); the page display depends on it.
+			get { return _page_size; }
 			set 
 			{
-				if (PageSize == value)
+				if (_page_size == value)
 					return;
-				PageSize = value;
+				_page_size = value;
 				OnPropertyChanged (TotalCardPageNumberDisplayPropertyName);
 				OnPropertyChanged ();
 			}
@@ -554,6 +555,8 @@ namespace BrireRel.ViewModels
 		public async Task<MediaFile> SelectPicture()
 		{
 			var mediaPicker = _device.MediaPicker;
+			// The question shown now: the user may move on while the photo uploads.
+			var question = Questions [CurrentCount];
 
 			// The continuation runs off the UI thread, and its resize, upload and save calls block
 			// on .Result. A faulted or canceled pick yields null. Any later failure is only
@@ -590,8 +593,7 @@ namespace BrireRel.ViewModels
 								.ResizeImage(imageBytes, ConstantValue.UPLOAD_IMAGE_HEIGHT, ConstantValue.UPLOAD_IMAGE_HEIGHT, rotationNeeded).Result;
 
 							var imageId = UploadImageAsync(resizedImageBytes).Result;
-							// The server path (a null one throws and is logged) joins the current question's answers.
-							var question = Questions [CurrentCount];
+							// The server path (a null one throws and is logged) joins that question's answers.
 							if (question.Answer == null)
 								question.Answer = new List<string> ();
 							question.Answer.Add (imageId.Replace (ConstantValue.SERVER_HOST, String.Empty));
