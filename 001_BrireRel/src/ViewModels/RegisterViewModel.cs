@@ -140,35 +140,17 @@ namespace BrireRel.ViewModels
         {
             if (!await IsInputValid()) return;
 
-            try
-            {
-                var response = await _service.Register(new User { AccountName = Email, Password = Password, ConfirmPassword = Password, PhoneNumber = Telephone, Type = Type, Code = VerifyCode });
-                if (response.Error != null)
-                {
-                    await DisplayApiExceptionToast(response.Error.Errors);
-                    return;
-                }
-                Settings.UserNameSettings = Email;
-                Settings.UserIDSettings = response.Value.UserId;
-                Settings.UserPhoneSettings = Telephone;
+            // An error reply or a failed request is shown by CallAsync.
+            var response = await CallAsync(() => _service.Register(new User { AccountName = Email, Password = Password, ConfirmPassword = Password, PhoneNumber = Telephone, Type = Type, Code = VerifyCode }));
+            if (response == null)
+                return;
+            Settings.UserNameSettings = Email;
+            Settings.UserIDSettings = response.Value.UserId;
+            Settings.UserPhoneSettings = Telephone;
 
-                // display message
-                await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_SUCCESS, ConstantValue.ALERT_SUCCESS_REGISTER);
-                await _navigation.PushAsync(new PhotoUploadPage());
-            }
-            catch (WebException exp)
-            {
-                await DisplayNetworkError();
-            }
-            catch (HttpRequestException exp)
-            {
-                await DisplayNetworkError();
-            }
-            catch (Exception exp)
-            {
-                await DisplayServerError();
-                LogMessage.Log(exp.Message);
-            }
+            // display message
+            await DisplayToast(ToastNotificationType.Success, ConstantValue.ALERT_SUCCESS, ConstantValue.ALERT_SUCCESS_REGISTER);
+            await _navigation.PushAsync(new PhotoUploadPage());
         }
 
         private async Task<bool> IsInputValid()
