@@ -98,53 +98,28 @@ namespace BrireRel.ViewModels
             return Exams.Where(e => e.Id == Int32.Parse(examId)).FirstOrDefault();
         }
         /// <summary>
-        /// Appends the next page to Exams. An empty or missing result marks the list as fully
-        /// loaded and adds nothing; a page shorter than PAGE_SIZE marks it after adding.
+        /// Appends the next page to Exams. An empty result marks the list as fully loaded and adds
+        /// nothing; a page shorter than PAGE_SIZE marks it after adding.
         /// </summary>
         public async Task LoadExams()
         {
-            try
-            {
-                // Raised while the page is fetched, so the list asks for no second page meanwhile.
-                IsLoading = true;
-                ServiceResponse<IEnumerable<Exam>> exams;
-                exams = await _service.GetByPagination(PageNo, PAGE_SIZE);
+            // CallAsync raises IsLoading while the page is fetched, so the list asks for no second
+            // page meanwhile, and shows an error reply or a failed request.
+            var exams = await CallAsync(() => _service.GetByPagination(PageNo, PAGE_SIZE));
+            if (exams == null)
+                return;
 
-                if (exams != null && exams.Error != null)
-                {
-                    await DisplayApiExceptionToast(exams.Error.Errors);
-                    return;
-                }
+            if (exams.Value == null || exams.Value.Count() == 0)
+            {
+                this.IsLoadedAllItems = true;
+                return;
+            }
 
-                if (exams == null || exams.Value == null || exams.Value.Count() == 0)
-                {
-                    this.IsLoadedAllItems = true;
-                    return;
-                }
-
-                // Sorting is per page only; order across pages depends on the order the service
-                // returns pages in.
-                foreach (var exam in exams.Value.OrderByDescending(e => e.Releasedate))
-                    Exams.Add(exam);
-                this.IsLoadedAllItems = exams.Value.Count() < PAGE_SIZE;
-            }
-            catch (WebException)
-            {
-                await DisplayNetworkError();
-            }
-            catch (HttpRequestException)
-            {
-                await DisplayNetworkError();
-            }
-            catch (Exception exp)
-            {
-                await DisplayServerError();
-                LogMessage.Log(exp.Message);
-            }
-            finally
-            {
-                IsLoading = false;
-            }
+            // Sorting is per page only; order across pages depends on the order the service
+            // returns pages in.
+            foreach (var exam in exams.Value.OrderByDescending(e => e.Releasedate))
+                Exams.Add(exam);
+            this.IsLoadedAllItems = exams.Value.Count() < PAGE_SIZE;
         }
 
         public Task GetFreezeExam(string examId)
